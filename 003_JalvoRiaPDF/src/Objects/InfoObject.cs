@@ -1,0 +1,124 @@
+using System;
+using System.Drawing.Drawing2D;
+using System.Text;
+
+namespace JalvoRia.PDF.Objects
+{
+	/// <summary>
+	/// InfoObject ‚ÌŠT—v‚̐‚¾B
+	/// </summary>
+	public class InfoObject : PDFObject
+	{
+		internal InfoObject()
+		{
+			this.Dictionary = new PDFObject.DictionaryObject();
+			this.CreationDate = DateTime.Now;
+		}
+
+		public override string ToString(){
+			return base.ToString() + "(Info)";
+		}
+
+		#region PLX~X
+		/// <summary>
+		/// ƒ^ƒCƒgƒ‹
+		/// </summary>
+		public string Title{
+			get {
+				return this.GetString("Title");
+				}
+			set {
+				this.Set("Title",value);
+			}
+		}
+
+		/// <summary>
+		/// ì¬Ò
+		/// </summary>
+		public string Author{
+			get {
+				return this.GetString("Author");
+			}
+			set {
+				this.Set("Author",value);
+			}
+		}
+
+		/// <summary>
+		/// ς
+		/// </summary>
+		public string Subject{
+			get {
+				return this.GetString("Subject");
+			}
+			set {
+				this.Set("Subject",value);
+			}
+		}
+
+		/// <summary>
+		/// ì¬Ú°º¸Þ¨±İÄÞ¼®İ
+		/// </summary>
+		public string Creator{
+			get {
+				return this.GetString("Creator");
+			}
+			set {
+				this.Set("Creator",value);
+			}
+		}
+
+		/// <summary>
+		/// ½ÙƒŠŠÔ‚É•ÏŠ·µÄPDF‚ðì¬‚µ‚½ƒvƒƒOƒ‰ƒ€–¼
+		/// </summary>
+		public string Producer{
+			get {
+				return this.GetString("Producer");
+			}
+			set {
+				this.Set("Producer",value);
+			}
+		}
+
+		public DateTime CreationDate{
+			get {
+				return DateTime.Parse(((StringObject)this.Get("CreationDate")).Value);
+			}
+			set {
+				this.Set("CreationDate",value);
+			}
+		}
+		#endregion
+
+
+		#region “à•”ŽÀ‘•ƒƒ\ƒbƒh
+		protected object Get(string item)
+		{
+				object obj = m_Dictionary[item];
+				if(obj != null){
+					return obj;
+				}
+				return "";
+		}
+
+		protected string GetString(string item)
+		{
+			object obj = this.Get(item);
+			if(obj is StringObject == false){
+				return null;
+			}
+			return ((StringObject)obj).Value;
+		}
+
+		protected void Set(string item, object val)
+		{
+			if(val==null){
+				m_Dictionary.Remove(item);
+			}else{
+				m_Dictionary[item] = new PDFObject.StringObject(val.ToString());
+			}
+		}
+		#endregion
+	}
+
+}
