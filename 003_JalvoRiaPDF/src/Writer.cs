@@ -243,52 +243,18 @@ namespace JalvoRia.PDF
 			/// </summary>
 			internal void BuildByEncryptStringObject(PDFObject.StringObject obj,Stream strm,EncryptObject eo)
 			{
-				StringBuilder sb = new StringBuilder();
-
 				Encoding encAscii = Encoding.ASCII;
-				byte[] asciiBytes = encAscii.GetBytes(obj.Value);
-				string asciiStr = encAscii.GetString(asciiBytes);
-				if(asciiStr == obj.Value )
-				{
-					if(System.Text.RegularExpressions.Regex.Match(asciiStr,@"[\u0000-\u0019]").Success)
-					{
-						sb.Append("<");
-						foreach ( byte b in asciiBytes )
-							sb.AppendFormat("{0:X2}",(int)b);
-						sb.Append(">");
+				byte[] asciiBytes = encAscii.GetBytes("(");
+				strm.Write(asciiBytes,0,asciiBytes.Length);
 
-						asciiBytes = encAscii.GetBytes(sb.ToString());
-						strm.Write(asciiBytes,0,asciiBytes.Length);
+				// 暗号文のエスケープは Encrypt がするので、平文はそのまま UTF-16BE で暗号化する
+				byte[] streamBytes = Encoding.BigEndianUnicode.GetBytes(obj.Value);
 
-						return;
-					}
-					else
-					{
-						asciiBytes = encAscii.GetBytes("(");
-						strm.Write(asciiBytes,0,asciiBytes.Length);
+				asciiBytes = eo.Encrypt(streamBytes,true);
+				strm.Write(asciiBytes,0,asciiBytes.Length);
 
-						string temp = obj.Value.Replace("\\","\\\\").Replace("(","\\(").Replace(")","\\)");
-						byte[] streamBytes = Encoding.BigEndianUnicode.GetBytes(temp);
-
-						asciiBytes = eo.Encrypt(streamBytes,true);
-						strm.Write(asciiBytes,0,asciiBytes.Length);
-
-						asciiBytes = encAscii.GetBytes(")");
-						strm.Write(asciiBytes,0,asciiBytes.Length);
-
-						return;
-					}
-				}
-				else
-				{
-					sb.Append("<FEFF");
-					foreach ( char c in obj.Value.ToCharArray() )
-						sb.AppendFormat("{0:X4}",(int)c);
-					sb.Append(">");
-
-					asciiBytes = encAscii.GetBytes(sb.ToString());
-					strm.Write(asciiBytes,0,asciiBytes.Length);
-				}
+				asciiBytes = encAscii.GetBytes(")");
+				strm.Write(asciiBytes,0,asciiBytes.Length);
 			}
 			#endregion
 		}

@@ -82,7 +82,7 @@ namespace JalvoRia.PDF.Objects
 
 		public DateTime CreationDate{
 			get {
-				return DateTime.Parse(((StringObject)this.Get("CreationDate")).Value);
+				return DateTime.ParseExact(((StringObject)this.Get("CreationDate")).Value, "'D:'yyyyMMddHHmmss", null);
 			}
 			set {
 				this.Set("CreationDate",value);
@@ -115,7 +115,7 @@ namespace JalvoRia.PDF.Objects
 			if(val==null){
 				m_Dictionary.Remove(item);
 			}else{
-				m_Dictionary[item] = new PDFObject.StringObject(val.ToString());
+				m_Dictionary[item] = new PDFObject.StringObject(val is DateTime ? ((DateTime)val).ToString("'D:'yyyyMMddHHmmss") : val.ToString());
 			}
 		}
 		#endregion

@@ -170,7 +170,7 @@ namespace JalvoRia.PDF.Objects
 			string dummy_font_name = "";
 			if(gaiji != null){
 				try{
-					using(Font font = new Font(UN_NONE_FONT_NAME, 10)){
+					using(System.Drawing.Font font = new System.Drawing.Font(UN_NONE_FONT_NAME, 10)){
 						dummy_font_name = font.Name;
 					}
 				}catch{
@@ -184,7 +184,7 @@ namespace JalvoRia.PDF.Objects
 						if(string.Compare(fontInfo[0],"SystemDefaultEUDCFont", true) == 0){
 							fontInfo[0] = "SystemDefault";
 						}else{
-							using(Font ff = new Font(fontInfo[0], 10)){
+							using(System.Drawing.Font ff = new System.Drawing.Font(fontInfo[0], 10)){
 								if(string.Compare(fontInfo[0], dummy_font_name, true) != 0
 									&&  ff.Name == dummy_font_name){
 									continue;
@@ -231,7 +231,7 @@ namespace JalvoRia.PDF.Objects
 								if(string.Compare(key_name,"SystemDefaultEUDCFont",true) == 0){
 									key_name = "SystemDefault";
 								}else{
-									using(Font ff = new Font(valuename, 10)){
+									using(System.Drawing.Font ff = new System.Drawing.Font(valuename, 10)){
 										key_name = ff.Name;
 									}
 								}

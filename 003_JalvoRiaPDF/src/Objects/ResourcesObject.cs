@@ -33,7 +33,7 @@ namespace JalvoRia.PDF.Objects
 			return base.ToString() + "(Resources)";
 		}
 
-		internal FontObject GetFontObject(Font font)
+		internal FontObject GetFontObject(System.Drawing.Font font)
 		{
 			string name = font.Name;
 			if((font.Style & (FontStyle.Bold|FontStyle.Italic)) == (FontStyle.Bold|FontStyle.Italic)){

@@ -177,7 +177,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 						object obj = pi.GetValue(this,null);
 						str+=spc + "  " + pi.Name + " = " + obj + "\n";
 					}
-					catch(Exception)
+					catch(System.Exception)
 					{
 						str+=spc + "  " + pi.Name + " = " + pi.DeclaringType.Name + "[]\n";
 					}

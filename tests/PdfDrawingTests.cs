@@ -1,0 +1,218 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Text.RegularExpressions;
+using JalvoRia.PDF;
+using JalvoRia.PDF.Font;
+using JalvoRia.PDF.Objects;
+using Xunit;
+using PdfGraphics = JalvoRia.PDF.Drawing.Graphics;
+
+namespace ExcelCreator.Tests
+{
+	public class PdfDrawingTests
+	{
+		static PdfGraphics NewPage(Document doc)
+		{
+			return doc.Pages.CreatePage().GetGraphics();
+		}
+
+		[Fact]
+		public void VectorDrawingWritesPathsFillsTransformsAndClips()
+		{
+			Document doc = new Document();
+			PdfGraphics g = NewPage(doc);
+			using (Pen pen = new Pen(Color.Red, 2f) { DashStyle = DashStyle.Dash })
+			using (Bitmap tile = new Bitmap(4, 4))
+			using (TextureBrush texture = new TextureBrush(tile))
+			{
+				var state = g.Save();
+				g.SetClip(new RectangleF(10, 10, 200, 200));
+				g.TranslateTransform(5, 5);
+				g.DrawLine(pen, 0, 0, 100, 100);
+				g.DrawLines(Pens.Blue, new[] { new PointF(0, 0), new PointF(10, 20), new PointF(30, 5) });
+				g.FillPolygon(Brushes.Green, new[] { new PointF(50, 50), new PointF(90, 50), new PointF(70, 80) });
+				g.DrawPolygon(Pens.Black, new[] { new PointF(50, 50), new PointF(90, 50), new PointF(70, 80) });
+				g.Restore(state);
+				g.FillRectangle(texture, new RectangleF(0, 300, 50, 50));
+				g.DrawRectangle(Pens.Black, 0, 300, 50, 50);
+				g.FillEllipse(Brushes.Yellow, new RectangleF(100, 300, 80, 40));
+				g.DrawEllipse(Pens.Black, new RectangleF(100, 300, 80, 40));
+			}
+			PdfRead pdf = PdfDocumentTests.Save(doc);
+			string content = pdf.PageContent(0);
+
+			Assert.Contains("/FlateDecode", pdf.Object(pdf.Find("/FlateDecode")[0]));
+			Assert.Matches(@"1 0 0 1 5 5 cm", content);
+			Assert.Matches(@"re\s+W\s+n", content);
+			Assert.Matches(@"1 0 0 rg|1 0 0 RG", content);
+			Assert.Matches(@"\[[\d. ]+\] [\d.]+ d", content);
+			Assert.Matches(@"\b2 w", content);
+			Assert.Matches(@" c\s", content);              // ellipse arcs
+			Assert.Matches(@"/Pattern cs /PTN\d+ scn", content);
+			Assert.Contains("/PatternType 1", pdf.Text);
+			Assert.True(content.IndexOf("q") < content.IndexOf("Q"));
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void TextInLatinAndJapaneseIsReadBack(bool embed)
+		{
+			Document doc = new Document();
+			if (embed)
+				doc.ResourceManager.EmbedFonts = new[] { "*" };
+			PdfGraphics g = NewPage(doc);
+			using (System.Drawing.Font latin = new System.Drawing.Font("DejaVu Sans", 12))
+			using (System.Drawing.Font japanese = new System.Drawing.Font("IPAGothic", 12))
+			{
+				g.DrawString("Hello PDF", latin, Brushes.Black, new PointF(20, 20));
+				g.DrawString("日本語の文字", japanese, Brushes.Black, new PointF(20, 60));
+				Assert.True(g.MeasureString("Hello PDF", latin).Width > g.MeasureString("Hello", latin).Width);
+			}
+			PdfRead pdf = PdfDocumentTests.Save(doc);
+			string text = pdf.ToText();
+
+			Assert.Contains("Hello PDF", text);
+			Assert.Contains("日本語の文字", text);
+			if (embed)
+			{
+				Assert.NotEmpty(pdf.Find("/FontFile2"));
+				Assert.Contains("/Identity-H", pdf.Text);
+			}
+			else
+			{
+				Assert.Empty(pdf.Find("/FontFile2"));
+				Assert.Contains("/UniJIS-UCS2-H", pdf.Text);
+				Assert.Contains("/WinAnsiEncoding", pdf.Text);
+			}
+		}
+
+		[Fact]
+		public void MissingBoldIsEmulatedAndBackslashBecomesYen()
+		{
+			Document doc = new Document();
+			doc.ResourceManager.EmbedFonts = new[] { "*" };
+			PdfGraphics g = NewPage(doc);
+			using (System.Drawing.Font bold = new System.Drawing.Font("IPAGothic", 12, FontStyle.Bold))
+				g.DrawString("C:\\太字", bold, Brushes.Black, new PointF(20, 20));
+			PdfRead pdf = PdfDocumentTests.Save(doc);
+
+			Assert.Matches(@"\b2 Tr", pdf.PageContent(0));
+			Assert.Contains("¥太字", pdf.ToText());
+		}
+
+		[Fact]
+		public void SubsetFontKeepsEveryUsedGlyph()
+		{
+			Document doc = new Document();
+			doc.ResourceManager.EmbedFonts = new[] { "*" };
+			PdfGraphics g = NewPage(doc);
+			using (System.Drawing.Font font = new System.Drawing.Font("DejaVu Sans", 12))
+				g.DrawString("Å-\u00AD\u2126\u03A9fi", font, Brushes.Black, new PointF(20, 20));
+			PdfRead pdf = PdfDocumentTests.Save(doc);
+
+			byte[] ttf = pdf.Stream(pdf.Find("/Length1").Count > 0 ? pdf.Find("/Length1")[0] : FontFileOf(pdf));
+			foreach (Match m in Regex.Matches(pdf.PageContent(0), @"<([0-9A-F]+)>\s*Tj"))
+				for (int i = 0; i < m.Groups[1].Value.Length; i += 4)
+				{
+					int gid = Convert.ToInt32(m.Groups[1].Value.Substring(i, 4), 16);
+					Assert.True(GlyphLength(ttf, gid) > 0, "glyph " + gid + " is empty in the subset");
+				}
+		}
+
+		static int FontFileOf(PdfRead pdf)
+		{
+			Match m = Regex.Match(pdf.Text, @"/FontFile2 (\d+) 0 R");
+			return int.Parse(m.Groups[1].Value);
+		}
+
+		/// <summary>Length of a glyph's data through head.indexToLocFormat and loca.</summary>
+		static int GlyphLength(byte[] ttf, int gid)
+		{
+			int tables = ttf[4] << 8 | ttf[5];
+			int head = 0, loca = 0;
+			for (int i = 0; i < tables; i++)
+			{
+				string tag = System.Text.Encoding.ASCII.GetString(ttf, 12 + 16 * i, 4);
+				int off = ttf[20 + 16 * i] << 24 | ttf[21 + 16 * i] << 16 | ttf[22 + 16 * i] << 8 | ttf[23 + 16 * i];
+				if (tag == "head") head = off;
+				if (tag == "loca") loca = off;
+			}
+			bool shortLoca = (ttf[head + 50] << 8 | ttf[head + 51]) == 0;
+			Func<int, int> at = k => shortLoca ? (ttf[loca + 2 * k] << 8 | ttf[loca + 2 * k + 1]) * 2
+				: ttf[loca + 4 * k] << 24 | ttf[loca + 4 * k + 1] << 16 | ttf[loca + 4 * k + 2] << 8 | ttf[loca + 4 * k + 3];
+			return at(gid + 1) - at(gid);
+		}
+
+		[Fact]
+		public void JapaneseCharactersMapToAdobeJapan1()
+		{
+			Assert.Equal(843, AdobeCmap.GetCode('あ', AdobeCmap.OrderingType.Japan1));
+			Assert.NotEqual((AdobeCmap.OrderingType)0, AdobeCmap.CheckOrderingType('漢', false) & AdobeCmap.OrderingType.Japan1);
+			Assert.Equal(AdobeCmap.OrderingType.Ascii, AdobeCmap.CheckOrderingType('A', false) & AdobeCmap.OrderingType.Ascii);
+			Assert.NotEqual((AdobeCmap.OrderingType)0, AdobeCmap.CheckOrderingType('ｱ', false) & AdobeCmap.OrderingType.Katakana);
+			Assert.NotNull(AdobeCmap.GetFontName(AdobeCmap.OrderingType.Japan1));
+		}
+
+		[Fact]
+		public void ImagesAreDrawnAsXObjects()
+		{
+			Document doc = new Document();
+			PdfGraphics g = NewPage(doc);
+			using (Bitmap bmp = new Bitmap(8, 8))
+			using (Bitmap alpha = new Bitmap(8, 8, PixelFormat.Format32bppArgb))
+			{
+				using (System.Drawing.Graphics gg = System.Drawing.Graphics.FromImage(bmp))
+					gg.Clear(Color.Blue);
+				alpha.SetPixel(1, 1, Color.FromArgb(128, 255, 0, 0));
+				MemoryStream jpeg = new MemoryStream();
+				bmp.Save(jpeg, ImageFormat.Jpeg);
+				using (Image jpg = Image.FromStream(jpeg))
+				{
+					g.DrawImage(bmp, new RectangleF(10, 10, 40, 40));
+					g.DrawImage(jpg, new RectangleF(60, 10, 40, 40));
+					g.DrawImage(alpha, new RectangleF(110, 10, 40, 40));
+					g.DrawImage(bmp, new RectangleF(10, 60, 40, 40));
+				}
+			}
+			PdfRead pdf = PdfDocumentTests.Save(doc);
+
+			Assert.Equal(4, Regex.Matches(pdf.PageContent(0), @"/Img\d+ Do").Count);
+			Assert.Single(pdf.Find("/DCTDecode"));
+			Assert.Single(pdf.Find("/SMask"));
+			Assert.Equal(4, pdf.Find("/Subtype /Image").Count);   // bitmap (shared), jpeg, alpha image and its mask
+		}
+
+		[Theory]
+		[InlineData(EncryptObject.EncryptionType.Acrobat3_RC4_40, "/R 2")]
+		[InlineData(EncryptObject.EncryptionType.Acrobat5_RC4_128, "/R 3")]
+		[InlineData(EncryptObject.EncryptionType.Acrobat6_RC4_128, "/R 4")]
+		public void EncryptedDocumentOpensOnlyWithThePassword(EncryptObject.EncryptionType type, string revision)
+		{
+			Document doc = new Document();
+			doc.Encrypt.UserPassword = "user";
+			doc.Encrypt.OwnerPassword = "owner";
+			doc.Encrypt.PDFEncryptionType = type;
+			doc.Encrypt.PDFPermit = EncryptObject.Permit.Print;
+			doc.Info.Title = "Secret (report)";
+			doc.Info.Author = "山田";
+			using (System.Drawing.Font font = new System.Drawing.Font("DejaVu Sans", 12))
+				NewPage(doc).DrawString("Confidential", font, Brushes.Black, new PointF(20, 20));
+			PdfRead pdf = PdfDocumentTests.Save(doc);
+
+			Assert.Contains("/Encrypt 3 0 R", pdf.Trailer);
+			Assert.Contains(revision, pdf.Object(3));
+			Assert.DoesNotContain("Secret", pdf.Text);
+			int content = int.Parse(Regex.Match(pdf.Object(pdf.Find("/Type /Page\r\n")[0]), @"/Contents (\d+) 0 R").Groups[1].Value);
+			Assert.DoesNotContain("Tj", System.Text.Encoding.GetEncoding(28591).GetString(pdf.RawStream(content)));
+			Assert.Null(pdf.ToText());
+			Assert.Contains("Confidential", pdf.ToText("user"));
+			string info = pdf.Poppler("pdfinfo", "user");
+			Assert.Contains("Title:           Secret (report)", info);
+			Assert.Contains("Author:          山田", info);
+		}
+	}
+}
