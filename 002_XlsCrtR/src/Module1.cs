@@ -59,841 +59,818 @@ unsafe internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern void* _encoded_null();
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern void* _getFiberPtrId();
-
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void _amsg_exit(int p0);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    public static extern void __security_init_cookie();
-
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void Sleep(uint p0);
 
-    [DllImport("", EntryPoint = "bzx", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern void ReportFailure(string p0, Exception p1);
+    public static void ReportFailure(string p0, Exception p1) { throw new InvalidOperationException(p0, p1); }
 
-    [DllImport("", EntryPoint = "bzx", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern void ReportMessage(string p0);
+    public static void ReportMessage(string p0) { throw new InvalidOperationException(p0); }
 
-    [DllImport("", EntryPoint = "bzy", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern void ResetErrorState();
+    public static void ResetErrorState() {  }
 
-    [DllImport("", EntryPoint = "bzz", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern void ReportNestedFailure(Exception p0, Exception p1);
+    public static void ReportNestedFailure(Exception p0, Exception p1) { throw new InvalidOperationException(p0 != null ? p0.Message : null, p1); }
 
-    [DllImport("", EntryPoint = "caa", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
-    [SuppressUnmanagedCodeSecurity]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    public static extern void RegisterExitHandler(EventHandler p0);
+    public static void RegisterExitHandler(EventHandler p0) { AppDomain.CurrentDomain.DomainUnload += p0; }
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void _cexit();
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "?terminate@@YAXXZ", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void terminate();
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern char* wcstok(char* p0, char* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern char* CharUpperW(char* p0);
 
-    [DllImport("", EntryPoint = "_wtoi", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "_wtoi", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int WideToInt(char* p0);
 
-    [DllImport("", EntryPoint = "cfo", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "wcsstr", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern char* WideFindString(char* p0, char* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _vswprintf(char* p0, char* p1, sbyte* p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern sbyte* lstrcpyA(sbyte* p0, sbyte* p1);
 
-    [DllImport("", EntryPoint = "cac", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "malloc", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* AllocateMemory(ulong p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "??3@YAXPEAX@Z", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void delete(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "??2@YAPEAX_K@Z", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* @new(ulong p0);
 
-    [DllImport("", EntryPoint = "wcscpy", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "wcscpy", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern char* CopyWideString(char* p0, char* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern ulong wcslen(char* p0);
 
-    [DllImport("", EntryPoint = "cad", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "free", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void FreeBlock(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void DeleteCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("oleaut32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint SysStringByteLen(char* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("oleaut32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern char* SysAllocStringByteLen(sbyte* p0, uint p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("oleaut32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void SysFreeString(char* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("oleaut32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern char* SysAllocString(char* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern ushort towupper(ushort p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int iswalpha(ushort p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int ReleaseDC(HWND__* p0, HDC__* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern HFONT__* CreateFontIndirectA(tagLOGFONTA* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern HDC__* GetDC(HWND__* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("winspool.drv", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int DeviceCapabilitiesA(sbyte* p0, sbyte* p1, ushort p2, sbyte* p3, _devicemodeA* p4);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int GlobalUnlock(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* GlobalLock(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* GlobalAlloc(uint p0, ulong p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("winspool.drv", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int ClosePrinter(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("winspool.drv", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int DocumentPropertiesA(HWND__* p0, void* p1, sbyte* p2, _devicemodeA* p3, _devicemodeA* p4, uint p5);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("winspool.drv", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int OpenPrinterA(sbyte* p0, void** p1, _PRINTER_DEFAULTSA* p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int PlayEnhMetaFile(HDC__* p0, HENHMETAFILE__* p1, tagRECT* p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int ExtSelectClipRgn(HDC__* p0, HRGN__* p1, int p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern HRGN__* CreateRectRgnIndirect(tagRECT* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int SetViewportOrgEx(HDC__* p0, int p1, int p2, tagPOINT* p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern HENHMETAFILE__* SetEnhMetaFileBits(uint p0, byte* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetEnhMetaFileBits(HENHMETAFILE__* p0, uint p1, byte* p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetEnhMetaFileHeader(HENHMETAFILE__* p0, uint p1, tagENHMETAHEADER* p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("ole32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CreateDataCache(IUnknown* p0, _GUID* p1, _GUID* p2, void** p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CloseClipboard();
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* SetClipboardData(uint p0, void* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int EmptyClipboard();
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int OpenClipboard(HWND__* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern HENHMETAFILE__* CloseEnhMetaFile(HDC__* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern HDC__* CreateEnhMetaFileA(HDC__* p0, sbyte* p1, tagRECT* p2, sbyte* p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int GetTextExtentPoint32W(HDC__* p0, char* p1, int p2, tagSIZE* p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int DeleteObject(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int GetTextExtentPoint32A(HDC__* p0, sbyte* p1, int p2, tagSIZE* p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* SelectObject(HDC__* p0, void* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern HFONT__* CreateFontIndirectW(tagLOGFONTW* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int MulDiv(int p0, int p1, int p2);
 
-    [DllImport("", EntryPoint = "memcpy", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "memcpy", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* CopyMemory(void* p0, void* p1, ulong p2);
 
-    [DllImport("", EntryPoint = "wcscmp", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "wcscmp", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CompareWideStrings(char* p0, char* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int WideCharToMultiByte(uint p0, uint p1, char* p2, int p3, sbyte* p4, int p5, sbyte* p6, int* p7);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("gdi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int DeleteEnhMetaFile(HENHMETAFILE__* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int __CxxQueryExceptionSize();
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int __CxxDetectRethrow(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int __CxxRegisterExceptionObject(void* p0, void* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetCurrentProcessId();
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* memset(void* p0, int p1, ulong p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void GetLocalTime(_SYSTEMTIME* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int memcmp(void* p0, void* p1, ulong p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern char* wcscat(char* p0, char* p1);
 
-    [DllImport("", EntryPoint = "_wcsicmp", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "_wcsicmp", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CompareWideIgnoreCase(char* p0, char* p1);
 
-    [DllImport("", EntryPoint = "_wtol", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "_wtol", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int WideToLong(char* p0);
 
-    [DllImport("", EntryPoint = "atol", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "atol", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int AnsiToLong(sbyte* p0);
 
-    [DllImport("", EntryPoint = "atof", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "atof", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern double AnsiToDouble(sbyte* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* memmove(void* p0, void* p1, ulong p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int lstrlenA(sbyte* p0);
 
-    [DllImport("", EntryPoint = "_gcvt", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "_gcvt", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern sbyte* FormatDoubleString(double p0, int p1, sbyte* p2);
 
-    [DllImport("", EntryPoint = "labs", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "labs", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int AbsLong(int p0);
 
-    [DllImport("", EntryPoint = "modf", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "modf", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern double SplitDouble(double p0, double* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern double floor(double p0);
 
-    [DllImport("", EntryPoint = "fabs", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "fabs", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern double AbsDouble(double p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern sbyte* strcpy(sbyte* p0, sbyte* p1);
 
-    [DllImport("", EntryPoint = "rand", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "rand", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int RandomNumber();
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void srand(uint p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern ulong strlen(sbyte* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptEncrypt(ulong p0, ulong p1, int p2, uint p3, byte* p4, uint* p5, uint p6);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptDecrypt(ulong p0, ulong p1, int p2, uint p3, byte* p4, uint* p5);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptGetKeyParam(ulong p0, uint p1, byte* p2, uint* p3, uint p4);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptSetKeyParam(ulong p0, uint p1, byte* p2, uint p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptDeriveKey(ulong p0, uint p1, ulong p2, uint p3, ulong* p4);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetLastError();
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptAcquireContextA(ulong* p0, sbyte* p1, sbyte* p2, uint p3, uint p4);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptGetHashParam(ulong p0, uint p1, byte* p2, uint* p3, uint p4);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptHashData(ulong p0, byte* p1, uint p2, uint p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptCreateHash(ulong p0, uint p1, ulong p2, uint p3, ulong* p4);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptReleaseContext(ulong p0, uint p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptDestroyKey(ulong p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CryptDestroyHash(ulong p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern long _time64(long* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("ole32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int WriteClassStg(IStorage* p0, _GUID* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("ole32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CLSIDFromString(char* p0, _GUID* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("ole32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void CoTaskMemFree(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("ole32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int StgOpenStorage(char* p0, IStorage* p1, uint p2, char** p3, uint p4, IStorage** p5);
 
-    [DllImport("", EntryPoint = "free", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "free", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void FreeUnmanaged(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int SetFileAttributesW(char* p0, uint p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int SetFileAttributesA(sbyte* p0, uint p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int DeleteFileW(char* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int DeleteFileA(sbyte* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _strnicmp(sbyte* p0, sbyte* p1, ulong p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _ismbbtrail(uint p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _ismbblead(uint p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetSysColor(int p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* GlobalFree(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int MultiByteToWideChar(uint p0, uint p1, sbyte* p2, int p3, char* p4, int p5);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("comdlg32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int PrintDlgA(tagPDA* p0);
 
-    [DllImport("", EntryPoint = "wcsncpy", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "wcsncpy", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern char* CopyWideN(char* p0, char* p1, ulong p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _memicmp(void* p0, void* p1, ulong p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int fclose(_iobuf* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern ulong fwrite(void* p0, ulong p1, ulong p2, _iobuf* p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern _iobuf* _wfopen(char* p0, char* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _wrename(char* p0, char* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int rename(sbyte* p0, sbyte* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _wremove(char* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int @remove(sbyte* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _stricmp(sbyte* p0, sbyte* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _strcmpi(sbyte* p0, sbyte* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _wunlink(char* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _unlink(sbyte* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CopyFileW(char* p0, char* p1, int p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CopyFileA(sbyte* p0, sbyte* p1, int p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetTempFileNameW(char* p0, char* p1, uint p2, char* p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetTempPathW(uint p0, char* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int GetVersionExA(_OSVERSIONINFOA* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int WriteFile(void* p0, void* p1, uint p2, uint* p3, _OVERLAPPED* p4);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int ReadFile(void* p0, void* p1, uint p2, uint* p3, _OVERLAPPED* p4);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint SetFilePointer(void* p0, int p1, int* p2, uint p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CloseHandle(void* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* CreateFileW(char* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* CreateFileA(sbyte* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void SetLastError(uint p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetTickCount();
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetFileSize(void* p0, uint* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void* calloc(ulong p0, ulong p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int memmove_s(void* p0, ulong p1, void* p2, ulong p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("ole32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int StgCreateDocfile(char* p0, uint p1, uint p2, IStorage** p3);
 
-    [DllImport("", EntryPoint = "_wtof", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "_wtof", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern double WideToDouble(char* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern void _free_locale(localeinfo_struct* p0);
 
-    [DllImport("", EntryPoint = "_wcsicmp_l", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "_wcsicmp_l", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CompareWideLocale(char* p0, char* p1, localeinfo_struct* p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern localeinfo_struct* _create_locale(int p0, sbyte* p1);
 
-    [DllImport("", EntryPoint = "strcmp", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "strcmp", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int CompareAnsi(sbyte* p0, sbyte* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern sbyte* strcat(sbyte* p0, sbyte* p1);
 
-    [DllImport("", EntryPoint = "atoi", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "atoi", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int AnsiToInt(sbyte* p0);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int _ismbslead(byte* p0, byte* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern ulong fread(void* p0, ulong p1, ulong p2, _iobuf* p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetTempFileNameA(sbyte* p0, sbyte* p1, uint p2, sbyte* p3);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern uint GetTempPathA(uint p0, sbyte* p1);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("zlib1.dll", CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int gzread(void* p0, void* p1, uint p2);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern _iobuf* fopen(sbyte* p0, sbyte* p1);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("zlib1.dll", CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int gzclose(void* p0);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("zlib1.dll", CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int gzwrite(void* p0, void* p1, uint p2);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [DllImport("zlib1.dll", CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void* gzopen(sbyte* p0, sbyte* p1);
 
-    [DllImport("", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int fgetpos(_iobuf* p0, long* p1);
 
-    [DllImport("", EntryPoint = "fseek", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
+    [DllImport("MSVCR80.dll", EntryPoint = "fseek", CallingConvention = CallingConvention.Cdecl, ExactSpelling = false, SetLastError = true)]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     public static extern int SeekFile(_iobuf* p0, int p1, int p2);
