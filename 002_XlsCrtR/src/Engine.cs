@@ -72,6 +72,14 @@ unsafe internal partial class Module1
         return (x < 0 || x >= book.MaxCol || y < 0 || y >= book.MaxRow) ? Err(xlErrorNo.errLocate) : 0;
     }
 
+    /// <summary>Adds an empty sheet (NPOI turns fit-to-page on for a new .xls sheet; Excel's new sheets print at 100 %).</summary>
+    internal static ISheet NewSheet(XlsBook book, string name)
+    {
+        ISheet sheet = book.Book.CreateSheet(name);
+        sheet.FitToPage = false;
+        return sheet;
+    }
+
     /// <summary>The cell at x, y, created when it does not exist.</summary>
     internal static ICell MakeCell(ISheet sheet, int x, int y)
     {
@@ -153,7 +161,7 @@ unsafe internal partial class Module1
         book.Version = nVersion;
         book.Book = nVersion >= 2007 ? (IWorkbook)new XSSFWorkbook() : new HSSFWorkbook();
         for (int i = 0; i < SheetMax; i++)
-            book.Book.CreateSheet("Sheet" + (i + 1));
+            NewSheet(book, "Sheet" + (i + 1));
         book.FileName = file;
         book.Mode = MODE_CREATE;
         return AddBook(book, pID);

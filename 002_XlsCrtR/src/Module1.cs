@@ -1259,7 +1259,7 @@ unsafe internal partial class Module1
                 *pPaperLength = 1905;
                 break;
             case 38:
-                *pPaperWidth = 1714;
+                *pPaperWidth = 921;
                 *pPaperLength = 1651;
                 break;
             case 39:
@@ -1295,7 +1295,7 @@ unsafe internal partial class Module1
 
     internal unsafe static int RectanglesOverlap(CExcelCtrl* a, int sx1, int sy1, int ex1, int ey1, int sx2, int sy2, int ex2, int ey2)
     {
-        return ((((sy1 >= sy2 && sy1 <= ey2) || (ey1 >= sy2 && ey1 <= ey2)) && ((sx1 >= sx2 && sx1 <= ex2) || (ex1 >= sx2 && ex1 <= ex2))) || (((sy2 >= sy1 && sy2 <= ey1) || (ey2 >= sy1 && ey2 <= ey1)) && ((sx2 >= sx1 && sx2 <= ex1) || (ex2 >= sx1 && ex2 <= ex1)))) ? 1 : 0;
+        return (sx1 <= ex2 && sx2 <= ex1 && sy1 <= ey2 && sy2 <= ey1) ? 1 : 0;
     }
 
     internal unsafe static char* WideSubstring(char* _Str, char* _SubStr)
