@@ -1200,8 +1200,8 @@ namespace ExcelCreator
 		{
 			set
 			{
-				SetError( m_XlsCrt.ErrorNo );
 	            m_XlsCrt.SetPrintCenter( (int)value );
+				SetError( m_XlsCrt.ErrorNo );
 			}
 		}
 
@@ -1585,6 +1585,10 @@ namespace ExcelCreator
 			{
                 switch( m_nErrorNo )
                 {
+				case xlErrorNo.errNoError:
+                    m_strErrorMessage = "";
+					break;
+
 				case xlErrorNo.errDontOpen:
                     m_strErrorMessage = Resource.errDontOpen;
 					break;
@@ -1710,7 +1714,7 @@ namespace ExcelCreator
 					break;
 
 				case xlErrorNo.errFileType:
-                    m_strErrorMessage = Resource.errOther;
+                    m_strErrorMessage = Resource.errFileType;
 					break;
 
 				case xlErrorNo.errVersion:

@@ -217,6 +217,14 @@ unsafe internal partial class Module1
         {
             if (save)
             {
+                // the cached results of formulas are what readers (and the PDF save) show
+                try
+                {
+                    book.Book.GetCreationHelper().CreateFormulaEvaluator().EvaluateAll();
+                }
+                catch (Exception)
+                {
+                }
                 using (FileStream fs = new FileStream(book.FileName, FileMode.Create, FileAccess.Write))
                     book.Book.Write(fs, false);
             }

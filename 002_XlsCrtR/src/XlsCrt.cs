@@ -112,9 +112,16 @@ namespace XlsCrtR
             return Ret(rc) < 0 ? 0 : rc;
         }
 
+        /// <summary>The current book's engine handle; the engine's keyword is global, so this XlsCrt's own is put in first.</summary>
         private ulong ID
         {
-            get { return m_Book.Handle; }
+            get
+            {
+                if (Module1.s_KeyWord != m_KeyWord)
+                    fixed (char* p = m_KeyWord)
+                        Module1.XM_SetKeyWordW(p);
+                return m_Book.Handle;
+            }
         }
 
         private int Sheet
