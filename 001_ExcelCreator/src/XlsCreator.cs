@@ -511,7 +511,6 @@ namespace ExcelCreator
 			if( m_hBook < 0 )
 				return;
 
-			m_hBook = -1;
 			FileStream fs = null;
 			try
 			{
@@ -531,7 +530,8 @@ namespace ExcelCreator
 				return;
 			}
 
-			_CloseBook( mode, bDelete, 0, false, fs );
+			m_hBook = -1;
+			bool bClosed = _CloseBook( mode, bDelete, 0, false, fs );
 			try
 			{
 				if( fs != null )
@@ -543,13 +543,13 @@ namespace ExcelCreator
 				return;
 			}
 
-			SetError( m_XlsCrt.ErrorNo );
+			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
 
 		public void CloseBook( bool mode, Stream strm, bool bDelete )
 		{
-			_CloseBook( mode, bDelete, 0, false, strm );
-			SetError( m_XlsCrt.ErrorNo );
+			bool bClosed = _CloseBook( mode, bDelete, 0, false, strm );
+			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
 
 		/// <summary>
@@ -580,7 +580,7 @@ namespace ExcelCreator
 				return;
 			}
 
-			_CloseBook( mode, bDelete, uiID, true, fs );
+			bool bClosed = _CloseBook( mode, bDelete, uiID, true, fs );
 
 			try
 			{
@@ -593,7 +593,7 @@ namespace ExcelCreator
 				return;
 			}
 
-			SetError( m_XlsCrt.ErrorNo );
+			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
 
 		public void CloseBookEx( bool mode, ulong uiID, string strPDFName, bool bDelete )
@@ -622,7 +622,7 @@ namespace ExcelCreator
 				return;
 			}
 
-			_CloseBook( mode, bDelete, pTempID, true, fs );
+			bool bClosed = _CloseBook( mode, bDelete, pTempID, true, fs );
 
 			try
 			{
@@ -635,7 +635,7 @@ namespace ExcelCreator
 				return;
 			}
 
-			SetError( m_XlsCrt.ErrorNo );
+			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
 
 		/// <summary>
@@ -648,8 +648,8 @@ namespace ExcelCreator
 				return;
 
 			// close
-			_CloseBook( mode, bDelete, uiID, true, strm );
-			SetError( m_XlsCrt.ErrorNo );
+			bool bClosed = _CloseBook( mode, bDelete, uiID, true, strm );
+			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
 
 		/// <summary>
@@ -663,8 +663,8 @@ namespace ExcelCreator
 				return;
 
 			// close
-			_CloseBook( mode, bDelete, pTempID, true, strm );
-			SetError( m_XlsCrt.ErrorNo );
+			bool bClosed = _CloseBook( mode, bDelete, pTempID, true, strm );
+			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
 
 		#region Double Book
@@ -673,7 +673,6 @@ namespace ExcelCreator
 			if( m_hBook < 0 )
 				return;
 
-			m_hBook = -1;
 			FileStream fs = null;
 			try
 			{
@@ -690,7 +689,8 @@ namespace ExcelCreator
 				return;
 			}
 
-			_CloseBook( mode, 0, false, ExcelStream, fs );
+			m_hBook = -1;
+			bool bClosed = _CloseBook( mode, 0, false, ExcelStream, fs );
 			try
 			{
 				fs.Close();
@@ -701,14 +701,14 @@ namespace ExcelCreator
 				return;
 			}
 
-			SetError( m_XlsCrt.ErrorNo );
+			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
 
 		public void CloseBook( bool mode, Stream ExcelStream, Stream PDFStream )
 		{
-			_CloseBook( mode, 0, false, ExcelStream, PDFStream );
+			bool bClosed = _CloseBook( mode, 0, false, ExcelStream, PDFStream );
 
-			SetError( m_XlsCrt.ErrorNo );
+			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
 
 		/// <summary>
@@ -744,7 +744,7 @@ namespace ExcelCreator
 				return;
 			}
 
-			_CloseBook( mode, uiID, true, ExcelStream, fs );
+			bool bClosed = _CloseBook( mode, uiID, true, ExcelStream, fs );
 			try
 			{
 				fs.Close();
@@ -755,7 +755,7 @@ namespace ExcelCreator
 				return;
 			}
 
-			SetError( m_XlsCrt.ErrorNo );
+			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
 
 		/// <summary>
@@ -775,9 +775,9 @@ namespace ExcelCreator
 			if( m_XlsCrt.GetOpenMode() < 0 )
 				return;
 
-			_CloseBook( mode, uiID, true, ExcelStream, PDFStream );
+			bool bClosed = _CloseBook( mode, uiID, true, ExcelStream, PDFStream );
 
-			SetError( m_XlsCrt.ErrorNo );
+			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
 		#endregion
 		#endregion
@@ -1841,7 +1841,7 @@ namespace ExcelCreator
 			m_XlsView.TermData( true );
 		}
 
-		private void _CloseBook( bool mode, bool bDelete, uint uiID, bool bID, Stream PDFStream )
+		private bool _CloseBook( bool mode, bool bDelete, uint uiID, bool bID, Stream PDFStream )
 		{
 			// Opneしたファイルの取得
 			m_XlsCrt.SelectBook( uiID );     
@@ -1859,13 +1859,14 @@ namespace ExcelCreator
 			{
 				m_XlsCrt.CloseBook( mode );
 			}
+			SetError( m_XlsCrt.ErrorNo );
 
 			if( mode )
 			{
 				if( PDFStream == null )
 				{
 					SetError( xlErrorNo.errSaveAbort );
-					return;
+					return false;
 				}
 				SavePDF( strFileName, PDFStream, nSheetCount );
 			}
@@ -1881,15 +1882,16 @@ namespace ExcelCreator
 					catch
 					{
 						SetError( xlErrorNo.errSaveAbort );
-						return;
+						return false;
 					}
 				}
 			}
 			if( bIsStream )
 				File.Delete( strFileName );
+			return m_nErrorNo == xlErrorNo.errNoError;
 		}
 
-		private void _CloseBook( bool mode, uint uiID, bool bID, Stream ExcelStream, Stream PDFStream )
+		private bool _CloseBook( bool mode, uint uiID, bool bID, Stream ExcelStream, Stream PDFStream )
 		{
 			// Opneしたファイルの取得
 			m_XlsCrt.SelectBook( uiID );     
@@ -1907,16 +1909,18 @@ namespace ExcelCreator
 			{
 				m_XlsCrt.CloseBook( mode, ExcelStream );
 			}
+			SetError( m_XlsCrt.ErrorNo );
 
             if (PDFStream == null)
             {
                 SetError(xlErrorNo.errSaveAbort);
-                return;
+                return false;
             }
 
             SavePDF(strFileName, PDFStream, nSheetCount);
 			if( bIsStream )
 				File.Delete( strFileName );
+			return m_nErrorNo == xlErrorNo.errNoError;
 		}
 
 		private void SavePDF( string strFileName, Stream strm, int nSheetCount )

@@ -693,7 +693,7 @@ namespace ExcelCreator
 
             if (Shape.m_ShapeFill.nStyle != 0xff && (mode & 1) != 0)
             {
-                Color clrForeColor = Shape.m_ShapeFill.clrForeColor;
+                Color clrForeColor = Color.FromArgb(Shape.m_ShapeFill.clrForeColor.A, Math.Min(255, Shape.m_ShapeFill.clrForeColor.R * per / 100), Math.Min(255, Shape.m_ShapeFill.clrForeColor.G * per / 100), Math.Min(255, Shape.m_ShapeFill.clrForeColor.B * per / 100));
                 int lw = 0;
                 int p = cnt;
 

@@ -207,19 +207,19 @@ namespace ExcelCreator
                break;
              case xlGradationType.agbVariation2:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,5,
+                  xlsdraw.DrawGradation2(rc,(Point[])pt,6,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation3:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,5,
+                  xlsdraw.DrawGradation2(rc,(Point[])pt,7,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation4:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,5,
+                  xlsdraw.DrawGradation2(rc,(Point[])pt,8,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;

@@ -201,6 +201,7 @@ unsafe internal partial class Module1
         book.Mode = mode;
         book.TempPath = tempPath;
         book.CurSheet = book.Book.ActiveSheetIndex;
+        RestorePapers(book, file);
         return AddBook(book, pID);
     }
 
@@ -227,6 +228,7 @@ unsafe internal partial class Module1
                 }
                 using (FileStream fs = new FileStream(book.FileName, FileMode.Create, FileAccess.Write))
                     book.Book.Write(fs, false);
+                KeepPapers(book);
             }
         }
         catch (Exception)

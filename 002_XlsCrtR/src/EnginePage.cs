@@ -11,6 +11,7 @@
 //   kept per sheet in the book while open (NPOI cannot store them), so a reopened file gives the table size of its code.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Drawing.Printing;
 using ExcelCreator;
 using NPOI.HSSF.UserModel;
@@ -40,6 +41,35 @@ unsafe internal partial class Module1
     {
         /// <summary>Free paper sizes by sheet.</summary>
         public Dictionary<ISheet, FreePaper> FreePapers = new Dictionary<ISheet, FreePaper>();
+    }
+
+    /// <summary>
+    /// The free paper sizes of the books saved in this process, by file and sheet name: NPOI cannot write them into the file,
+    /// so they come back when the file is opened again (the PDF save re-reads the saved book).
+    /// </summary>
+    private static Dictionary<string, Dictionary<string, FreePaper>> s_FilePapers = new Dictionary<string, Dictionary<string, FreePaper>>();
+
+    internal static void KeepPapers(XlsBook book)
+    {
+        Dictionary<string, FreePaper> papers = new Dictionary<string, FreePaper>();
+        foreach (KeyValuePair<ISheet, FreePaper> p in book.FreePapers)
+            papers[p.Key.SheetName] = p.Value;
+        lock (s_FilePapers)
+            s_FilePapers[Path.GetFullPath(book.FileName)] = papers;
+    }
+
+    internal static void RestorePapers(XlsBook book, string file)
+    {
+        Dictionary<string, FreePaper> papers;
+        lock (s_FilePapers)
+            if (!s_FilePapers.TryGetValue(Path.GetFullPath(file), out papers))
+                return;
+        foreach (KeyValuePair<string, FreePaper> p in papers)
+        {
+            ISheet sheet = book.Book.GetSheet(p.Key);
+            if (sheet != null)
+                book.FreePapers[sheet] = p.Value;
+        }
     }
 
     /// <summary>-2 (unchanged) or a value in min..max.</summary>

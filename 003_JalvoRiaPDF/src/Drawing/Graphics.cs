@@ -257,7 +257,7 @@ namespace JalvoRia.PDF.Drawing
 		/// <summary>
 		/// 1 単位が何ポイントか。
 		/// </summary>
-		private static double UnitScale(GraphicsUnit unit)
+		internal static double UnitScale(GraphicsUnit unit)
 		{
 			switch (unit)
 			{
@@ -796,6 +796,14 @@ namespace JalvoRia.PDF.Drawing
 				width = Math.Max(width, w * size / 1000f);
 			}
 			return new SizeF(width, LineHeight(fo, size) * lines.Length);
+		}
+
+		/// <summary>
+		/// ベースラインから上の高さ(アセント)を今の単位で返します。
+		/// </summary>
+		internal float GetAscent(System.Drawing.Font font)
+		{
+			return GetFontObject(font).BaseLine * (float)(font.SizeInPoints / UnitScale(_pageUnit)) / 1000f;
 		}
 
 		/// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.ComponentModel.Design.Serialization;
+using System.Drawing;
 using System.Reflection;
 
 namespace JalvoRia.PDF.Drawing.EMF.Records
@@ -32,6 +33,14 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 		public int ObjectID
 		{
 			get{return m_ObjectID;}
+		}
+
+		/// <summary>
+		/// ドキュメント(再生中の DC の状態を持つ)
+		/// </summary>
+		internal IDocument Owner
+		{
+			get{return m_Document;}
 		}
 
 		#endregion
@@ -76,7 +85,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 
 				bool bObjectID = fi.GetCustomAttributes(typeof(ObjectIDAttribute),true).Length>0;
 
-				if(fi.FieldType.BaseType==typeof(Record))
+				if(fi.FieldType.BaseType==typeof(Record) && len>0)
 				{
 					ConstructorInfo ci = fi.FieldType.GetConstructor(new Type[]{});
 					InstanceDescriptor id = new InstanceDescriptor(ci,new ArrayList());
@@ -118,6 +127,11 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 					fi.SetValue(this,BitConverter.ToSingle(buf,pos));
 					fieldLen = 4;
 				}
+				else if(fi.FieldType.IsEnum)
+				{
+					fi.SetValue(this,Enum.ToObject(fi.FieldType,BitConverter.ToInt32(buf,pos)));
+					fieldLen = 4;
+				}
 
 				pos+=fieldLen;
 				len-=fieldLen;
@@ -135,6 +149,25 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 		}
 
 		/// <summary>
+		/// レコードの中の DIB(BITMAPINFO と ビット)を BMP ファイルの形にして返します。ないときは null。
+		/// </summary>
+		/// <param name="rec">レコードの先頭(オフセットの基点)</param>
+		protected static byte[] ReadDib(byte[] buf,int rec,uint offBmi,int cbBmi,uint offBits,int cbBits)
+		{
+			if(cbBmi<40 || cbBits<=0)
+				return null;
+
+			byte[] bmp = new byte[14+cbBmi+cbBits];
+			bmp[0] = (byte)'B';
+			bmp[1] = (byte)'M';
+			BitConverter.GetBytes(bmp.Length).CopyTo(bmp,2);
+			BitConverter.GetBytes(14+cbBmi).CopyTo(bmp,10);
+			Array.Copy(buf,rec+(int)offBmi,bmp,14,cbBmi);
+			Array.Copy(buf,rec+(int)offBits,bmp,14+cbBmi,cbBits);
+			return bmp;
+		}
+
+		/// <summary>
 		/// 文字列化する。
 		/// </summary>
 		private string ToString(string spc)
@@ -148,7 +181,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 					FieldInfo fi = (FieldInfo)mi;
 					object obj = fi.GetValue(this);
 
-					if(fi.FieldType.BaseType==typeof(Record))
+					if(fi.FieldType.BaseType==typeof(Record) && obj!=null)	// 読まなかった入れ子は null
 					{
 						str+=spc + "  " + fi.Name + " " + ((Record)obj).ToString(spc+"  ");
 					}
@@ -274,6 +307,14 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 			get{return (RECTL)m_Rects[idx];}
 		}
 
+		/// <summary>
+		/// 読み込んだ矩形の数
+		/// </summary>
+		public int Count
+		{
+			get{return m_Rects.Count;}
+		}
+
 		public override int Read(byte[] buf, int pos, int len)
 		{
 			int readLen = 0;
@@ -333,7 +374,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 			sizeLen+=size;
 
 			m_lfFaceName = System.Text.Encoding.Unicode.GetString(buf,pos,64);
-			m_lfFaceName = m_lfFaceName.Substring(0,m_lfFaceName.IndexOf('\0'));
+			if(m_lfFaceName.IndexOf('\0')>=0)	// 32 文字ちょうどなら NULL はない
+				m_lfFaceName = m_lfFaceName.Substring(0,m_lfFaceName.IndexOf('\0'));
 			size = 64+4+4; // 文字列+pad+NULLが末尾に入る
 			sizeLen +=size;
 
@@ -376,7 +418,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 				throw new ArgumentOutOfRangeException("nChars");
 
 			m_strText = System.Text.Encoding.Unicode.GetString(buf,pos,nChars*2);
-			size = nChars*2+2;
+			size = (nChars*2+3)&~3;	// 文字列の後ろは 4 バイト境界まで詰める
 			pos+=size;
 			readLen+=size;
 
@@ -446,6 +488,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 
 			return readLen;
 		}
+
+		public override void Play(Graphics g) => Owner.DC.DrawPolygons(g,new PointF[][]{DeviceContext.Points(apts)});
 	}
 
 	/// <summary>
@@ -481,6 +525,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 
 			return readLen;
 		}
+
+		public override void Play(Graphics g) => Owner.DC.DrawPolygons(g,new PointF[][]{DeviceContext.Points(apts)});
 	}
 
 	/// <summary>
@@ -531,6 +577,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 
 			return readLen;
 		}
+
+		public override void Play(Graphics g) => Owner.DC.DrawPolygons(g,DeviceContext.Split(DeviceContext.Points(apts),aPolyCounts));
 	}
 
 	/// <summary>
@@ -581,6 +629,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 
 			return readLen;
 		}
+
+		public override void Play(Graphics g) => Owner.DC.DrawPolygons(g,DeviceContext.Split(DeviceContext.Points(apts),aPolyCounts));
 	}
 
 	/// <summary>
@@ -588,7 +638,9 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class EMR_SETPOLYFILLMODE : Record
 	{
-		public uint iMode;
+		public uint iMode;		///< ALTERNATE=1, WINDING=2
+
+		public override void Play(Graphics g) => Owner.DC.PolyFillMode = (iMode==2 ? System.Drawing.Drawing2D.FillMode.Winding : System.Drawing.Drawing2D.FillMode.Alternate);
 	}
 
 	/// <summary>
@@ -596,6 +648,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class EMR_SAVEDC : Record
 	{
+		public override void Play(Graphics g) => Owner.SaveDC(g);
 	}
 
 	/// <summary>
@@ -610,6 +663,9 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class EMR_SETICMMODE : Record
 	{
+		public uint iMode;		///< ICM_OFF=1, ICM_ON=2, ICM_QUERY=3 ...
+
+		public override void Play(Graphics g) => Owner.DC.IcmMode = iMode;
 	}
 
 	/// <summary>
@@ -617,6 +673,9 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class EMR_SETMITERLIMIT : Record
 	{
+		public uint eMiterLimit;	///< [MS-EMF] は整数、wingdi.h は FLOAT(どちらも読む)
+
+		public override void Play(Graphics g) => Owner.DC.MiterLimit = (eMiterLimit<0x01000000 ? eMiterLimit : BitConverter.ToSingle(BitConverter.GetBytes(eMiterLimit),0));
 	}
 
 	/// <summary>
@@ -624,6 +683,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class EMR_BEGINPATH : Record
 	{
+		public override void Play(Graphics g) => Owner.DC.InPath = true;
 	}
 
 	/// <summary>
@@ -631,6 +691,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class EMR_ENDPATH : Record
 	{
+		public override void Play(Graphics g) => Owner.DC.InPath = false;
 	}
 
 	/// <summary>
@@ -659,6 +720,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SETWINDOWEXTEX : Record
 	{
 		public SIZEL szlExtent;
+
+		public override void Play(Graphics g) => Owner.DC.WindowExt = new Size(szlExtent.cx,szlExtent.cy);
 	}
 
 	/// <summary>
@@ -667,6 +730,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SETVIEWPORTEXTEX : Record
 	{
 		public SIZEL szlExtent;
+
+		public override void Play(Graphics g) => Owner.DC.ViewportExt = new Size(szlExtent.cx,szlExtent.cy);
 	}
 
 	/// <summary>
@@ -675,6 +740,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SETWINDOWORGEX : Record
 	{
 		public POINTL ptlOrigin;
+
+		public override void Play(Graphics g) => Owner.DC.WindowOrg = new Point(ptlOrigin.x,ptlOrigin.y);
 	}
 
 	/// <summary>
@@ -690,6 +757,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SETMAPMODE : Record
 	{
 		public uint iMode;		///< MAPMODE_xxxx 定数
+
+		public override void Play(Graphics g) => Owner.DC.MapMode = iMode;
 	}
 
 	/// <summary>
@@ -698,6 +767,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SETBKMODE : Record
 	{
 		public uint iMode;		///< BKMODE_xxxx 定数
+
+		public override void Play(Graphics g) => Owner.DC.BkMode = (BkMode)iMode;
 	}
 
 	/// <summary>
@@ -706,6 +777,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SETROP2 : Record
 	{
 		public ROP2 iMode;
+
+		public override void Play(Graphics g) => Owner.DC.Rop2 = iMode;
 	}
 
 	/// <summary>
@@ -714,6 +787,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SETSTRETCHBLTMODE : Record
 	{
 		public uint iMode;		///<  StretchBLT 操作のためのカラー コンバージョン モード。 
+
+		public override void Play(Graphics g) => Owner.DC.StretchBltMode = iMode;
 	}
 
 	/// <summary>
@@ -722,6 +797,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SETTEXTALIGN : Record
 	{
 		public uint iMode;		///< Specifies text-alignment flags.
+
+		public override void Play(Graphics g) => Owner.DC.TextAlign = iMode;
 	}
 
 	/// <summary>
@@ -730,6 +807,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SETTEXTCOLOR : Record
 	{
 		public uint crColor;		///< Text color
+
+		public override void Play(Graphics g) => Owner.DC.TextColor = DeviceContext.ToColor(crColor);
 	}
 
 	/// <summary>
@@ -738,6 +817,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SETBKCOLOR : Record
 	{
 		public uint crColor;		///< Background color
+
+		public override void Play(Graphics g) => Owner.DC.BkColor = DeviceContext.ToColor(crColor);
 	}
 
 	/// <summary>
@@ -746,6 +827,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_INTERSECTCLIPRECT : Record
 	{
 		public RECTL rclClip;
+
+		public override void Play(Graphics g) => Owner.DC.Clip(g,new PointF[][]{DeviceContext.Points(rclClip)},false,false);
 	}
 
 	/// <summary>
@@ -754,6 +837,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_RESTOREDC : Record
 	{
 		public int iRelative;
+
+		public override void Play(Graphics g) => Owner.RestoreDC(g,iRelative);
 	}
 
 	/// <summary>
@@ -763,6 +848,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	{
 		public XFORM xform;			///< 変換の型と解釈に基づいて世界変換行列を変更する。。
 		public uint iMode;			///< 転送試験モード。このメンバーはモードの 1 つを指定します。
+
+		public override void Play(Graphics g) => Owner.DC.ModifyWorld(xform,iMode);
 	}
 
 	/// <summary>
@@ -771,6 +858,9 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SELECTOBJECT : Record
 	{
 		public uint ihObject;
+		internal uint ObjectType;	///< ihObject を作ったレコードの種類(読み込みのときに決まる。0 は不明)
+
+		public override void Play(Graphics g) => Owner.DC.Select(Owner,ihObject,ObjectType);
 	}
 
 	/// <summary>
@@ -779,6 +869,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_SELECTPALETTE : Record
 	{
 		public uint ihPal;
+
+		public override void Play(Graphics g) => Owner.DC.Palette = ihPal;
 	}
 	
 	/// <summary>
@@ -787,6 +879,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class EMR_DELETEOBJECT : Record
 	{
 		public uint ihObject;
+
+		public override void Play(Graphics g) => Owner.DeleteObject((int)ihObject);
 	}
 
 	/// <summary>
@@ -797,6 +891,20 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 		public uint cbRgnData;
 		public int iMode;
 		public RGNDATA rgnData;
+
+		/// <summary>
+		/// RGN_AND(1) は重ね、RGN_COPY(5) はこの階層のクリップを置き換えます(領域がなければ外すだけ)。
+		/// 領域は GDI の記録どおりデバイス単位。RGN_OR, RGN_XOR, RGN_DIFF は PDF のクリップでは表せないので使いません。
+		/// </summary>
+		public override void Play(Graphics g)
+		{
+			int n = (cbRgnData==0 || rgnData==null ? 0 : (int)Math.Min(rgnData.rdh.nCount,(uint)rgnData.Count));
+			PointF[][] rects = new PointF[n][];
+			for(int i=0;i<n;i++)
+				rects[i] = DeviceContext.Points(rgnData[i]);
+			if(iMode==1 || iMode==5)
+				Owner.DC.Clip(g,rects,iMode==5,true);
+		}
 	}
 
 	/// <summary>
@@ -819,6 +927,16 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 		public uint cbBmiSrc;
 		public uint offBitsSrc;
 		public uint cbBitsSrc;
+		private byte[] m_Dib;				///< BMP ファイルの形にした転送元(なければ null)
+
+		public override int Read(byte[] buf, int pos, int len)
+		{
+			int readLen = base.Read(buf,pos,len);
+			m_Dib = ReadDib(buf,pos-8,offBmiSrc,(int)cbBmiSrc,offBitsSrc,(int)cbBitsSrc);
+			return readLen;
+		}
+
+		public override void Play(Graphics g) => Owner.DC.Blt(g,m_Dib,new Rectangle(xSrc,ySrc,cxDest,cyDest),false,new RectangleF(xDest,yDest,cxDest,cyDest),dwRop);
 	}
 
 	/// <summary>
@@ -831,11 +949,20 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 		public LOGFONT elfw;				///< A LOGFONT structure that contains font attributes. The elfFullName member of this structure contains the full Unicode name (up to LF_FULLFACESIZE characters) of a font. The elfStyle member contains the font's style (up to LF_FACESIZE characters). The lfFaceName member of the LOGFONT structure contains the Win32 name (LF_FACESIZE characters) of the font.  
 		private System.Drawing.Font m_Font;
 
+		/// <summary>
+		/// 作ったフォント(Play の後)。大きさは論理単位で、単位は Point(再生中は 1 論理単位を 1 ポイントとして描く)。
+		/// </summary>
+		public System.Drawing.Font Font
+		{
+			get{return m_Font;}
+		}
+
 		public override void Play(Graphics g)
 		{
 			if(m_Font==null)
 			{
 				float emSize = Math.Abs(elfw.lfHeight);
+				if(emSize==0) emSize = 12;	// 0 は既定の大きさ
 				System.Drawing.FontStyle fs = System.Drawing.FontStyle.Regular;
 
 				if(elfw.lfItalic!=0) fs|=System.Drawing.FontStyle.Italic;
@@ -843,7 +970,19 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 				if(elfw.lfUnderline!=0) fs|=System.Drawing.FontStyle.Underline;
 				if(elfw.lfWeight>400) fs|=System.Drawing.FontStyle.Bold;
 
-				m_Font = new System.Drawing.Font(elfw.lfFaceName,emSize,fs,System.Drawing.GraphicsUnit.Pixel,(byte)elfw.lfCharSet);
+				m_Font = new System.Drawing.Font(elfw.lfFaceName,emSize,fs,System.Drawing.GraphicsUnit.Point,(byte)elfw.lfCharSet);
+
+				if(elfw.lfHeight>0)
+				{
+					// 正の値はセルの高さ(アセント + ディセント)なので em の高さに直す
+					FontFamily ff = m_Font.FontFamily;
+					int cell = ff.GetCellAscent(FontStyle.Regular)+ff.GetCellDescent(FontStyle.Regular);
+					if(cell>0)
+					{
+						m_Font.Dispose();
+						m_Font = new System.Drawing.Font(elfw.lfFaceName,emSize*ff.GetEmHeight(FontStyle.Regular)/cell,fs,System.Drawing.GraphicsUnit.Point,(byte)elfw.lfCharSet);
+					}
+				}
 			}
 
 		}
@@ -872,22 +1011,31 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 		public BITMAPINFOHEADER BmiSrc;		///< 転送元のBITMAPINFOHEADER
 		public byte[] BitsSrc;				///< ビットマップデータ
 
+		private byte[] m_Dib;				///< BMP ファイルの形にした転送元(なければ null)
+
 		public override int Read(byte[] buf, int pos, int len)
 		{
-			int readLen = 0;
-			int size = base.Read(buf,pos,len);
-			pos+=size;
-			readLen+=size;
+			int rec = pos-8;	// オフセットの基点はレコードの先頭
+			int readLen = base.Read(buf,pos,len);
 
-			if(cbBitsSrc<0 || cbBitsSrc>buf.Length-pos)
+			if(cbBitsSrc<0 || offBitsSrc+(long)cbBitsSrc>buf.Length-rec)
 				throw new ArgumentOutOfRangeException("cbBitsSrc");
 
+			// BITMAPINFOHEADER は offBmiSrc、ビットは色テーブルの後ろの offBitsSrc にある
+			if(BmiSrc!=null && cbBmiSrc>=40)
+				BmiSrc.Read(buf,rec+(int)offBmiSrc,cbBmiSrc);
 			BitsSrc = new byte[cbBitsSrc];
-			Array.Copy(buf,pos,BitsSrc,0,cbBitsSrc);
-			pos+=cbBitsSrc;
+			Array.Copy(buf,rec+(int)offBitsSrc,BitsSrc,0,cbBitsSrc);
+			m_Dib = ReadDib(buf,rec,offBmiSrc,cbBmiSrc,offBitsSrc,cbBitsSrc);
 			readLen+=cbBitsSrc;
 
 			return readLen;
+		}
+
+		public override void Play(Graphics g)
+		{
+			// 下から上の DIB(biHeight>0)の ySrc は下から数える
+			Owner.DC.Blt(g,m_Dib,new Rectangle(xSrc,ySrc,cxSrc,cySrc),BmiSrc!=null && BmiSrc.biHeight>0,new RectangleF(xDest,yDest,cxDest,cyDest),dwRop);
 		}
 	}
 
@@ -901,6 +1049,83 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 		public float exScale;			///<  Specifies X-coordinates scale for the output. 
 		public float eyScale;			///< Specifies Y-coordinates scale for the output.
 		public EMRTEXT emrtext;			///< EMRTEXT構造体
+
+		private const uint ETO_OPAQUE = 0x0002;
+		private const uint ETO_CLIPPED = 0x0004;
+
+		/// <summary>
+		/// 文字列を参照点に文字の配置で置き、文字色で描きます。
+		/// 文字ごとの幅(Dx)の合計が PDF のフォントでの幅と 2% より違えば、1 文字ずつ Dx の位置に描きます。
+		/// </summary>
+		public override void Play(Graphics g)
+		{
+			DeviceContext dc = Owner.DC;
+			string s = emrtext.strText;
+			if(dc.InPath || s==null)
+				return;
+
+			dc.Apply(g);
+			Graphics.GraphicsState state = g.Save();
+			RectangleF rc = RectangleF.FromLTRB(emrtext.rcl.left,emrtext.rcl.top,emrtext.rcl.right,emrtext.rcl.bottom);
+			if((emrtext.fOptions & ETO_OPAQUE)!=0 && !rc.IsEmpty)
+				DeviceContext.FillRect(g,dc.BkColor,rc);
+			if((emrtext.fOptions & ETO_CLIPPED)!=0)
+				g.SetClip(rc);
+			if(s.Length==0)
+			{
+				g.Restore(state);
+				return;
+			}
+
+			bool created;
+			System.Drawing.Font font = dc.GetFont(out created);
+			SizeF size = g.MeasureString(s,font);
+			int[] dx = emrtext.Dxs;
+			float width = size.Width;
+			bool each = false;
+			if(dx.Length==s.Length)
+			{
+				float sum = 0;
+				foreach(int d in dx) sum+=d;
+				each = Math.Abs(sum-width)>Math.Max(1f,width*0.02f);
+				width = sum;
+			}
+
+			// 参照点を原点にし、裏返しの写像でも文字は正立させ、エスケープメントで回す
+			bool cp = (dc.TextAlign & DeviceContext.TA_UPDATECP)!=0;
+			PointF p = cp ? dc.CurrentPosition : new PointF(emrtext.ptlReference.x,emrtext.ptlReference.y);
+			g.TranslateTransform(p.X,p.Y);
+			if(dc.Determinant()<0)
+				g.ScaleTransform(1,-1);
+			if(dc.Font!=null && dc.Font.elfw.lfEscapement!=0)
+				g.RotateTransform(-dc.Font.elfw.lfEscapement/10f);
+
+			uint h = dc.TextAlign & DeviceContext.TA_CENTER;
+			uint v = dc.TextAlign & DeviceContext.TA_BASELINE;
+			float x = (h==DeviceContext.TA_CENTER ? -width/2 : h==DeviceContext.TA_RIGHT ? -width : 0);
+			float y = (v==DeviceContext.TA_BASELINE ? -g.GetAscent(font) : v==DeviceContext.TA_BOTTOM ? -size.Height : 0);
+			if(dc.BkMode==BkMode.OPAQUE)
+				DeviceContext.FillRect(g,dc.BkColor,new RectangleF(x,y,width,size.Height));
+
+			using(SolidBrush brush = new SolidBrush(dc.TextColor))
+			{
+				for(int i=0;i<s.Length;i++)
+				{
+					// 1 文字ずつなら Dx の位置に(サロゲート ペアは 2 つで 1 文字)
+					int n = (!each ? s.Length : char.IsHighSurrogate(s[i]) && i+1<s.Length ? 2 : 1);
+					g.DrawString(s.Substring(i,n),font,brush,new PointF(x,y));
+					for(int j=0;j<n && each;j++)
+						x+=dx[i+j];
+					i+=n-1;
+				}
+			}
+			if(created)
+				font.Dispose();
+			g.Restore(state);
+
+			if(cp && h!=DeviceContext.TA_CENTER)
+				dc.CurrentPosition = new PointF(p.X+(h==DeviceContext.TA_RIGHT ? -width : width),p.Y);
+		}
 	}
 
 }
