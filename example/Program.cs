@@ -5,7 +5,7 @@ using ExcelCreator;
 namespace Example
 {
 	/// <summary>
-	/// ExcelCreator の使い方: ブックを作り (.xls と .xlsx)、テンプレートの変数を埋め、結果を読んで表示します。
+	/// ExcelCreator の使い方: ブックを作り (.xls と .xlsx) PDF にもし、テンプレートの変数を埋め、結果を読んで表示します。
 	/// 使い方: mono Example.exe 出力フォルダ
 	/// </summary>
 	class Program
@@ -35,7 +35,9 @@ namespace Example
 				xls.Cell( "B2:B4" ).Format = "#,##0.00";
 				xls.Cell( "A1:B4" ).Box( xlBoxType.Ltc, 1 );
 				xls.Cell( "A1" ).ColWidth = 30;
-				xls.CloseBook( true );
+				// Excel ファイルを保存し、同じブックを PDF にもする
+				xls.PDF.Title = "Sales";
+				xls.CloseBook( true, Path.ChangeExtension( book, Path.GetExtension( book ).Substring( 1 ) + ".pdf" ), false );
 
 				// 2. テンプレート: 変数 (**名前) を埋めて別のファイルに保存する
 				string template = Path.Combine( dir, "template" + Path.GetExtension( book ) );
