@@ -66,6 +66,14 @@ unsafe internal partial class Module1
         return 0;
     }
 
+    /// <summary>The book and its current sheet (XlsBook.CurSheet).</summary>
+    internal static int GetCurrentSheet(ulong dwID, out XlsBook book, out ISheet sheet)
+    {
+        sheet = null;
+        int ret = GetBook(dwID, out book);
+        return ret != 0 ? ret : GetSheet(dwID, book.CurSheet, out book, out sheet);
+    }
+
     /// <summary>0 when column x and row y lie inside the book's limits, else errLocate.</summary>
     internal static int CheckPos(XlsBook book, int x, int y)
     {
@@ -304,8 +312,8 @@ unsafe internal partial class Module1
     {
         XlsBook book;
         ISheet sheet;
-        int ret = GetBook(dwID, out book);
-        if (ret != 0 || (ret = GetSheet(dwID, book.CurSheet, out book, out sheet)) != 0)
+        int ret = GetCurrentSheet(dwID, out book, out sheet);
+        if (ret != 0)
             return ret;
         int lastX = -1, lastY = -1;
         foreach (IRow row in sheet)

@@ -28,14 +28,6 @@ unsafe internal partial class Module1
         public Dictionary<ISheet, string> RefSheets = new Dictionary<ISheet, string>();
     }
 
-    /// <summary>The book and its current sheet (XlsBook.CurSheet).</summary>
-    private static int GetCurrentSheet(ulong dwID, out XlsBook book, out ISheet sheet)
-    {
-        sheet = null;
-        int ret = GetBook(dwID, out book);
-        return ret != 0 ? ret : GetSheet(dwID, book.CurSheet, out book, out sheet);
-    }
-
     /// <summary>Renames sheet no; errParam when NPOI refuses the name (empty, too long, invalid characters, duplicate).</summary>
     private static int RenameSheet(XlsBook book, int no, string name)
     {
