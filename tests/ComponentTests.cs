@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Printing;
 using System.Globalization;
 using System.IO;
+using ICSharpCode.SharpZipLib.Zip;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using Xunit;
@@ -364,6 +365,77 @@ namespace ExcelCreator.Tests
 			Assert.Null(xls.GetRangeAddress("cols"));
 			xls.CloseBook(true);
 			Assert.Equal("Sheet1!$A$3:$IV$6", Open(file).GetName("rows").RefersToFormula);
+		}
+
+		/// <summary>
+		/// An .xlsx template as openpyxl writes it, zipped from its parts: text in inline strings, a fill without a pattern type,
+		/// a bottom border without applyBorder, and a PNG with a one-cell anchor.
+		/// </summary>
+		static string OpenpyxlTemplate()
+		{
+			const string ns = "xmlns=\"http://schemas.openxmlformats.org/", rels = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+			string rel = "<Relationships " + ns + "package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"" + rels + "/";
+			MemoryStream png = new MemoryStream();
+			using (Bitmap bmp = new Bitmap(4, 4))
+				bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			string[] parts =
+			{
+				"[Content_Types].xml", "<Types " + ns + "package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/>"
+					+ "<Default Extension=\"xml\" ContentType=\"application/xml\"/><Default Extension=\"png\" ContentType=\"image/png\"/>"
+					+ "<Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/>"
+					+ "<Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/>"
+					+ "<Override PartName=\"/xl/styles.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.styles+xml\"/>"
+					+ "<Override PartName=\"/xl/drawings/drawing1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.drawing+xml\"/></Types>",
+				"_rels/.rels", rel + "officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>",
+				"xl/workbook.xml", "<workbook " + ns + "spreadsheetml/2006/main\" xmlns:r=\"" + rels + "\"><sheets><sheet name=\"Sheet\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>",
+				"xl/_rels/workbook.xml.rels", rel + "worksheet\" Target=\"worksheets/sheet1.xml\"/><Relationship Id=\"rId2\" Type=\"" + rels + "/styles\" Target=\"styles.xml\"/></Relationships>",
+				"xl/styles.xml", "<styleSheet " + ns + "spreadsheetml/2006/main\"><fonts count=\"1\"><font><name val=\"Calibri\"/><sz val=\"11\"/></font></fonts>"
+					+ "<fills count=\"2\"><fill><patternFill/></fill><fill><patternFill patternType=\"gray125\"/></fill></fills><borders count=\"2\"><border><left/><right/><top/><bottom/><diagonal/></border>"
+					+ "<border><left/><right/><top/><bottom style=\"thin\"><color rgb=\"FF000000\"/></bottom><diagonal/></border></borders>"
+					+ "<cellStyleXfs count=\"1\"><xf numFmtId=\"0\" fontId=\"0\" fillId=\"0\" borderId=\"0\"/></cellStyleXfs><cellXfs count=\"2\">"
+					+ "<xf numFmtId=\"0\" fontId=\"0\" fillId=\"0\" borderId=\"0\" xfId=\"0\"/><xf numFmtId=\"0\" fontId=\"0\" fillId=\"0\" borderId=\"1\" xfId=\"0\"/></cellXfs></styleSheet>",
+				"xl/worksheets/sheet1.xml", "<worksheet " + ns + "spreadsheetml/2006/main\" xmlns:r=\"" + rels + "\"><sheetFormatPr baseColWidth=\"8\" defaultRowHeight=\"15\"/><sheetData><row r=\"1\"><c r=\"A1\" t=\"inlineStr\"><is><t>**title</t></is></c></row>"
+					+ "<row r=\"3\"><c r=\"B3\" s=\"1\" t=\"inlineStr\"><is><t>Total</t></is></c></row></sheetData>"
+					+ "<pageMargins left=\"0.75\" right=\"0.75\" top=\"1\" bottom=\"1\" header=\"0.5\" footer=\"0.5\"/><drawing r:id=\"rId1\"/></worksheet>",
+				"xl/worksheets/_rels/sheet1.xml.rels", rel + "drawing\" Target=\"../drawings/drawing1.xml\"/></Relationships>",
+				"xl/drawings/drawing1.xml", "<xdr:wsDr xmlns:xdr=\"http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing\" xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:r=\"" + rels + "\">"
+					+ "<xdr:oneCellAnchor><xdr:from><xdr:col>3</xdr:col><xdr:colOff>0</xdr:colOff><xdr:row>4</xdr:row><xdr:rowOff>0</xdr:rowOff></xdr:from><xdr:ext cx=\"952500\" cy=\"952500\"/>"
+					+ "<xdr:pic><xdr:nvPicPr><xdr:cNvPr id=\"1\" name=\"Image 1\"/><xdr:cNvPicPr/></xdr:nvPicPr><xdr:blipFill><a:blip r:embed=\"rId1\"/><a:stretch><a:fillRect/></a:stretch></xdr:blipFill>"
+					+ "<xdr:spPr><a:prstGeom prst=\"rect\"/></xdr:spPr></xdr:pic><xdr:clientData/></xdr:oneCellAnchor></xdr:wsDr>",
+				"xl/drawings/_rels/drawing1.xml.rels", rel + "image\" Target=\"../media/image1.png\"/></Relationships>",
+			};
+			string file = TempFile(xlVersion.ver2007);
+			using (ZipOutputStream zip = new ZipOutputStream(File.Create(file)))
+			{
+				for (int i = 0; i <= parts.Length; i += 2)
+				{
+					zip.PutNextEntry(new ZipEntry(i < parts.Length ? parts[i] : "xl/media/image1.png"));
+					byte[] data = i < parts.Length ? System.Text.Encoding.UTF8.GetBytes(parts[i + 1]) : png.ToArray();
+					zip.Write(data, 0, data.Length);
+				}
+			}
+			return file;
+		}
+
+		[Fact]
+		public void ATemplateAsOpenpyxlWritesItIsFilledAndSavedAsPdf()
+		{
+			string output = TempFile(xlVersion.ver2007), pdf = output + ".pdf";
+			XlsCreator xls = new XlsCreator();
+			Assert.Equal(0, xls.OpenBook(output, OpenpyxlTemplate()));
+			xls.Cell("**title").Value = "請求書";
+			Assert.Equal(1, xls.Cell("B3").Attr.sBtm);
+			Assert.Equal(0, xls.Cell("A1").Attr.fPat);
+			xls.Cell("A1").Font("Arial", 14, 8, 1, 0);
+			Assert.Equal(xlErrorNo.errNoError, xls.ErrorNo);
+			xls.CloseBook(true, pdf, false);
+			Assert.Equal(xlErrorNo.errNoError, xls.ErrorNo);
+
+			Assert.Equal("請求書", Open(output).GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
+			PdfRead read = new PdfRead(File.ReadAllBytes(pdf));
+			Assert.Contains("請求書", read.ToText());
+			Assert.Matches(@"\bl\s+S", read.PageContent(0));
+			Assert.NotEmpty(read.Find("/Subtype /Image"));
 		}
 	}
 }

@@ -209,6 +209,7 @@ unsafe internal partial class Module1
         book.Mode = mode;
         book.TempPath = tempPath;
         book.CurSheet = book.Book.ActiveSheetIndex;
+        AttrOpen(book);
         RestorePapers(book, file);
         return AddBook(book, pID);
     }

@@ -295,6 +295,13 @@ unsafe internal partial class Module1
             style = style ?? CellDefaultStyle(sheet, x, y);
             cell = MakeCell(sheet, x, y);
         }
+        else if (cell is XSSFCell && cell.CellType == CellType.String)
+        {
+            // NPOI writes beside the text of an inline string (as other programs write text), which readers keep showing
+            string s = cell.StringCellValue;
+            cell.SetBlank();
+            cell.SetCellValue(s);
+        }
         if (formula)
         {
             string f = (string)value ?? "";

@@ -352,6 +352,9 @@ unsafe internal partial class Module1
             foreach (XSSFShape s in shapes)
             {
                 XSSFClientAnchor a = s.GetAnchor() as XSSFClientAnchor;
+                Xdr.CT_OneCellAnchor one = s.cellanchor as Xdr.CT_OneCellAnchor;
+                if (one != null && one.ext != null)
+                    a = ShpAnchorX(book, sheet, one.from, one.ext);
                 object ct = s is XSSFShapeGroup ? ((XSSFShapeGroup)s).GetCTGroupShape() : s is XSSFSimpleShape ? ((XSSFSimpleShape)s).GetCTShape()
                     : s is XSSFConnector ? ((XSSFConnector)s).GetCTConnector() : s is XSSFPicture ? ((XSSFPicture)s).GetCTPicture() : (object)s;
                 if (a == null || members.Contains(ct))
@@ -935,6 +938,16 @@ unsafe internal partial class Module1
     {
         return new XSSFClientAnchor((int)(a[1] * ShpColW(sheet, a[0]) / 1024), (int)(a[3] * ShpRowH(sheet, a[2]) / 256),
             (int)(a[5] * ShpColW(sheet, a[4]) / 1024), (int)(a[7] * ShpRowH(sheet, a[6]) / 256), a[0], a[2], a[4], a[6]);
+    }
+
+    /// <summary>A one-cell anchor as an .xlsx anchor: its end corner is its from cell plus its extent (EMU).</summary>
+    private static XSSFClientAnchor ShpAnchorX(XlsBook book, ISheet sheet, Xdr.CT_Marker from, CT_PositiveSize2D ext)
+    {
+        int[] a = new int[8];
+        long x = ShpColX(sheet, from.col) + from.colOff, y = ShpRowY(sheet, from.row) + from.rowOff;
+        for (int i = 0; i < 4; i++)
+            ShpCell(book, sheet, (i & 1) == 0 ? x + i / 2 * ext.cx : y + i / 2 * ext.cy, (i & 1) == 0, out a[i * 2], out a[i * 2 + 1]);
+        return ShpAnchorX(sheet, a);
     }
 
     /// <summary>Adds the picture data (type by ImageNo or by its bytes) and a picture anchored at a.</summary>

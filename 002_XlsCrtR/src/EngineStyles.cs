@@ -21,6 +21,7 @@ using System.Text;
 using ExcelCreator;
 using NPOI.HSSF.Record;
 using NPOI.HSSF.UserModel;
+using NPOI.OpenXmlFormats.Spreadsheet;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;
@@ -85,6 +86,27 @@ unsafe internal partial class Module1
         a.Locked = (short)(st.IsLocked ? 1 : 0);
         a.Hidden = (short)(st.IsHidden ? 1 : 0);
         return a;
+    }
+
+    /// <summary>
+    /// An opened .xlsx book's styles as Excel shows them, where other programs (openpyxl) write less than Excel: a fill without a
+    /// pattern type is none, and a cell XF's border record applies without applyBorder (NPOI reads and changes it only with that flag).
+    /// </summary>
+    private static void AttrOpen(XlsBook book)
+    {
+        NPOI.XSSF.Model.StylesTable styles = book.Book is XSSFWorkbook ? ((XSSFWorkbook)book.Book).GetStylesSource() : null;
+        for (int i = 0; styles != null && i < styles.GetFills().Count; i++)
+        {
+            CT_PatternFill p = styles.GetFillAt(i).GetCTFill().GetPatternFill();
+            if (p != null && p.patternType == null)
+                p.patternType = ST_PatternType.none;
+        }
+        for (int i = 0; styles != null && i < styles.NumCellStyles; i++)
+        {
+            CT_Xf xf = styles.GetStyleAt(i).GetCoreXf();
+            if (xf.borderId != 0)
+                xf.applyBorder = true;
+        }
     }
 
     /// <summary>Sets on st the attributes of a that differ from o (o = st's attributes now).</summary>
