@@ -44,6 +44,7 @@ namespace ExcelCreator.Tests
 			xls.Cell("A1").Value = "text";
 			xls.Cell("B1").Value = 10;
 			xls.Cell("C1").Value = 1.5;
+			xls.Cell("D1").Format = "#,##0.000";
 			xls.Cell("D1").Func = "=B1*C1";
 			xls.Cell("A1").Font("IPAGothic", 14, 10, 1, 1);
 			xls.Cell("C1").Format = "0.00";
@@ -62,6 +63,7 @@ namespace ExcelCreator.Tests
 			Assert.Equal("text", sheet.GetRow(0).GetCell(0).StringCellValue);
 			Assert.Equal(10, sheet.GetRow(0).GetCell(1).NumericCellValue);
 			Assert.Equal("B1*C1", sheet.GetRow(0).GetCell(3).CellFormula);
+			Assert.Equal("#,##0.000", sheet.GetRow(0).GetCell(3).CellStyle.GetDataFormatString());
 			Assert.True(book.GetFontAt(sheet.GetRow(0).GetCell(0).CellStyle.FontIndex).IsBold);
 			Assert.Equal("0.00", sheet.GetRow(0).GetCell(2).CellStyle.GetDataFormatString());
 			Assert.Equal(HorizontalAlignment.Right, sheet.GetRow(0).GetCell(1).CellStyle.Alignment);
@@ -157,6 +159,27 @@ namespace ExcelCreator.Tests
 			xls.CloseBookEx(true, idb);
 			Assert.Equal("first", Open(a).GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
 			Assert.Equal("second", Open(b).GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
+		}
+
+		[Fact]
+		public void ABookRefusedAsAlreadyOpenLeavesTheOpenOneClosableAndCloseBookExToAStreamDeletesItsTempFile()
+		{
+			XlsCreator xls = new XlsCreator();
+			Assert.Equal(0, xls.ReadBook(Template("a")));
+			xls.ReadBook(Template("b"));
+			Assert.Equal(xlErrorNo.errDupOpen, xls.ErrorNo);
+			xls.CloseBook(false);
+			Assert.Equal(0, xls.ReadBook(Template("b")));
+			Assert.Equal("b", xls.Cell("B2").Value);
+			xls.CloseBook(false);
+
+			xls.TempPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+			uint id = 0;
+			Assert.Equal(0, xls.CreateBookEx(1, xlVersion.ver2007, ref id));
+			MemoryStream saved = new MemoryStream();
+			xls.CloseBookEx(true, id, saved);
+			Assert.NotEqual(0, saved.Length);
+			Assert.Empty(Directory.GetFiles(xls.TempPath));
 		}
 
 		[Fact]
@@ -365,6 +388,48 @@ namespace ExcelCreator.Tests
 			Assert.Null(xls.GetRangeAddress("cols"));
 			xls.CloseBook(true);
 			Assert.Equal("Sheet1!$A$3:$IV$6", Open(file).GetName("rows").RefersToFormula);
+		}
+
+		[Theory]
+		[InlineData(xlVersion.ver97)]
+		[InlineData(xlVersion.ver2007)]
+		public void ACellCallAfterABadReferenceFailsWithErrLocateAndWritesNothing(xlVersion version)
+		{
+			string file;
+			XlsCreator xls = Create(version, out file);
+			xlErrorNo raised = xlErrorNo.errNoError;
+			xls.Error += (sender, e) => raised = e.ErrorNo;
+			foreach (Func<XlsCell> select in new Func<XlsCell>[] { () => xls.Cell(""), () => xls.Cell("1A"), () => xls.Cell("A0"), () => xls.Cell("ZZZ"), () => xls.Pos(-1, 0) })
+			{
+				xls.Cell("B2");
+				raised = xlErrorNo.errNoError;
+				select().Value = "x";
+				Assert.Equal(xlErrorNo.errLocate, xls.ErrorNo);
+				Assert.Equal(xlErrorNo.errLocate, raised);
+			}
+			xls.Cell("C3").Value = "good";
+			Assert.Equal(xlErrorNo.errNoError, xls.ErrorNo);
+			xls.CloseBook(true);
+			ISheet sheet = Open(file).GetSheetAt(0);
+			Assert.Null(sheet.GetRow(1));
+			Assert.Equal("good", sheet.GetRow(2).GetCell(2).StringCellValue);
+		}
+
+		[Theory]
+		[InlineData(xlVersion.ver97)]
+		[InlineData(xlVersion.ver2007)]
+		public void AVariablesOccurrencesStayInReadingOrderAfterARowInsert(xlVersion version)
+		{
+			string file;
+			XlsCreator xls = Create(version, out file);
+			xls.Cell("C3").Value = "**qty";
+			xls.Cell("C7").Value = "**qty";
+			xls.RowInsert(0, 1);
+			Assert.Equal(new Size(2, 3), xls.GetVarNamePos("**qty", 0));
+			Assert.Equal(new Size(2, 7), xls.GetVarNamePos("**qty", 1));
+			xls.Cell("**qty").Value = 7;
+			xls.CloseBook(true);
+			Assert.Equal(7, Open(file).GetSheetAt(0).GetRow(3).GetCell(2).NumericCellValue);
 		}
 
 		/// <summary>

@@ -78,13 +78,21 @@ namespace ExcelCreator
 		}
 
 		/// <summary>
-		/// 計算式 ("=" は省略可)
+		/// 計算式 ("=" は省略可)。Value と同じくセルの書式を保ちます。
 		/// </summary>
 		public string Func
 		{
 			set
 			{
-				Crt.WriteFormula( value );
+				int xfno = ( Crt.CursorVariable == null ) ? Crt.GetCellAttrNo() : -1;
+				if( xfno < 0 )
+				{
+					Crt.WriteFormula( value );
+				}
+				else
+				{
+					Crt.WriteFormula( value, xfno, null );
+				}
 				SetError();
 			}
 		}

@@ -416,7 +416,7 @@ unsafe internal partial class Module1
     private static List<VarHit> VarCells(ISheet sheet)
     {
         List<VarHit> list = new List<VarHit>();
-        foreach (IRow row in sheet)
+        foreach (IRow row in RowsIn(sheet, 0, int.MaxValue))
         {
             foreach (ICell cell in row)
             {

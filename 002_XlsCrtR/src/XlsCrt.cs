@@ -8,12 +8,13 @@
 // - Open modes (GetOpenMode): -1 no book, 1 created, 2 read, 3 opened for editing in place (OpenBook(file, "") writes back
 //   to the file it read), 4 opened from a template (file, byte[] or Stream) to a new output file. CloseBook(..., bDelete) of
 //   XlsCreator deletes the output of modes 1 and 4 only; the files of modes 2 and 3 are the user's.
-// - Return values: the single-book open methods return 0 or the negative engine code; the Ex open methods return the
-//   error number itself (0 = OK), as XlsCreator casts ReadBookEx's result to xlErrorNo.
+// - Return values: the single-book open methods return 0 (also when refused with errDupOpen: the open book's handle) or the
+//   negative engine code; the Ex open methods return the error number itself (0 = OK), as XlsCreator casts ReadBookEx's
+//   result to xlErrorNo.
 // - Stream books (CreateBook(int, xlVersion), OpenBook(template), OpenBookEmbed(byte[] | Stream)) are written to a temp file
-//   under TempPath (or the system temp folder); IsStream is set and the caller deletes the file after CloseBook(mode, Stream)
-//   has copied it into the stream (XlsCreator needs it after the close to make a PDF). byte[] and Stream templates go
-//   through a temp file that is deleted as soon as the engine has read it.
+//   under TempPath (or the system temp folder); IsStream is set. A close to a Stream copies the file into it and deletes it,
+//   unless the caller asked IsStream: then the caller deletes it (XlsCreator needs it after the close to make a PDF).
+//   byte[] and Stream templates go through a temp file that is deleted as soon as the engine has read it.
 // - Each book keeps its current sheet (0 after opening; the engine's current sheet is kept the same) and its cell cursor.
 // - The cursor: Cell(ref) takes "A1", "$A$1", "A1:B2", a defined name, or KeyWord + name = a variable; Cell(ref, cx, cy) is
 //   that cell moved by cx columns and cy rows; CellOff(ref, cx, cy) is the range from the cell to cx columns and cy rows
@@ -49,6 +50,8 @@ namespace XlsCrtR
             /// <summary>The cursor: range sx, sy - ex, ey; on a variable its name (else null) and the offset from it.</summary>
             public int Sx, Sy, Ex, Ey, Ox, Oy;
             public string Var;
+            /// <summary>IsStream was asked: the caller deletes the temp file after a close to a Stream (XlsCreator's PDF save reads it then).</summary>
+            public bool CallerDeletes;
         }
 
         private readonly Dictionary<uint, Book> m_Books = new Dictionary<uint, Book>();
@@ -215,11 +218,17 @@ namespace XlsCrtR
             }
         }
 
-        /// <summary>The id of a new book: 0 for the single-book API (errDupOpen while it is open), else the next Ex id.</summary>
-        private int NewID(bool ex, out uint id)
+        /// <summary>
+        /// The id of a new book: 0 for the single-book API, else the next Ex id. False (errDupOpen) while book 0 is open: the open method
+        /// then returns 0, that book's handle, which the caller keeps to close it.
+        /// </summary>
+        private bool NewID(bool ex, out uint id)
         {
             id = ex ? ++m_NextID : 0;
-            return (ex || !m_Books.ContainsKey(0)) ? 0 : Fail(xlErrorNo.errDupOpen);
+            if (ex || !m_Books.ContainsKey(0))
+                return true;
+            Fail(xlErrorNo.errDupOpen);
+            return false;
         }
 
         /// <summary>Registers and selects the book the engine opened (rc = its code); a failed stream book's temp file is deleted.</summary>
@@ -243,9 +252,9 @@ namespace XlsCrtR
 
         private int Create(bool ex, out uint id, string file, int sheetMax, xlVersion version)
         {
-            int rc = NewID(ex, out id);
-            if (rc < 0)
-                return rc;
+            if (!NewID(ex, out id))
+                return 0;
+            int rc;
             bool stream = file == null;
             if (stream && (file = TempFile(version == xlVersion.ver2007 ? ".xlsx" : ".xls", null)) == null)
                 return Fail(xlErrorNo.errTempCreate);
@@ -259,9 +268,9 @@ namespace XlsCrtR
 
         private int Read(bool ex, out uint id, string file)
         {
-            int rc = NewID(ex, out id);
-            if (rc < 0)
-                return rc;
+            if (!NewID(ex, out id))
+                return 0;
+            int rc;
             ulong h = 0;
             fixed (char* p = file)
                 rc = Module1.OpenReadWide(null, p, &h);
@@ -274,9 +283,9 @@ namespace XlsCrtR
         /// </summary>
         private int Open(bool ex, out uint id, string file, string template, byte[] data)
         {
-            int rc = NewID(ex, out id);
-            if (rc < 0)
-                return rc;
+            if (!NewID(ex, out id))
+                return 0;
+            int rc;
             bool stream = file == null;
             int mode = MODE_TEMPLATE;
             string ext = data != null ? (data.Length > 1 && data[0] == 'P' && data[1] == 'K' ? ".xlsx" : ".xls") : Path.GetExtension(template ?? "");
@@ -515,6 +524,8 @@ namespace XlsCrtR
             {
                 Fail(xlErrorNo.errSaveStream);
             }
+            if (b.IsStream && !b.CallerDeletes)
+                DeleteFile(b.FileName);
         }
 
         /// <summary>Closes the current book; mode = save.</summary>
@@ -559,7 +570,11 @@ namespace XlsCrtR
         /// <summary>Whether the current book lives in a temp file (for a Stream).</summary>
         public bool IsStream
         {
-            get { return m_Book.IsStream; }
+            get
+            {
+                m_Book.CallerDeletes = true;
+                return m_Book.IsStream;
+            }
         }
 
         /// <summary>The current book's open mode: -1 none, 1 created, 2 read, 3 edited in place, 4 from a template.</summary>
@@ -1312,6 +1327,7 @@ namespace XlsCrtR
             }
             if (sx < 0 || sy < 0 || ex < sx || ey < sy)
             {
+                NoCursor();
                 Fail(xlErrorNo.errLocate);
                 return;
             }
@@ -1327,8 +1343,18 @@ namespace XlsCrtR
         }
 
         /// <summary>
+        /// A failed selection leaves no cursor (-1), so that the cell calls that follow fail with errLocate instead of acting on the
+        /// cell selected before.
+        /// </summary>
+        private void NoCursor()
+        {
+            m_Book.Sx = m_Book.Sy = m_Book.Ex = m_Book.Ey = -1;
+            m_Book.Var = null;
+        }
+
+        /// <summary>
         /// Resolves a reference: a variable (KeyWord + name; var is set), an A1 reference or a defined name.
-        /// On failure ErrorNo is errNotVariable, errLocate or errNotOpen.
+        /// On failure ErrorNo is errNotVariable, errLocate or errNotOpen, and there is no cursor.
         /// </summary>
         private bool Resolve(string cell, out int sx, out int sy, out int ex, out int ey, out string var)
         {
@@ -1339,6 +1365,7 @@ namespace XlsCrtR
                 Fail(xlErrorNo.errNotOpen);
                 return false;
             }
+            NoCursor();
             if (string.IsNullOrEmpty(cell))
             {
                 Fail(xlErrorNo.errLocate);
