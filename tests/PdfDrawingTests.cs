@@ -90,13 +90,15 @@ namespace ExcelCreator.Tests
 			}
 		}
 
-		[Fact]
-		public void MissingBoldIsEmulatedAndBackslashBecomesYen()
+		[Theory]
+		[InlineData("IPAGothic")]
+		[InlineData("ＭＳ Ｐゴシック")]   // not installed: Mono names it after its fallback, a font without Japanese glyphs
+		public void MissingBoldIsEmulatedAndBackslashBecomesYen(string family)
 		{
 			Document doc = new Document();
 			doc.ResourceManager.EmbedFonts = new[] { "*" };
 			PdfGraphics g = NewPage(doc);
-			using (System.Drawing.Font bold = new System.Drawing.Font("IPAGothic", 12, FontStyle.Bold))
+			using (System.Drawing.Font bold = new System.Drawing.Font(family, 12, FontStyle.Bold))
 				g.DrawString("C:\\太字", bold, Brushes.Black, new PointF(20, 20));
 			PdfRead pdf = PdfDocumentTests.Save(doc);
 
@@ -187,14 +189,17 @@ namespace ExcelCreator.Tests
 		}
 
 		[Theory]
-		[InlineData(EncryptObject.EncryptionType.Acrobat3_RC4_40, "/R 2")]
-		[InlineData(EncryptObject.EncryptionType.Acrobat5_RC4_128, "/R 3")]
-		[InlineData(EncryptObject.EncryptionType.Acrobat6_RC4_128, "/R 4")]
-		public void EncryptedDocumentOpensOnlyWithThePassword(EncryptObject.EncryptionType type, string revision)
+		[InlineData(EncryptObject.EncryptionType.Acrobat3_RC4_40, "/R 2", "owner", true)]
+		[InlineData(EncryptObject.EncryptionType.Acrobat5_RC4_128, "/R 3", "owner", true)]
+		[InlineData(EncryptObject.EncryptionType.Acrobat6_RC4_128, "/R 4", "owner", true)]
+		[InlineData(EncryptObject.EncryptionType.Acrobat5_RC4_128, "/R 3", "owner", false)]
+		[InlineData(EncryptObject.EncryptionType.Acrobat6_RC4_128, "/R 4", null, false)]
+		public void EncryptedDocumentOpensOnlyWithThePassword(EncryptObject.EncryptionType type, string revision, string owner, bool metadata)
 		{
 			Document doc = new Document();
 			doc.Encrypt.UserPassword = "user";
-			doc.Encrypt.OwnerPassword = "owner";
+			doc.Encrypt.OwnerPassword = owner;
+			doc.Encrypt.EncryptMetadata = metadata;
 			doc.Encrypt.PDFEncryptionType = type;
 			doc.Encrypt.PDFPermit = EncryptObject.Permit.Print;
 			doc.Info.Title = "Secret (report)";

@@ -283,7 +283,7 @@ namespace JalvoRia.PDF.Objects {
 			keyLst3.AddRange(p);
 			keyLst3.AddRange(ID);
 			//MetadataStreamが暗号化されない場合には、ff ff ff ffのバイトを追加
-			if (revision >= 3 && !encryptMetadata)
+			if (revision >= 4 && !encryptMetadata)
 				keyLst3.AddRange(new byte[] {0xff,0xff,0xff,0xff});
 
 			byte[] digest = GetMD5Key(keyLst3.ToArray(), passWordLen);
@@ -432,7 +432,7 @@ namespace JalvoRia.PDF.Objects {
 					bar = Encoding.ASCII.GetBytes("/Length 128\r\n");
 					strm.Write(bar, 0, bar.Length);
 
-					bar = Encoding.ASCII.GetBytes("/EncryptMetadata true\r\n");
+					bar = Encoding.ASCII.GetBytes("/EncryptMetadata " + (m_EncryptMetadata || !String.IsNullOrEmpty(m_OwnerPassword) ? "true" : "false") + "\r\n");
 					strm.Write(bar, 0, bar.Length);
 					break;
 			}

@@ -533,6 +533,7 @@ namespace JalvoRia.PDF.Objects
 					string cidFontName = AdobeCmap.GetFontName(cidType);
 					if (cidFontName != null)
 					{
+						cidFontName += System.Text.RegularExpressions.Regex.Match(this.m_FontName, ",(Bold|Italic|BoldItalic)$").Value;
 						int tf_pos;
 						for (tf_pos = 0; tf_pos < fontObjs.Count; tf_pos++)
 						{

@@ -35,7 +35,7 @@ namespace JalvoRia.PDF.Objects
 
 		internal FontObject GetFontObject(System.Drawing.Font font)
 		{
-			string name = font.Name;
+			string name = font.OriginalFontName ?? font.Name;
 			if((font.Style & (FontStyle.Bold|FontStyle.Italic)) == (FontStyle.Bold|FontStyle.Italic)){
 				name += ",BoldItalic";
 			}else if((font.Style & FontStyle.Bold) == FontStyle.Bold){
