@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using XlsCrtR;
 using Xunit;
@@ -73,6 +74,55 @@ namespace ExcelCreator.Tests
 			AssertPage(form == 0 || form == 3 || form == 5 ? new PdfRead(File.ReadAllBytes(file)) : Read(pdf));
 			if (form == 2 || form == 5)
 				Assert.Equal("Quarterly report", NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(excel.ToArray())).GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
+		}
+
+		[Theory]
+		[InlineData(xlVersion.ver97)]
+		[InlineData(xlVersion.ver2007)]
+		public void ShapeFillsReadBackAndEachGradientIsDrawnInItsOwnDirection(xlVersion version)
+		{
+			string file = TempFile(version), picture = Path.GetTempFileName();
+			using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(4, 4))
+				bmp.Save(picture, System.Drawing.Imaging.ImageFormat.Png);
+			XlsCreator xls = new XlsCreator();
+			xls.CreateBook(file, 1, version);
+			// vertical variation 3, from the centre variation 1, pattern 5, picture, half transparent ellipse
+			ImageProperties p = new ImageProperties { ex = 1, ey = 5, dwForeColor = 0xFF0000, dwBackColor = 0xFFFFFF, wFillEffect = 7, wGradation = 2, dwVariation = 3 };
+			xls.Cell("B2").DrawShape(xlShapeType.astQuadrangle, p);
+			p.wGradation = 6;
+			p.dwVariation = 1;
+			xls.Cell("D2").DrawShape(xlShapeType.astQuadrangle, p);
+			p.wFillEffect = 1;
+			p.wPatternNo = 5;
+			xls.Cell("F2").DrawShape(xlShapeType.astQuadrangle, p);
+			p.wFillEffect = 3;
+			p.strBitmapFile = picture;
+			xls.Cell("H2").DrawShape(xlShapeType.astQuadrangle, p);
+			p.wFillEffect = 0;
+			p.bHalfTrans = true;
+			xls.Cell("J2").DrawShape(xlShapeType.astEllipse, p);
+			MemoryStream pdf = new MemoryStream();
+			xls.CloseBook(true, pdf, false);
+			Assert.Equal(xlErrorNo.errNoError, xls.ErrorNo);
+
+			using (XlsCrt crt = new XlsCrt(0, typeof(PdfSaveTests)))
+			{
+				Assert.Equal(0, crt.ReadBook(file));
+				ShapePos pos;
+				ShapeData[] d = new ShapeData[5];
+				for (int i = 0; i < 5; i++)
+					d[i] = crt.GetShapeData(i, out pos);
+				Assert.Equal(new[] { 7, 7, 1, 3, 0 }, Array.ConvertAll(d, s => s.FillEffect));
+				Assert.Equal(new[] { 2, 3, 6, 1, 0xFF0000, 0xFFFFFF, 5 }, new[] { d[0].Gradation, d[0].Variation, d[1].Gradation, d[1].Variation, d[0].GradFcolor, d[0].GradBcolor, d[2].PatternNo });
+				int type;
+				Assert.Equal(File.ReadAllBytes(picture), crt.GetImageBinary(d[3].BlipNo, out type));
+				Assert.Equal(new[] { false, true }, new[] { d[3].HalfClsFlg, d[4].HalfClsFlg });
+				crt.CloseBook(false);
+			}
+			// bands: a 4-point strip is vertical when its first two points share x; the centre's rings have 10 points
+			MatchCollection paths = Regex.Matches(new PdfRead(pdf.ToArray()).PageContent(0), @"(\S+) \S+ m\s+(\S+) \S+ l(\s+\S+ \S+ l)*");
+			Assert.Contains(paths.Cast<Match>(), m => m.Groups[3].Captures.Count == 2 && m.Groups[1].Value == m.Groups[2].Value);
+			Assert.Contains(paths.Cast<Match>(), m => m.Groups[3].Captures.Count == 8);
 		}
 
 		[Fact]

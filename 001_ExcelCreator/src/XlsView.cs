@@ -69,6 +69,7 @@ namespace ExcelCreator
 		{
 			public ShapePos		Pos;						//アンカー (エンジンの値)
 			public bool			Gradient;					//グラデーションで塗る
+			public int			GradType;					//グラデーションの種類 (xlGradationType のスタイル | バリエーション)
 			public bool			HasText;					//テキストがある
 			public TextBox		Box;						//テキストボックスの設定
 			public TextData		Text;						//テキストと書式の区切り
@@ -626,12 +627,13 @@ namespace ExcelCreator
 
 				// 塗り: 0xff なし, 0 一色 (網掛けは前景色の一色, グラデーションは XlsGradation で別に描く)
 				si.Gradient = !d.NoFillFlg && d.FillEffect >= 4 && d.FillEffect <= 8;
+				si.GradType = d.Gradation | d.Variation << 4;
 				si.m_ShapeFill.nStyle = d.NoFillFlg ? 0xff : 0;
 				si.m_ShapeFill.clrForeColor = RgbColor( si.Gradient ? d.GradFcolor : d.FillColor );
 				si.m_ShapeFill.clrBackColor = RgbColor( si.Gradient ? d.GradBcolor : d.PatBcolor );
 
-				// 画像
-				if( d.BlipNo > 0 )
+				// 画像 (図の塗りつぶしの画像は描かない)
+				if( d.BlipNo > 0 && d.FillEffect != 3 )
 				{
 					int imageType;
 					si.m_Image = crt.GetImageBinary( d.BlipNo, out imageType );
@@ -1412,7 +1414,7 @@ namespace ExcelCreator
 		}
 
 		/// <summary>
-		/// グラデーションで塗ります (前景色から背景色へ横の縞; 楕円は楕円で、ほかの形は矩形で切り抜く)。
+		/// グラデーションで塗ります (前景色から背景色へ、図形のスタイルとバリエーションで; 楕円は楕円で、ほかの形は矩形で切り抜く)。
 		/// </summary>
 		private void DrawGradient( XlsGraphics g, ShapeInfo si, Rectangle box )
 		{
@@ -1429,7 +1431,7 @@ namespace ExcelCreator
 			XlsGradation grad = new XlsGradation();
 			grad.Add( 0, si.m_ShapeFill.clrForeColor );
 			grad.Add( 100, si.m_ShapeFill.clrBackColor );
-			grad.SetType( (int)xlGradationType.agtHorz | (int)xlGradationType.agbVariation1 );
+			grad.SetType( si.GradType );
 			m_XlsDraw.SetGraphics( g );
 			grad.Draw( m_XlsDraw, ltrb, clip );
 		}

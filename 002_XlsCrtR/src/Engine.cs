@@ -237,6 +237,8 @@ unsafe internal partial class Module1
                 }
                 using (FileStream fs = new FileStream(book.FileName, FileMode.Create, FileAccess.Write))
                     book.Book.Write(fs, false);
+                if (book.BlipFillX)
+                    ShpBlipFillX(book.FileName);
                 KeepPapers(book);
             }
         }

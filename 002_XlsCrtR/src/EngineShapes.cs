@@ -19,7 +19,17 @@
 //   Arrow style = MSOLINEEND (0 none, 1 triangle, 2 stealth, 3 diamond, 4 oval, 5 open); arrow size = width * 0x10 + length * 0x40
 //   (0 narrow/short, 1 medium, 2 wide/long), as xlArrowSize.
 // - Fill: NoFillFlg / bNoFill; FillColor (PatFcolor, GradFcolor) and PatBcolor / GradBcolor; FillEffect = OfficeArt fill type (0 solid,
-//   1 pattern, 3 picture, 7 gradient). Inserted shapes get a solid fill of dwForeColor unless bNoFill; pictures get no fill.
+//   1 pattern, 3 picture, 7 gradient; the .xls shades 4-8 read as 7). Inserted shapes get the fill of wFillEffect (others: solid) from
+//   dwForeColor (to dwBackColor) unless bNoFill; pictures get no fill. HalfClsFlg / bHalfTrans = 50 % opaque (.xls fillOpacity 0x8000,
+//   .xlsx alpha 50000 on the fill's colours). PatternNo / wPatternNo = Excel cell pattern 2-18 (.xls: an 8x8 PNG fillBlip, foreground
+//   white on black; .xlsx: prstPattern by s_ShpPatt). Picture fill: strBitmapFile in, BlipNo of its picture out (.xls fillBlip, .xlsx blipFill).
+// - Gradient: Gradation / wGradation = xlGradationType style (1 horizontal, 2 vertical, 3 diagonal up, 4 diagonal down, 5 from a corner,
+//   6 from the centre), Variation / dwVariation 1-4 (centre: 1-2) as XlsGradation draws them from colour 1 (fore) to colour 2 (back).
+//   .xls as Excel's fill-effects dialog: fillType 7 with fillAngle 0, -90, -135, -45 (180 degrees more swaps variations 1 and 2) and
+//   fillFocus 100, 0, 50, -50 by variation; corner and centre fillType 5 with fillToLeft/Top/Right/Bottom at the corner (variation - 1:
+//   bit 0 right, bit 1 bottom) or 0.5, fillFocus 100 (centre variation 2: 0). .xlsx gradFill: lin ang 90, 0, 45, 135 (variations 2 and
+//   4: +180) scaled, stops colour 1, 2 (variation 3: 1, 2, 1; 4: 2, 1, 2); corner and centre path rect, fillToRect at the corner or the
+//   centre, stops 1, 2 (centre variation 2: 2, 1, which reads back as variation 1 with the colours swapped).
 // - Angle / wAngle in degrees clockwise. ArrowDirect = flip bits (1 horizontal, 2 vertical). YelowPoint(2) = adjust values in 1/21600
 //   (the shape's default when the file has none). TxtBoxMrg = text margins left, top, right, bottom in EMU (rcMargin the same; all 0 = default).
 // - Anchor (SHAPEPOS_t, tagIMGPROP): column + 1/1024 of its width, row + 1/256 of its height, from the start corner to the end corner:
@@ -30,7 +40,7 @@
 //   the book's font table (colour = nearest palette index); paragraphs and line breaks are '\n'.
 // - tagIMGPROP text settings (DrawShape): nTextAlign, nTextAnchor, nTextRot in the TXO codes above (0 = default), strFontName, nFontPoint,
 //   nFontColor (palette), nFontStyle (1 bold, 2 italic, 4 strikeout), nFontULine (1 single, 2 double) for the text typed later
-//   (.xlsx: the first paragraph; .xls: the text box's alignment only). Picture fills, patterns and gradients are not written.
+//   (.xlsx: the first paragraph; .xls: the text box's alignment only).
 // - XP_GetObjectData: embedded OLE objects cannot be given as IStorage in managed code: errNoData.
 using System;
 using System.Collections;
@@ -38,11 +48,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using ExcelCreator;
 using NPOI.DDF;
 using NPOI.HSSF.Record;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
+using NPOI.OpenXml4Net.OPC;
 using NPOI.OpenXmlFormats.Dml;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
@@ -54,6 +66,8 @@ unsafe internal partial class Module1
     {
         /// <summary>Shape lists by sheet (XP_GetShape*), dropped by XP_ReleaseShapeInfo.</summary>
         public Dictionary<ISheet, List<ShpItem>> Shapes;
+        /// <summary>An .xlsx shape got a picture fill (ShpBlipFillX on close).</summary>
+        public bool BlipFillX;
     }
 
     /// <summary>One listed shape.</summary>
@@ -97,6 +111,20 @@ unsafe internal partial class Module1
     /// <summary>Office theme colours (lt1, dk1, lt2, dk2, accent1-6, hlink, folHlink) for books without a theme.</summary>
     private static readonly int[] s_ShpTheme = { 0xFFFFFF, 0, 0xE1ECEE, 0x7D491F, 0xBD814F, 0x4D50C0, 0x59BB9B, 0xA26480, 0xC6AC4B, 0x4696F7,
         0xFF0000, 0x800080 };
+
+    /// <summary>Excel cell patterns 2-18: 8x8 bits (top row first, 1 = foreground) and the .xlsx presets they map to.</summary>
+    private static readonly ulong[] s_ShpPatBits = { 0xAA55AA55AA55AA55, 0xEEBBEEBBEEBBEEBB, 0x8822882288228822, 0xFFFF0000FFFF0000,
+        0xCCCCCCCCCCCCCCCC, 0x993366CC993366CC, 0xCC663399CC663399, 0xCCCC3333CCCC3333, 0xCCFF33FFCCFF33FF, 0xFF000000FF000000,
+        0x8888888888888888, 0x1122448811224488, 0x8844221188442211, 0xFF888888FF888888, 0x8855225588552255, 0x8000080080000800,
+        0x8000000008000000 };
+
+    private static readonly ST_PresetPatternVal[] s_ShpPatt = { ST_PresetPatternVal.pct50, ST_PresetPatternVal.pct75, ST_PresetPatternVal.pct25,
+        ST_PresetPatternVal.dkHorz, ST_PresetPatternVal.dkVert, ST_PresetPatternVal.dkDnDiag, ST_PresetPatternVal.dkUpDiag, ST_PresetPatternVal.smCheck,
+        ST_PresetPatternVal.trellis, ST_PresetPatternVal.ltHorz, ST_PresetPatternVal.ltVert, ST_PresetPatternVal.ltDnDiag, ST_PresetPatternVal.ltUpDiag,
+        ST_PresetPatternVal.smGrid, ST_PresetPatternVal.diagCross, ST_PresetPatternVal.pct10, ST_PresetPatternVal.pct5 };
+
+    /// <summary>Linear gradient styles 1-4: .xls fillAngle, .xlsx lin angle (degrees); .xls fillFocus by variation 1-4.</summary>
+    private static readonly int[] s_ShpGradAng = { 0, -90, -135, -45 }, s_ShpGradLin = { 90, 0, 45, 135 }, s_ShpGradFocus = { 100, 0, 50, -50 };
 
     internal static int XP_GetShapeCnt(ulong dwID, int SheetNo, int* SCnt)
     {
@@ -233,8 +261,12 @@ unsafe internal partial class Module1
         if (ret != 0)
             return ret;
         int k = Array.IndexOf(s_ShpMso, ShapeID);
-        if (k < 0 && ShapeID != 20 && ShapeID != 202)
+        if (k < 0 && ShapeID != 20 && ShapeID != 202 || prop->wFillEffect == 1 && (prop->wPatternNo < 2 || prop->wPatternNo > 18)
+            || prop->wFillEffect == 7 && (prop->wGradation < 1 || prop->wGradation > 6 || prop->dwVariation < 1 || prop->dwVariation > 4))
             return Err(xlErrorNo.errParam);
+        int blip = prop->bNoFill == 0 && (prop->wFillEffect == 1 && sheet is HSSFSheet || prop->wFillEffect == 3) ? ShpFillPicture(book, prop) : -1;
+        if (blip < -1)
+            return Err(xlErrorNo.errDontOpen);
         object shape;
         if (sheet is HSSFSheet)
         {
@@ -265,7 +297,7 @@ unsafe internal partial class Module1
                 shape = s;
             }
         }
-        ShpApply(book, sheet, shape, prop, flip, ShapeID != 20);
+        ShpApply(book, sheet, shape, prop, flip, ShapeID != 20, blip);
         return 0;
     }
 
@@ -518,12 +550,26 @@ unsafe internal partial class Module1
         d.FillEffect = ShpProp(o, 0x180, 0);
         d.FillColor = d.PatFcolor = d.GradFcolor = ShpHColor(book, ShpProp(o, 0x181, 0xFFFFFF), 0xFFFFFF);
         d.PatBcolor = d.GradBcolor = ShpHColor(book, ShpProp(o, 0x183, 0xFFFFFF), 0xFFFFFF);
+        d.HalfClsFlg = ShpProp(o, 0x182, 0x10000) < 0x10000 ? 1 : 0;
+        if (d.FillEffect == 1)
+            d.PatternNo = ShpPatternNo(book, ShpProp(o, 0x186, 0));
+        if (d.FillEffect >= 4 && d.FillEffect <= 8)
+        {
+            // 5 and 6 from a corner or the centre by fillToLeft/Top, the others linear by fillAngle in steps of 45 degrees and fillFocus
+            int f = ShpProp(o, 0x18C, 0), l = ShpProp(o, 0x18D, 0), t = ShpProp(o, 0x18E, 0), k = ((ShpProp(o, 0x18B, 0) >> 16) % 360 + 382) / 45 % 8;
+            bool centre = d.FillEffect == 6 || d.FillEffect == 5 && l > 0 && l < 0x10000;
+            d.Gradation = centre ? 6 : d.FillEffect == 5 ? 5 : new[] { 1, 3, 2, 4 }[k & 3];
+            d.Variation = centre ? (f > 50 ? 1 : 2) : d.Gradation == 5 ? 1 + (l != 0 ? 1 : 0) + (t != 0 ? 2 : 0) : f > 75 ? 1 : f > 25 ? 3 : f < -25 ? 4 : 2;
+            if (d.Gradation < 5 && d.Variation < 3 && k >= 1 && k <= 4)
+                d.Variation = 3 - d.Variation;
+            d.FillEffect = 7;
+        }
         d.Angle = ShpProp(o, 4, 0) >> 16;
         d.ArrowDirect = sp == null ? 0 : ((sp.Flags & EscherSpRecord.FLAG_FLIPHORIZ) != 0 ? 1 : 0) | ((sp.Flags & EscherSpRecord.FLAG_FLIPVERT) != 0 ? 2 : 0);
         d.YelowPoint = ShpProp(o, 0x147, d.YelowPoint);
         d.YelowPoint2 = ShpProp(o, 0x148, d.YelowPoint2);
         d.TxtBoxMrg = new tagRECT { left = ShpProp(o, 0x81, 91440), top = ShpProp(o, 0x82, 45720), right = ShpProp(o, 0x83, 91440), bottom = ShpProp(o, 0x84, 45720) };
-        d.BlipNo = it.Shape is HSSFPicture ? ((HSSFPicture)it.Shape).PictureIndex : 0;
+        d.BlipNo = it.Shape is HSSFPicture ? ((HSSFPicture)it.Shape).PictureIndex : d.FillEffect == 3 ? ShpProp(o, 0x186, 0) : 0;
         d.OleFlg = it.Shape is HSSFObjectData ? 1 : 0;
     }
 
@@ -556,13 +602,24 @@ unsafe internal partial class Module1
         if (pr.noFill != null || it.Shape is Xdr.CT_Connector)
             d.NoFillFlg = 1;
         else if (pr.solidFill != null)
+        {
             d.FillColor = d.PatBcolor = ShpXColor(book, pr.solidFill.srgbClr, pr.solidFill.schemeClr, pr.solidFill.sysClr, pr.solidFill.prstClr, 0xFFFFFF);
+            d.HalfClsFlg = ShpAlphaX(pr.solidFill.srgbClr);
+        }
         else if (pr.gradFill != null && pr.gradFill.gsLst != null && pr.gradFill.gsLst.gs.Count > 0)
         {
-            CT_GradientStop g1 = pr.gradFill.gsLst.gs[0], g2 = pr.gradFill.gsLst.gs[pr.gradFill.gsLst.gs.Count - 1];
+            // path: from a corner or the centre by fillToRect; else linear by lin's angle in steps of 45 degrees (180 more: variation 2 or 4)
+            List<CT_GradientStop> gs = pr.gradFill.gsLst.gs;
+            CT_RelativeRect r = pr.gradFill.path != null ? pr.gradFill.path.fillToRect ?? new CT_RelativeRect() : null;
+            int k = ((pr.gradFill.lin != null ? pr.gradFill.lin.ang / 60000 : 0) + 22) / 45 % 8;
+            bool v4 = r == null && gs.Count == 3 && k >= 4;
+            CT_GradientStop g1 = gs[v4 ? 1 : 0], g2 = gs[v4 ? 0 : gs.Count == 3 ? 1 : gs.Count - 1];
             d.FillEffect = 7;
             d.FillColor = ShpXColor(book, g1.srgbClr, g1.schemeClr, g1.sysClr, g1.prstClr, 0xFFFFFF);
             d.PatBcolor = ShpXColor(book, g2.srgbClr, g2.schemeClr, g2.sysClr, g2.prstClr, 0xFFFFFF);
+            d.HalfClsFlg = ShpAlphaX(g1.srgbClr);
+            d.Gradation = r != null ? (r.l > 0 && r.l < 100000 ? 6 : 5) : new[] { 2, 3, 1, 4 }[k & 3];
+            d.Variation = d.Gradation == 6 ? 1 : d.Gradation == 5 ? 1 + (r.l > 50000 ? 1 : 0) + (r.t > 50000 ? 2 : 0) : gs.Count == 3 ? (v4 ? 4 : 3) : k >= 4 ? 2 : 1;
         }
         else if (pr.pattFill != null)
         {
@@ -570,9 +627,16 @@ unsafe internal partial class Module1
             d.FillEffect = 1;
             d.FillColor = f == null ? 0 : ShpXColor(book, f.srgbClr, f.schemeClr, f.sysClr, f.prstClr, 0);
             d.PatBcolor = b == null ? 0xFFFFFF : ShpXColor(book, b.srgbClr, b.schemeClr, b.sysClr, b.prstClr, 0xFFFFFF);
+            d.HalfClsFlg = f == null ? 0 : ShpAlphaX(f.srgbClr);
+            int k = Array.IndexOf(s_ShpPatt, pr.pattFill.prst);
+            d.PatternNo = k < 0 ? 0 : k + 2;
         }
         else if (pr.blipFill != null)
+        {
             d.FillEffect = 3;
+            if (pr.blipFill.blip != null && it.Drawing != null)
+                d.BlipNo = ShpBlipX(book, it.Drawing.GetRelationById(pr.blipFill.blip.embed) as XSSFPictureData);
+        }
         else if (fr != null && fr.idx > 0)
             d.FillColor = d.PatBcolor = ShpXColor(book, fr.srgbClr, fr.schemeClr, fr.sysClr, fr.prstClr, 0xFFFFFF);
         else
@@ -605,6 +669,12 @@ unsafe internal partial class Module1
         Xdr.CT_Picture pic = it.Shape as Xdr.CT_Picture;
         if (pic != null && pic.blipFill != null && pic.blipFill.blip != null && it.Drawing != null)
             d.BlipNo = ShpBlipX(book, it.Drawing.GetRelationById(pic.blipFill.blip.embed) as XSSFPictureData);
+    }
+
+    /// <summary>1 if an .xlsx colour has an alpha transform (half transparent), else 0.</summary>
+    private static int ShpAlphaX(CT_SRgbColor c)
+    {
+        return c != null && c.ItemsElementName.Contains(EG_ColorTransform.alpha) ? 1 : 0;
     }
 
     /// <summary>An .xlsx line end as MSOLINEEND and size width * 0x10 + length * 0x40.</summary>
@@ -967,7 +1037,7 @@ unsafe internal partial class Module1
             shape = ((HSSFPatriarch)sheet.CreateDrawingPatriarch()).CreatePicture(new HSSFClientAnchor(a[1], a[3], a[5], a[7], a[0], a[2], a[4], a[6]), idx);
         else
             shape = ((XSSFPicture)((XSSFDrawing)sheet.CreateDrawingPatriarch()).CreatePicture(ShpAnchorX(sheet, a), idx)).GetCTPicture();
-        ShpApply(book, sheet, shape, prop, flip, false);
+        ShpApply(book, sheet, shape, prop, flip, false, -1);
         return 0;
     }
 
@@ -1016,8 +1086,11 @@ unsafe internal partial class Module1
         o.SetEscherProperty(isBool ? new EscherBoolProperty((short)id, value) : new EscherSimpleProperty((short)id, value));
     }
 
-    /// <summary>Applies the line, fill (when fill), rotation, flips, adjust values and text settings of prop to a new shape.</summary>
-    private static void ShpApply(XlsBook book, ISheet sheet, object shape, tagIMGPROP* p, int flip, bool fill)
+    /// <summary>
+    /// Applies the line, fill (when fill; blip = the picture of a pattern or picture fill, from AddPicture), rotation, flips, adjust values
+    /// and text settings of prop to a new shape.
+    /// </summary>
+    private static void ShpApply(XlsBook book, ISheet sheet, object shape, tagIMGPROP* p, int flip, bool fill, int blip)
     {
         int width = (int)p->dwLineWidth;
         HSSFShape hs = shape as HSSFShape;
@@ -1041,8 +1114,31 @@ unsafe internal partial class Module1
             ShpSet(o, 0x1BF, fill && p->bNoFill == 0 ? 0x100010 : 0x100000, true);
             if (fill && p->bNoFill == 0)
             {
-                ShpSet(o, 0x180, 0, false);
+                int g = p->wGradation, v = (int)p->dwVariation, type = p->wFillEffect == 7 ? (g >= 5 ? 5 : 7) : blip > 0 ? p->wFillEffect : 0;
+                ShpSet(o, 0x180, type, false);
                 ShpSet(o, 0x181, color(p->dwForeColor), false);
+                if (type != 0)
+                    ShpSet(o, 0x183, color(p->dwBackColor), false);
+                if (p->bHalfTrans != 0)
+                    ShpSet(o, 0x182, 0x8000, false);
+                if (blip > 0)
+                {
+                    o.SetEscherProperty(new EscherSimpleProperty((short)0x186, false, true, blip));
+                    ((HSSFWorkbook)book.Book).Workbook.GetBSERecord(blip).Ref++;
+                }
+                if (type == 7)
+                {
+                    ShpSet(o, 0x18B, s_ShpGradAng[g - 1] << 16, false);
+                    ShpSet(o, 0x18C, s_ShpGradFocus[v - 1], false);
+                }
+                if (type == 5)
+                {
+                    int x = g == 6 ? 0x8000 : (v - 1 & 1) << 16, y = g == 6 ? 0x8000 : (v - 1 >> 1) << 16;
+                    int[] to = { x, y, x, y };
+                    for (int i = 0; i < 4; i++)
+                        ShpSet(o, 0x18D + i, to[i], false);
+                    ShpSet(o, 0x18C, g == 6 && v == 2 ? 0 : 100, false);
+                }
             }
             if (p->wAngle != 0)
                 ShpSet(o, 4, p->wAngle << 16, false);
@@ -1093,6 +1189,8 @@ unsafe internal partial class Module1
         {
             pr.solidFill = fill && p->bNoFill == 0 ? ShpSolid(ShpInRgb(book, p->dwForeColor, p)) : null;
             pr.noFill = fill && p->bNoFill == 0 ? null : new CT_NoFillProperties();
+            if (fill && p->bNoFill == 0)
+                ShpFillX(book, sheet, pr, p, blip);
         }
         if (pr.xfrm == null)
             pr.xfrm = new CT_Transform2D();
@@ -1165,6 +1263,121 @@ unsafe internal partial class Module1
         rp.strike = (p->nFontStyle & 4) != 0 ? ST_TextStrikeType.sngStrike : ST_TextStrikeType.noStrike;
         rp.u = p->nFontULine == 2 ? ST_TextUnderlineType.dbl : p->nFontULine == 1 ? ST_TextUnderlineType.sng : ST_TextUnderlineType.none;
         rp.strikeSpecified = rp.uSpecified = true;
+    }
+
+    /// <summary>Writes the pattern, picture or gradient fill of prop, and its half transparency, to .xlsx shape properties.</summary>
+    private static void ShpFillX(XlsBook book, ISheet sheet, Xdr.CT_ShapeProperties pr, tagIMGPROP* p, int blip)
+    {
+        int c1 = ShpInRgb(book, p->dwForeColor, p), c2 = ShpInRgb(book, p->dwBackColor, p), g = p->wGradation, v = (int)p->dwVariation;
+        bool half = p->bHalfTrans != 0;
+        if (p->wFillEffect == 1 || p->wFillEffect == 3 || p->wFillEffect == 7)
+            pr.solidFill = null;
+        if (pr.solidFill != null)
+            pr.solidFill.srgbClr = ShpRgbX(c1, half);
+        else if (p->wFillEffect == 1)
+            pr.pattFill = new CT_PatternFillProperties { prst = s_ShpPatt[p->wPatternNo - 2], prstSpecified = true,
+                fgClr = new CT_Color { srgbClr = ShpRgbX(c1, half) }, bgClr = new CT_Color { srgbClr = ShpRgbX(c2, half) } };
+        else if (p->wFillEffect == 3)
+        {
+            XSSFPictureData pd = (XSSFPictureData)book.Book.GetAllPictures()[blip];
+            string id = ((XSSFDrawing)sheet.CreateDrawingPatriarch()).AddRelation(null, XSSFRelation.IMAGES, pd).Relationship.Id;
+            pr.blipFill = new Xdr.CT_BlipFillProperties { blip = new CT_Blip { embed = id }, stretch = new CT_StretchInfoProperties { fillRect = new CT_RelativeRect() } };
+            book.BlipFillX = true;
+        }
+        else
+        {
+            int[] cs = g < 5 && v == 3 ? new[] { c1, c2, c1 } : g < 5 && v == 4 ? new[] { c2, c1, c2 } : g == 6 && v == 2 ? new[] { c2, c1 } : new[] { c1, c2 };
+            CT_GradientFillProperties gf = pr.gradFill = new CT_GradientFillProperties { gsLst = new CT_GradientStopList { gs = new List<CT_GradientStop>() } };
+            for (int i = 0; i < cs.Length; i++)
+                gf.gsLst.gs.Add(new CT_GradientStop { pos = i * 100000 / (cs.Length - 1), srgbClr = ShpRgbX(cs[i], half) });
+            int l = g == 6 ? 50000 : (v - 1 & 1) * 100000, t = g == 6 ? 50000 : (v - 1 >> 1) * 100000;
+            if (g >= 5)
+                gf.path = new CT_PathShadeProperties { path = ST_PathShadeType.rect, pathSpecified = true,
+                    fillToRect = new CT_RelativeRect { l = l, t = t, r = 100000 - l, b = 100000 - t } };
+            else
+                gf.lin = new CT_LinearShadeProperties { ang = (s_ShpGradLin[g - 1] + (v % 2 == 0 ? 180 : 0)) * 60000, angSpecified = true, scaled = true, scaledSpecified = true };
+        }
+    }
+
+    /// <summary>
+    /// NPOI writes a shape's picture fill as xdr:blipFill: in the written .xlsx it becomes DrawingML's a:blipFill (a picture's own
+    /// xdr:blipFill, before its xdr:spPr, stays).
+    /// </summary>
+    internal static void ShpBlipFillX(string file)
+    {
+        OPCPackage pkg = OPCPackage.Open(new MemoryStream(File.ReadAllBytes(file)));
+        foreach (PackagePart part in pkg.GetPartsByContentType(XSSFRelation.DRAWINGS.ContentType))
+        {
+            string xml;
+            using (StreamReader r = new StreamReader(part.GetInputStream()))
+                xml = r.ReadToEnd();
+            xml = Regex.Replace(xml, @"(<xdr:spPr>(?:(?!</xdr:spPr>).)*?)<xdr:blipFill\b(.*?)</xdr:blipFill>", "$1<a:blipFill$2</a:blipFill>", RegexOptions.Singleline);
+            using (StreamWriter w = new StreamWriter(part.GetOutputStream()))
+                w.Write(xml);
+        }
+        pkg.Save(file);
+    }
+
+    /// <summary>An .xlsx RGB colour, with alpha 50 % when half.</summary>
+    private static CT_SRgbColor ShpRgbX(int rgb, bool half)
+    {
+        System.Xml.XmlDocument x = new System.Xml.XmlDocument();
+        x.LoadXml(string.Format("<c val=\"{0:X6}\">{1}</c>", (rgb & 0xFF) << 16 | rgb & 0xFF00 | rgb >> 16 & 0xFF, half ? "<alpha val=\"50000\"/>" : ""));
+        return CT_SRgbColor.Parse(x.DocumentElement, null);
+    }
+
+    /// <summary>
+    /// Adds the picture of a pattern fill (an 8x8 PNG, foreground white on black) or of a picture fill (strBitmapFile); its AddPicture index,
+    /// -2 if the file cannot be read.
+    /// </summary>
+    private static int ShpFillPicture(XlsBook book, tagIMGPROP* p)
+    {
+        byte[] data;
+        try
+        {
+            data = p->wFillEffect == 3 ? File.ReadAllBytes(new string(p->strBitmapFile)) : null;
+        }
+        catch (Exception)
+        {
+            return -2;
+        }
+        if (data == null)
+        {
+            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(8, 8))
+            using (MemoryStream png = new MemoryStream())
+            {
+                for (int i = 0; i < 64; i++)
+                    bmp.SetPixel(i & 7, i >> 3, (s_ShpPatBits[p->wPatternNo - 2] >> (63 - i) & 1) != 0 ? System.Drawing.Color.White : System.Drawing.Color.Black);
+                bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                data = png.ToArray();
+            }
+        }
+        int type = ShpPictureType(data);
+        if (type == 7 && (data = ShpToPng(data)) == null)
+            return -2;
+        return book.Book.AddPicture(data, (PictureType)(type == 7 ? 6 : type));
+    }
+
+    /// <summary>The pattern (2-18) of the 8x8 picture nIndex (1-based) whose light pixels are the foreground, or 0.</summary>
+    private static int ShpPatternNo(XlsBook book, int nIndex)
+    {
+        IList pics = book.Book.GetAllPictures();
+        try
+        {
+            using (MemoryStream ms = new MemoryStream(((IPictureData)pics[nIndex - 1]).Data))
+            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(ms))
+            {
+                ulong bits = 0;
+                for (int i = 0; i < 64; i++)
+                    bits = bits << 1 | (bmp.GetPixel(i & 7, i >> 3).GetBrightness() > 0.5f ? 1UL : 0UL);
+                int k = Array.IndexOf(s_ShpPatBits, bits);
+                return k < 0 ? 0 : k + 2;
+            }
+        }
+        catch (Exception)
+        {
+            return 0;
+        }
     }
 
     /// <summary>An .xlsx solid fill of an RGB colour.</summary>
