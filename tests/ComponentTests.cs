@@ -399,19 +399,28 @@ namespace ExcelCreator.Tests
 			XlsCreator xls = Create(version, out file);
 			xlErrorNo raised = xlErrorNo.errNoError;
 			xls.Error += (sender, e) => raised = e.ErrorNo;
-			foreach (Func<XlsCell> select in new Func<XlsCell>[] { () => xls.Cell(""), () => xls.Cell("1A"), () => xls.Cell("A0"), () => xls.Cell("ZZZ"), () => xls.Pos(-1, 0) })
-			{
-				xls.Cell("B2");
-				raised = xlErrorNo.errNoError;
-				select().Value = "x";
-				Assert.Equal(xlErrorNo.errLocate, xls.ErrorNo);
-				Assert.Equal(xlErrorNo.errLocate, raised);
-			}
+			xls.Cell("B2").Value = "**var";
+			XlsCrtR.ImageProperties shape = new XlsCrtR.ImageProperties { sx = 1, sy = 1, ex = 2, ey = 2 };
+			Func<XlsCell>[] bad = { () => xls.Cell(""), () => xls.Cell("1A"), () => xls.Cell("A0"), () => xls.Cell("ZZZ"), () => xls.Pos(-1, 0) };
+			Func<XlsCell>[] missing = { () => xls.Cell("**missing"), () => xls.Cell("**missing", 1, 0), () => xls.CellOff("**missing", 1, 1) };
+			foreach (Func<XlsCell>[] selects in new[] { bad, missing })
+				foreach (Func<XlsCell> select in selects)
+					foreach (Action<XlsCell> call in new Action<XlsCell>[] { c => c.Value = "x", c => { XlsCrtR.CellAttr a = c.Attr; }, c => c.DrawShape(xlShapeType.astEllipse, shape) })
+					{
+						xls.Cell("D4");
+						raised = xlErrorNo.errNoError;
+						call(select());
+						xlErrorNo error = selects == bad ? xlErrorNo.errLocate : xlErrorNo.errNotVariable;
+						Assert.Equal(error, xls.ErrorNo);
+						Assert.Equal(error, raised);
+					}
+			Assert.Equal(0, xls.XlsCrtR.GetShapeCount());
 			xls.Cell("C3").Value = "good";
 			Assert.Equal(xlErrorNo.errNoError, xls.ErrorNo);
 			xls.CloseBook(true);
 			ISheet sheet = Open(file).GetSheetAt(0);
-			Assert.Null(sheet.GetRow(1));
+			Assert.Null(sheet.GetRow(3));
+			Assert.Equal("**var", sheet.GetRow(1).GetCell(1).StringCellValue);
 			Assert.Equal("good", sheet.GetRow(2).GetCell(2).StringCellValue);
 		}
 

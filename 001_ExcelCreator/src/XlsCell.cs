@@ -104,7 +104,12 @@ namespace ExcelCreator
 		{
 			get
 			{
-				CellAttr attr = Crt.GetCellAttr( Crt.GetCellAttrNo() );
+				CellAttr attr = new CellAttr();
+				int xfno = Crt.GetCellAttrNo();
+				if( xfno >= 0 )
+				{
+					attr = Crt.GetCellAttr( xfno );
+				}
 				SetError();
 				return attr;
 			}

@@ -50,6 +50,8 @@ namespace XlsCrtR
             /// <summary>The cursor: range sx, sy - ex, ey; on a variable its name (else null) and the offset from it.</summary>
             public int Sx, Sy, Ex, Ey, Ox, Oy;
             public string Var;
+            /// <summary>Without a cursor (-1): the error of the selection that left it so (errLocate or errNotVariable).</summary>
+            public xlErrorNo Lost;
             /// <summary>IsStream was asked: the caller deletes the temp file after a close to a Stream (XlsCreator's PDF save reads it then).</summary>
             public bool CallerDeletes;
         }
@@ -1343,13 +1345,23 @@ namespace XlsCrtR
         }
 
         /// <summary>
-        /// A failed selection leaves no cursor (-1), so that the cell calls that follow fail with errLocate instead of acting on the
+        /// A failed selection leaves no cursor (-1), so that the cell calls that follow fail with its error instead of acting on the
         /// cell selected before.
         /// </summary>
         private void NoCursor()
         {
             m_Book.Sx = m_Book.Sy = m_Book.Ex = m_Book.Ey = -1;
             m_Book.Var = null;
+            m_Book.Lost = xlErrorNo.errLocate;
+        }
+
+        /// <summary>Whether the current book has a cursor; if not, ErrorNo is the error of the selection that failed.</summary>
+        private bool HasCursor()
+        {
+            if (m_Book.Sx >= 0)
+                return true;
+            Fail(m_Book.Lost);
+            return false;
         }
 
         /// <summary>
@@ -1378,7 +1390,7 @@ namespace XlsCrtR
                 {
                     if (Module1.GetVariablePositionWide(null, ID, Sheet, p, &pt) < 0)
                     {
-                        Fail(xlErrorNo.errNotVariable);
+                        Fail(m_Book.Lost = xlErrorNo.errNotVariable);
                         return false;
                     }
                 }
@@ -1467,6 +1479,8 @@ namespace XlsCrtR
         /// <summary>Writes a string, with XF xfno (-1: see above).</summary>
         public void WriteString(string value, int xfno = -1)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             fixed (char* v = value, n = b.Var)
             {
@@ -1479,6 +1493,8 @@ namespace XlsCrtR
 
         public void WriteInteger(int value, int xfno = -1)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             fixed (char* n = b.Var)
             {
@@ -1491,6 +1507,8 @@ namespace XlsCrtR
 
         public void WriteDouble(double value, int xfno = -1)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             fixed (char* n = b.Var)
             {
@@ -1504,6 +1522,8 @@ namespace XlsCrtR
         /// <summary>Writes a formula ("=" optional).</summary>
         public void WriteFormula(string formula)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             fixed (char* f = formula, n = b.Var)
                 Ret(b.Var != null ? Module1.WriteNamedFormulaWide(null, ID, Sheet, n, b.Ox, b.Oy, f) : Module1.WriteFormulaWide(null, ID, Sheet, b.Sx, b.Sy, f));
@@ -1512,6 +1532,8 @@ namespace XlsCrtR
         /// <summary>Writes a formula with XF xfno and its cached result (null, a number, a string or a bool).</summary>
         public void WriteFormula(string formula, int xfno, object result)
         {
+            if (!HasCursor())
+                return;
             FUNCANSERW_t ans = new FUNCANSERW_t();
             if (result is string)
             {
@@ -1536,6 +1558,8 @@ namespace XlsCrtR
         /// <summary>The value of the cursor's top-left cell: int, double, string, bool (an error as its text), or null when empty.</summary>
         public object GetCellData()
         {
+            if (!HasCursor())
+                return null;
             int lng = 0;
             double dbl = 0;
             short xf = 0;
@@ -1601,6 +1625,8 @@ namespace XlsCrtR
         /// <summary>Merges the changed fields of attr into the cells of the cursor (fMCell = 1 merges the range).</summary>
         public void SetCellAttr(CellAttr attr)
         {
+            if (!HasCursor())
+                return;
             CELLATTR_t c = Attr(attr);
             Book b = m_Book;
             if (b.Sx == b.Ex && b.Sy == b.Ey)
@@ -1612,6 +1638,8 @@ namespace XlsCrtR
         /// <summary>Gives the cells of the cursor XF xfno.</summary>
         public void SetCellAttrExt(int xfno)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             Ret(Module1.SetCellAttrExt(null, ID, Sheet, b.Sx, b.Sy, b.Ex, b.Ey, xfno));
         }
@@ -1619,6 +1647,8 @@ namespace XlsCrtR
         /// <summary>The XF number of the cursor's top-left cell; -1 on error.</summary>
         public int GetCellAttrNo()
         {
+            if (!HasCursor())
+                return -1;
             int xf = -1;
             Module1.SelectSheetNo(null, ID, Sheet);
             return Ret(Module1.GetCellAttrNo(null, ID, m_Book.Sx, m_Book.Sy, &xf)) < 0 ? -1 : xf;
@@ -1655,36 +1685,48 @@ namespace XlsCrtR
 
         public void DrawBoxLine(int style)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             Ret(Module1.DrawBoxLine(null, ID, Sheet, b.Sx, b.Sy, b.Ex, b.Ey, style));
         }
 
         public void DrawLtcLine(int style)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             Ret(Module1.DrawLtcLine(null, ID, Sheet, b.Sx, b.Sy, b.Ex, b.Ey, style));
         }
 
         public void DrawUnderLine(int style)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             Ret(Module1.DrawUnderLine(null, ID, Sheet, b.Sx, b.Sy, b.Ex, b.Ey, style));
         }
 
         public void DrawOverLine(int style)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             Ret(Module1.DrawOverLine(null, ID, Sheet, b.Sx, b.Sy, b.Ex, b.Ey, style));
         }
 
         public void DrawLeftLine(int style)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             Ret(Module1.DrawLeftLine(null, ID, Sheet, b.Sx, b.Sy, b.Ex, b.Ey, style));
         }
 
         public void DrawRightLine(int style)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             Ret(Module1.DrawRightLine(null, ID, Sheet, b.Sx, b.Sy, b.Ex, b.Ey, style));
         }
@@ -1692,12 +1734,16 @@ namespace XlsCrtR
         /// <summary>The width of the cursor's columns, in 1/100 of a character.</summary>
         public void SetColumnWidth(int width)
         {
+            if (!HasCursor())
+                return;
             Ret(Module1.SetColumnWidthEx(null, ID, Sheet, m_Book.Sx, m_Book.Ex, width));
         }
 
         /// <summary>The height of the cursor's rows, in points.</summary>
         public void SetRowHeight(double height)
         {
+            if (!HasCursor())
+                return;
             for (int y = m_Book.Sy; y <= m_Book.Ey && Ret(Module1.SetRowHeight(null, ID, Sheet, y, height)) >= 0; y++)
             {
             }
@@ -1706,11 +1752,15 @@ namespace XlsCrtR
         /// <summary>Sets (or clears) a page break at the cursor: mode 0 before its row, 1 before its column.</summary>
         public void SetPageBreak(int mode, bool set = true)
         {
+            if (!HasCursor())
+                return;
             Ret(Module1.SetPageBreak(null, ID, Sheet, mode, m_Book.Sx, m_Book.Sy, set ? 1 : 0));
         }
 
         public void ClearBlock()
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             Ret(Module1.ClearBlock(null, ID, Sheet, b.Sx, b.Sy, b.Ex - b.Sx + 1, b.Ey - b.Sy + 1));
         }
@@ -1718,6 +1768,8 @@ namespace XlsCrtR
         /// <summary>Copies the cursor's cells to (dx, dy) (dx = dy = -1: to the clipboard only).</summary>
         public void CopyBlock(int dx, int dy)
         {
+            if (!HasCursor())
+                return;
             Book b = m_Book;
             Ret(Module1.CopyBlock(null, ID, Sheet, b.Sx, b.Sy, b.Ex - b.Sx + 1, b.Ey - b.Sy + 1, dx, dy));
         }
@@ -1725,6 +1777,8 @@ namespace XlsCrtR
         /// <summary>Pastes the clipboard at the cursor.</summary>
         public void PasteBlock()
         {
+            if (!HasCursor())
+                return;
             Ret(Module1.PasteBlock(null, ID, Sheet, m_Book.Sx, m_Book.Sy));
         }
 
@@ -1868,6 +1922,8 @@ namespace XlsCrtR
         /// <summary>Inserts the picture file as picture number imageNo; the anchor of prop counts from the cursor's top-left cell.</summary>
         public void DrawImageFile(string file, ImageProperties prop, int imageNo = 0)
         {
+            if (!HasCursor())
+                return;
             tagIMGPROP r = ImgProp(prop);
             fixed (byte* f = Ansi(file))
                 Ret(Module1.DrawImageFile(null, ID, Sheet, imageNo, &r, (sbyte*)f));
@@ -1876,6 +1932,8 @@ namespace XlsCrtR
         /// <summary>Inserts the picture bytes image; the anchor of prop counts from the cursor's top-left cell.</summary>
         public void DrawImage(byte[] image, ImageProperties prop, int imageNo = 0)
         {
+            if (!HasCursor())
+                return;
             tagIMGPROP r = ImgProp(prop);
             fixed (byte* b = image)
                 Ret(Module1.DrawImage(null, ID, Sheet, imageNo, &r, b, image == null ? 0 : (uint)image.Length));
@@ -1884,6 +1942,8 @@ namespace XlsCrtR
         /// <summary>Inserts auto shape shapeID; the anchor of prop counts from the cursor's top-left cell.</summary>
         public void DrawShape(int shapeID, ImageProperties prop)
         {
+            if (!HasCursor())
+                return;
             tagIMGPROP r = ImgProp(prop);
             Ret(Module1.DrawShape(null, ID, Sheet, shapeID, &r));
         }
