@@ -79,19 +79,19 @@ namespace ExcelCreator.Tests
 		[Theory]
 		[InlineData(xlVersion.ver97)]
 		[InlineData(xlVersion.ver2007)]
-		public void ShapeFillsReadBackAndEachGradientIsDrawnInItsOwnDirection(xlVersion version)
+		public void ShapeFillsReadBackAndEachIsDrawnInsideTheShapeWithGradientsInTheirOwnDirection(xlVersion version)
 		{
 			string file = TempFile(version), picture = Path.GetTempFileName();
 			using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(4, 4))
 				bmp.Save(picture, System.Drawing.Imaging.ImageFormat.Png);
 			XlsCreator xls = new XlsCreator();
 			xls.CreateBook(file, 1, version);
-			// vertical variation 3, from the centre variation 1, pattern 5, picture, half transparent ellipse
+			// vertical variation 3, a triangle from the centre variation 1, pattern 5, picture, half transparent ellipse
 			ImageProperties p = new ImageProperties { ex = 1, ey = 5, dwForeColor = 0xFF0000, dwBackColor = 0xFFFFFF, wFillEffect = 7, wGradation = 2, dwVariation = 3 };
 			xls.Cell("B2").DrawShape(xlShapeType.astQuadrangle, p);
 			p.wGradation = 6;
 			p.dwVariation = 1;
-			xls.Cell("D2").DrawShape(xlShapeType.astQuadrangle, p);
+			xls.Cell("D2").DrawShape(xlShapeType.astIsoscelesTriangle, p);
 			p.wFillEffect = 1;
 			p.wPatternNo = 5;
 			xls.Cell("F2").DrawShape(xlShapeType.astQuadrangle, p);
@@ -119,10 +119,15 @@ namespace ExcelCreator.Tests
 				Assert.Equal(new[] { false, true }, new[] { d[3].HalfClsFlg, d[4].HalfClsFlg });
 				crt.CloseBook(false);
 			}
-			// bands: a 4-point strip is vertical when its first two points share x; the centre's rings have 10 points
-			MatchCollection paths = Regex.Matches(new PdfRead(pdf.ToArray()).PageContent(0), @"(\S+) \S+ m\s+(\S+) \S+ l(\s+\S+ \S+ l)*");
+			// bands: a 4-point strip is vertical when its first two points share x; the centre's rings have 10 points, clipped by the
+			// triangle; the pattern in its two colours; the picture clipped by the shape
+			string content = new PdfRead(pdf.ToArray()).PageContent(0);
+			MatchCollection paths = Regex.Matches(content, @"(\S+) \S+ m\s+(\S+) \S+ l(\s+\S+ \S+ l)*");
 			Assert.Contains(paths.Cast<Match>(), m => m.Groups[3].Captures.Count == 2 && m.Groups[1].Value == m.Groups[2].Value);
 			Assert.Contains(paths.Cast<Match>(), m => m.Groups[3].Captures.Count == 8);
+			Assert.Matches(@"m\s+(\S+ \S+ l\s+){3}h\s+W n\s+[^Q]*\brg\s+(\S+ \S+ [ml]\s+){10}h\s+f", content);
+			Assert.Matches(@"/Pattern cs /\S+ scn", content);
+			Assert.Matches(@"h\s+W n\s+q [^Q]+ cm /\S+ Do Q", content);
 		}
 
 		[Fact]

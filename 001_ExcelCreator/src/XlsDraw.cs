@@ -22,6 +22,19 @@ namespace ExcelCreator
 		private XlsGraphics							m_Graphics;
 
 		/// <summary>
+		/// 図形の塗り (グラデーション・図) を描くもの。null でなければ PolygonEx はブラシで塗る代わりに、多角形の点を渡してこれを呼びます。
+		/// </summary>
+		private Action<Point[]>						m_Fill;
+
+		/// <summary>
+		/// 図形の塗りを描くものを設定します (null で戻します)。
+		/// </summary>
+		internal void SetFill( Action<Point[]> fill )
+		{
+			m_Fill = fill;
+		}
+
+		/// <summary>
 		/// 描く先を返します。
 		/// </summary>
 		internal XlsGraphics GetGraphics()
@@ -210,6 +223,7 @@ namespace ExcelCreator
 		/// <summary>
 		/// 多角形を塗ります。style の下位 8 ビットは塗りつぶしパターン
 		/// (0 は fore で塗りつぶし、1〜18 は Excel のパターンを fore と back で、0xff は塗りなし)。
+		/// SetFill で塗りを描くものがあれば、色とパターンの代わりにそれで塗ります。
 		/// </summary>
 		public void PolygonEx( Point[] pts, int count, int style, Color fore, Color back )
 		{
@@ -217,6 +231,13 @@ namespace ExcelCreator
 
 			if( m_Graphics == null || pts == null || count < 3 || pattern == 0xff )
 			{
+				return;
+			}
+			if( m_Fill != null )
+			{
+				Point[] clip = new Point[count];
+				Array.Copy( pts, clip, count );
+				m_Fill( clip );
 				return;
 			}
 			if( pattern == 0 ? fore.A == 0 : ( fore.A == 0 && back.A == 0 ) )

@@ -69,6 +69,7 @@ namespace ExcelCreator
 		{
 			public ShapePos		Pos;						//アンカー (エンジンの値)
 			public bool			Gradient;					//グラデーションで塗る
+			public bool			PictureFill;				//図 (m_Image) で塗る
 			public int			GradType;					//グラデーションの種類 (xlGradationType のスタイル | バリエーション)
 			public bool			HasText;					//テキストがある
 			public TextBox		Box;						//テキストボックスの設定
@@ -625,19 +626,20 @@ namespace ExcelCreator
 				si.m_ShapeLine.bArrowSizeS = (byte)d.SArrowSize;
 				si.m_ShapeLine.bArrowSizeE = (byte)d.EArrowSize;
 
-				// 塗り: 0xff なし, 0 一色 (網掛けは前景色の一色, グラデーションは XlsGradation で別に描く)
+				// 塗り: 0xff なし, 0 一色, 1〜18 パターン (グラデーションと図は XlsDraw.SetFill で図形の形に描く)
 				si.Gradient = !d.NoFillFlg && d.FillEffect >= 4 && d.FillEffect <= 8;
 				si.GradType = d.Gradation | d.Variation << 4;
-				si.m_ShapeFill.nStyle = d.NoFillFlg ? 0xff : 0;
+				si.m_ShapeFill.nStyle = d.NoFillFlg ? 0xff : ( d.FillEffect == 1 ) ? d.PatternNo : 0;
 				si.m_ShapeFill.clrForeColor = RgbColor( si.Gradient ? d.GradFcolor : d.FillColor );
 				si.m_ShapeFill.clrBackColor = RgbColor( si.Gradient ? d.GradBcolor : d.PatBcolor );
 
-				// 画像 (図の塗りつぶしの画像は描かない)
-				if( d.BlipNo > 0 && d.FillEffect != 3 )
+				// 画像 (図の塗りつぶしの画像は図形の塗りとして描く)
+				if( d.BlipNo > 0 )
 				{
 					int imageType;
 					si.m_Image = crt.GetImageBinary( d.BlipNo, out imageType );
-					si.m_bImage = ( si.m_Image != null );
+					si.PictureFill = ( si.m_Image != null && !d.NoFillFlg && d.FillEffect == 3 );
+					si.m_bImage = ( si.m_Image != null && d.FillEffect != 3 );
 					si.imageType = ( imageType == 2 || imageType == 3 ) ? typeof( Metafile ) : typeof( Bitmap );
 				}
 
@@ -1292,7 +1294,7 @@ namespace ExcelCreator
 		#region 図形と画像
 
 		/// <summary>
-		/// 範囲に掛かる図形を描きます: 画像、グラデーション、XlsDrawShape の形と線、テキスト。
+		/// 範囲に掛かる図形を描きます: 画像、XlsDrawShape の形と線 (グラデーションと図の塗りは FillShape で)、テキスト。
 		/// </summary>
 		private void DrawShapes( XlsGraphics g, ViewSheet s, Rectangle clip )
 		{
@@ -1310,20 +1312,17 @@ namespace ExcelCreator
 				{
 					DrawPicture( g, s, si, box );
 				}
-				if( si.Gradient )
-				{
-					DrawGradient( g, si, box );
-				}
 				XlsShape shape = si.Copy();
-				if( si.Gradient )
+				if( si.Gradient || si.PictureFill )
 				{
-					shape.m_ShapeFill.nStyle = 0xff;
+					m_XlsDraw.SetFill( delegate( Point[] outline ) { FillShape( g, s, si, box, outline ); } );
 				}
 				if( viewLegacyDraw == LegacyDraw.Legacy )
 				{
 					shape.m_ShapeLine.nWidth = shape.m_ShapeLine.nWidth * 100 / m_nCurScale;
 				}
 				new XlsDrawShape( m_XlsDraw ).DrawShape( g, rc, shape, false );
+				m_XlsDraw.SetFill( null );
 				if( si.HasText )
 				{
 					DrawShapeText( g, si, box );
@@ -1414,26 +1413,28 @@ namespace ExcelCreator
 		}
 
 		/// <summary>
-		/// グラデーションで塗ります (前景色から背景色へ、図形のスタイルとバリエーションで; 楕円は楕円で、ほかの形は矩形で切り抜く)。
+		/// XlsDrawShape が塗る形 outline の中を、グラデーション (前景色から背景色へ、図形のスタイルとバリエーションで) か図で塗ります。
+		/// 範囲は図形の矩形で、回転してはみ出す形はその外接矩形まで広げます。
 		/// </summary>
-		private void DrawGradient( XlsGraphics g, ShapeInfo si, Rectangle box )
+		private void FillShape( XlsGraphics g, ViewSheet s, ShapeInfo si, Rectangle box, Point[] outline )
 		{
-			Rectangle ltrb = new Rectangle( box.Left, box.Top, box.Right, box.Bottom );
-			Point[] clip = null;
-			if( si.m_nShapeType == xlShapeType.astEllipse )
+			foreach( Point pt in outline )
 			{
-				Point[] arc = new Point[80];
-				int count = 0;
-				m_XlsDraw.MakeCircleArc( arc, ltrb, ref count, 0, 360 );
-				clip = new Point[count];
-				Array.Copy( arc, clip, count );
+				box = Rectangle.Union( box, new Rectangle( pt, Size.Empty ) );
 			}
-			XlsGradation grad = new XlsGradation();
-			grad.Add( 0, si.m_ShapeFill.clrForeColor );
-			grad.Add( 100, si.m_ShapeFill.clrBackColor );
-			grad.SetType( si.GradType );
-			m_XlsDraw.SetGraphics( g );
-			grad.Draw( m_XlsDraw, ltrb, clip );
+			if( si.Gradient )
+			{
+				XlsGradation grad = new XlsGradation();
+				grad.Add( 0, si.m_ShapeFill.clrForeColor );
+				grad.Add( 100, si.m_ShapeFill.clrBackColor );
+				grad.SetType( si.GradType );
+				grad.Draw( m_XlsDraw, new Rectangle( box.Left, box.Top, box.Right, box.Bottom ), outline );
+				return;
+			}
+			object state = g.Save();
+			g.SetClip( outline, outline.Length );
+			DrawPicture( g, s, si, box );
+			g.Restore( state );
 		}
 
 		/// <summary>
