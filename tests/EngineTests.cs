@@ -123,6 +123,7 @@ namespace ExcelCreator.Tests
 			using (XlsCrt crt = new XlsCrt(0, typeof(EngineTests)))
 			{
 				crt.CreateBook(file, 1, version);
+				Assert.Empty(crt.RangeNames());
 				crt.AppendRange("area", new Rectangle(0, 2, 1, 3));      // A3:B4
 				crt.AppendRange("area", new Rectangle(3, 9, 3, 9));      // D10
 				crt.Pos(2, 2, 3, 3);                                     // C3:D4

@@ -101,6 +101,20 @@ namespace ExcelCreator.Tests
 			}
 		}
 
+		/// <summary>Page p (0-based) as pdftoppm draws it at dpi.</summary>
+		public System.Drawing.Bitmap Render(int p, int dpi)
+		{
+			string file = Path.GetTempFileName();
+			File.WriteAllBytes(file, Bytes);
+			using (System.Diagnostics.Process pr = System.Diagnostics.Process.Start("pdftoppm",
+				"-png -singlefile -r " + dpi + " -f " + (p + 1) + " -l " + (p + 1) + " " + file + " " + file))
+				pr.WaitForExit();
+			byte[] png = File.ReadAllBytes(file + ".png");
+			File.Delete(file);
+			File.Delete(file + ".png");
+			return new System.Drawing.Bitmap(new MemoryStream(png));
+		}
+
 		public string StreamText(int n)
 		{
 			return Encoding.GetEncoding(28591).GetString(Stream(n));

@@ -71,6 +71,8 @@ namespace ExcelCreator.Tests
 			case 5: xls.CloseBookEx(true, id, excel, file); break;
 			}
 			Assert.Equal(xlErrorNo.errNoError, xls.ErrorNo);
+			xls.CloseBook(false);   // the book is closed: nothing to do
+			Assert.Equal(xlErrorNo.errNoError, xls.ErrorNo);
 			AssertPage(form == 0 || form == 3 || form == 5 ? new PdfRead(File.ReadAllBytes(file)) : Read(pdf));
 			if (form == 2 || form == 5)
 				Assert.Equal("Quarterly report", NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(excel.ToArray())).GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
@@ -101,6 +103,8 @@ namespace ExcelCreator.Tests
 			p.wFillEffect = 0;
 			p.bHalfTrans = true;
 			xls.Cell("J2").DrawShape(xlShapeType.astEllipse, p);
+			p = new ImageProperties { ex = 1, ey = 5, dwForeColor = 0x00FF00, dwBackColor = 0x0000FF, wFillEffect = 7, wGradation = 1, dwVariation = 3 };
+			xls.Cell("B9").DrawShape(xlShapeType.astQuadrangle, p);
 			MemoryStream pdf = new MemoryStream();
 			xls.CloseBook(true, pdf, false);
 			Assert.Equal(xlErrorNo.errNoError, xls.ErrorNo);
@@ -128,6 +132,22 @@ namespace ExcelCreator.Tests
 			Assert.Matches(@"m\s+(\S+ \S+ l\s+){3}h\s+W n\s+[^Q]*\brg\s+(\S+ \S+ [ml]\s+){10}h\s+f", content);
 			Assert.Matches(@"/Pattern cs /\S+ scn", content);
 			Assert.Matches(@"h\s+W n\s+q [^Q]+ cm /\S+ Do Q", content);
+			// horizontal variation 3, as in every direction: the first colour (green) at the edges, the second (red) in the middle
+			using (System.Drawing.Bitmap page = new PdfRead(pdf.ToArray()).Render(0, 72))
+			{
+				int top = page.Height, bottom = 0, left = page.Width, right = 0;
+				for (int y = 0; y < page.Height; y++)
+					for (int x = 0; x < page.Width; x++)
+					{
+						System.Drawing.Color c = page.GetPixel(x, y);
+						if (c.B < 80 && c.R + c.G > 200)
+						{
+							top = Math.Min(top, y); bottom = Math.Max(bottom, y); left = Math.Min(left, x); right = Math.Max(right, x);
+						}
+					}
+				System.Drawing.Color edge = page.GetPixel((left + right) / 2, top + (bottom - top) / 10), middle = page.GetPixel((left + right) / 2, (top + bottom) / 2);
+				Assert.True(edge.G > edge.R && middle.R > middle.G, edge + " at the edge, " + middle + " in the middle");
+			}
 		}
 
 		[Fact]

@@ -548,6 +548,10 @@ namespace ExcelCreator
 
 		public void CloseBook( bool mode, Stream strm, bool bDelete )
 		{
+			if( m_hBook < 0 )
+				return;
+
+			m_hBook = -1;
 			bool bClosed = _CloseBook( mode, bDelete, 0, false, strm );
 			if( bClosed ) SetError( m_XlsCrt.ErrorNo );
 		}
@@ -706,6 +710,10 @@ namespace ExcelCreator
 
 		public void CloseBook( bool mode, Stream ExcelStream, Stream PDFStream )
 		{
+			if( m_hBook < 0 )
+				return;
+
+			m_hBook = -1;
 			bool bClosed = _CloseBook( mode, 0, false, ExcelStream, PDFStream );
 
 			if( bClosed ) SetError( m_XlsCrt.ErrorNo );

@@ -67,7 +67,7 @@ namespace ExcelCreator
                      100-m_alPer[i],100-m_alPer[i-1],m_alColor[i],m_alColor[i-1]);
                }
                break;
-             case xlGradationType.agbVariation3:
+             case xlGradationType.agbVariation4:
                for(int i=1;i < m_nCount;i++){
                   xlsdraw.DrawGradation2(rc,(Point[])pt,1,
                      50+m_alPer[i-1]/2,50+m_alPer[i]/2,m_alColor[i-1],m_alColor[i]);
@@ -77,7 +77,7 @@ namespace ExcelCreator
                      50-m_alPer[i]/2,50-m_alPer[i-1]/2,m_alColor[i],m_alColor[i-1]);
                }
                break;
-             case xlGradationType.agbVariation4:
+             case xlGradationType.agbVariation3:
                for(int i=1;i < m_nCount;i++){
                   xlsdraw.DrawGradation2(rc,(Point[])pt,1,
                      100-m_alPer[i]/2,100-m_alPer[i-1]/2,m_alColor[i],m_alColor[i-1]);

@@ -85,7 +85,9 @@ namespace ExcelCreator
 					tile.SetPixel( x, y, ( ( bits >> ( 63 - y * 8 - x ) ) & 1 ) != 0 ? fore : back );
 				}
 			}
-			return new TextureBrush( tile );
+			TextureBrush brush = new TextureBrush( tile );
+			tile.Dispose();
+			return brush;
 		}
 
 		/// <summary>

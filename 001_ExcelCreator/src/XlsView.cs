@@ -1090,7 +1090,7 @@ namespace ExcelCreator
 			int h;
 			switch( a.alcH )
 			{
-				case 0: h = ( kind == 1 ) ? 2 : kind; break;
+				case 0: h = ( kind == 1 ) ? 2 : ( kind == 2 ) ? 1 : 0; break;
 				case 2: case 6: case 7: h = 1; break;
 				case 3: h = 2; break;
 				default: h = 0; break;

@@ -1197,12 +1197,13 @@ unsafe internal partial class Module1
         pr.xfrm.rot = p->wAngle * 60000;
         pr.xfrm.flipH = (flip & 1) != 0;
         pr.xfrm.flipV = (flip & 2) != 0;
-        if (pr.prstGeom != null && p->dwYellowPoint != 0)
+        if (pr.prstGeom != null && (p->dwYellowPoint != 0 || p->dwYellowPoint2 != 0))
         {
             if (pr.prstGeom.avLst == null)
                 pr.prstGeom.avLst = new CT_GeomGuideList();
             pr.prstGeom.avLst.gd = new List<CT_GeomGuide>();
-            pr.prstGeom.avLst.gd.Add(new CT_GeomGuide { name = p->dwYellowPoint2 != 0 ? "adj1" : "adj", fmla = "val " + p->dwYellowPoint * 100000L / 21600 });
+            if (p->dwYellowPoint != 0)
+                pr.prstGeom.avLst.gd.Add(new CT_GeomGuide { name = p->dwYellowPoint2 != 0 ? "adj1" : "adj", fmla = "val " + p->dwYellowPoint * 100000L / 21600 });
             if (p->dwYellowPoint2 != 0)
                 pr.prstGeom.avLst.gd.Add(new CT_GeomGuide { name = "adj2", fmla = "val " + p->dwYellowPoint2 * 100000L / 21600 });
         }

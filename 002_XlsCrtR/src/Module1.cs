@@ -2721,7 +2721,7 @@ unsafe internal partial class Module1
     {
         double result = 0.0;
         short num = (short)(int)(dbVal * 100.0 / 100.0);
-        short num2 = (short)((short)(int)(dbVal * 100.0) % 100);
+        short num2 = (short)((int)(dbVal * 100.0) % 100);
         switch (num % 3)
         {
             case 0:

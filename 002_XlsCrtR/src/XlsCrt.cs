@@ -1172,7 +1172,7 @@ namespace XlsCrtR
                 return null;
             char[] buf = new char[n * 256 + 1];
             fixed (char* p = buf)
-                return Ret(Module1.GetAllNames(null, ID, Sheet, p, buf.Length)) < 0 ? null : new string(p).Split('\t');
+                return Ret(Module1.GetAllNames(null, ID, Sheet, p, buf.Length)) < 0 ? null : n == 0 ? new string[0] : new string(p).Split('\t');
         }
 
         /// <summary>The top-left cell of name as Width = column, Height = row.</summary>

@@ -85,7 +85,7 @@ namespace JalvoRia.PDF
 				else if(obj is Array)
 					BuildByArray(sb,new PDFObject.ArrayObject((object[])obj));
 				else if(obj!=null)
-					sb.Append(obj.ToString());
+					sb.Append(Convert.ToString(obj, System.Globalization.CultureInfo.InvariantCulture));
 			}
 			/// <summary>
 			/// オブジェクトを作成します。
@@ -187,7 +187,7 @@ namespace JalvoRia.PDF
 				}
 				else if(obj!=null)
 				{
-					string val = obj.ToString();
+					string val = Convert.ToString(obj, System.Globalization.CultureInfo.InvariantCulture);
 					byte[] line;
 					
 					if(val[0]=='(' && val[val.Length-1]==')')
@@ -562,10 +562,10 @@ namespace JalvoRia.PDF
 				{
 					for ( int i = 0; i < target.Length; i++ )
 					{
-						if ( target[i]==40 || target[i]==41 || target[i]==92 )
+						if ( target[i]==40 || target[i]==41 || target[i]==92 || target[i]==13 )
 							strm.WriteByte((byte)0x5c); // write ESCAPE (\)
 
-						strm.WriteByte(target[i]);
+						strm.WriteByte(target[i]==13 ? (byte)0x72 : target[i]); // CR as \r
 					}
 				}
 				else
@@ -941,7 +941,7 @@ namespace JalvoRia.PDF
 			m_FlushObjects.Add(0,0);
 
 			byte[] line = Encoding.ASCII.GetBytes(
-					string.Format( "%PDF-{0:0.0}\r\n" , m_Document.Version));
+					string.Format( System.Globalization.CultureInfo.InvariantCulture, "%PDF-{0:0.0}\r\n" , m_Document.Version));
 			m_Stream.Write( line , 0 , line.Length );
 		}
 

@@ -58,6 +58,7 @@ namespace JalvoRia.PDF.Drawing {
 			: this() {
 			Drawing2D.Matrix tmpMarix = new Drawing2D.Matrix(m11, m12, m21, m22, dx, dy);
 			this.Multiply(tmpMarix, MatrixOrder.Prepend);
+			tmpMarix.Dispose();
 		}
 
 		public Matrix(Drawing2D.Matrix matrix) : this() {
@@ -90,12 +91,14 @@ namespace JalvoRia.PDF.Drawing {
 		}
 
 		/// <summary>
-		/// ‹¤—L‚µ‚Ä‚¢‚éƒIƒuƒWƒFƒNƒg‚ðŠO—Þ“I‚ÈŽQÆ‚ð‚à‚¿A
-		/// “¯ˆê‚̃CƒeƒŒ[ƒ^‚ðŒ»‚·V‚µ‚¢ƒIƒuƒWƒFƒNƒg‚É•Ô‚·B
+		/// 同じ変換を持つ新しい Matrix を返す。内部の行列は複製し、元の Matrix と共有しない。
 		/// </summary>
 		/// <returns>ƒIƒuƒWƒFƒNƒg‚Ì V‚µ‚¢İâ°ÄBÌ§°Ìß¸Ò²İ</returns>
 		public object Clone() {
-			return (Matrix)this.MemberwiseClone();
+			Matrix matrix = (Matrix)this.MemberwiseClone();
+			matrix._innerMatrix = _innerMatrix.Clone();
+			matrix._transformMatrix = _transformMatrix.Clone();
+			return matrix;
 		}
 
 

@@ -473,9 +473,11 @@ namespace JalvoRia.PDF.Font
 				}
 				else
 				{
-					if (m_MaxIndex < newIdx) m_MaxIndex = newIdx;
-					m_leftSideBearing.Add(newIdx, 
-						m_FontReader.hmtx.Read(m_prevHMetricCount * 4 + (idx - m_prevHMetricCount) * 2, 2));
+					// 幅のないグリフは元の最後の幅を持つ。新しい並びでは後に幅のあるグリフが来ることがあるので、幅も付けて書く
+					byte[] metric = m_FontReader.hmtx.Read((m_prevHMetricCount - 1) * 4, 4);
+					Array.Copy(m_FontReader.hmtx.Read(m_prevHMetricCount * 4 + (idx - m_prevHMetricCount) * 2, 2), 0, metric, 2, 2);
+					m_Datas.Add(metric);
+					m_HheaTable.prevHMetricCount++;
 				}
 			}
 
@@ -551,9 +553,9 @@ namespace JalvoRia.PDF.Font
 					{
 						idx  = cmap.GetGlyphIndex(useChars[i]);
 
-						if ( newG.Contains(idx) ) continue;
-
 						reverseCmap.Add(glyphIdxs[i], idx);
+
+						if ( newG.Contains(idx) ) continue;
 					}
 
 					if (!newG.Contains(idx))

@@ -116,7 +116,10 @@ namespace JalvoRia.PDF.Objects {
 				return null;
 
 			byte[] dstdata = this.Encrypt(srcData, true, false);
-			return Encoding.BigEndianUnicode.GetString(dstdata);
+			if (dstdata == null)
+				return null;
+			// 暗号文は 1 バイト 1 文字で返す
+			return Encoding.GetEncoding(28591).GetString(dstdata);
 		}
 
 		public byte[] Encrypt (byte[] data) {
@@ -354,7 +357,7 @@ namespace JalvoRia.PDF.Objects {
 				if (!this.MakeKey()) return;
 			}
 
-			Encoding enc = Encoding.Unicode;
+			Encoding enc = Encoding.GetEncoding(28591);
 
 			this.Dictionary["O"] = "(" + enc.GetString(m_ParamO) + ")";
 			this.Dictionary["P"] = m_ParamP;
@@ -371,7 +374,19 @@ namespace JalvoRia.PDF.Objects {
 					this.Dictionary["Length"] = len;
 					break;
 				case 4:
-					this.Dictionary["Length"] = 16;
+					DictionaryObject stdCF = new DictionaryObject();
+					stdCF["CFM"] = "/V2";
+					stdCF["Type"] = "/CryptFilter";
+					stdCF["Length"] = 16;
+					stdCF["AuthEvent"] = "/DocOpen";
+					DictionaryObject cf = new DictionaryObject();
+					cf["StdCF"] = stdCF;
+					this.Dictionary["CF"] = cf;
+					this.Dictionary["StmF"] = "/StdCF";
+					this.Dictionary["StrF"] = "/StdCF";
+					this.Dictionary["Filter"] = "/Standard";
+					this.Dictionary["Length"] = 128;
+					this.Dictionary["EncryptMetadata"] = m_EncryptMetadata || !String.IsNullOrEmpty(m_OwnerPassword) ? "true" : "false";
 					break;
 			}
 		}
@@ -592,6 +607,7 @@ namespace JalvoRia.PDF.Objects {
 		private static byte[] GetMD5Key(byte[] data, int keyLen) {
 			MD5CryptoServiceProvider md5Provider = new MD5CryptoServiceProvider();
 			byte[] tmpKey = md5Provider.ComputeHash(data);
+			md5Provider.Dispose();
 			byte[] md5Key=new byte[keyLen];
 
 			for (int i = 0; i < keyLen; i++)

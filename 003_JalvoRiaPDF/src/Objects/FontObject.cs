@@ -698,19 +698,23 @@ namespace JalvoRia.PDF.Objects
 									{
 										try
 										{
-											FontReader fr = new FontReader(k[0], null, fontFiles);
-											fr.Load(false);
-											System.Drawing.Font f = new System.Drawing.Font(fr.FullName, 10);
-											fon = f.Name;
-											fr.Dispose();
-											f.Dispose();
+											using (FontReader fr = new FontReader(k[0], null, fontFiles))
+											{
+												fr.Load(false);
+												System.Drawing.Font f = new System.Drawing.Font(fr.FullName, 10);
+												fon = f.Name;
+												f.Dispose();
+											}
 											ht.Add(k[0], fon);
 										}
 										catch
 										{
 										}
 									}
-									list.Add(fon);
+									if (fon != null)
+									{
+										list.Add(fon);
+									}
 								}
 							}
 							try
@@ -728,6 +732,7 @@ namespace JalvoRia.PDF.Objects
 							{
 							}
 						}
+						rk.Close();
 					}
 				}
 				

@@ -188,9 +188,6 @@ namespace JalvoRia.PDF.Objects
 				if (!index.Contains(entries[i].ToArgb()))
 					index[entries[i].ToArgb()] = (byte)i;
 			}
-			// Writer はパレットをリテラル文字列で書くので、CR(0x0D)は LF に読み替えられてしまう
-			if (Array.IndexOf(palette, (byte)0x0D) >= 0)
-				return false;
 			byte[] data = new byte[argb.Length];
 			for (int i = 0; i < argb.Length; i++)
 			{

@@ -84,7 +84,7 @@ namespace JalvoRia.PDF.Objects
 			this.Dictionary["YStep"] = h;
 			this.Dictionary["BBox"] = bbox;
 
-			string strContent = string.Format("q {0} {1} {2} {3} {4} {5} cm /{6} Do Q",
+			string strContent = string.Format(System.Globalization.CultureInfo.InvariantCulture, "q {0} {1} {2} {3} {4} {5} cm /{6} Do Q",
 				w, 0, 0, h, 0, 0, brushImage.Name);
 			
 			byte[] bytes = Encoding.ASCII.GetBytes(strContent);

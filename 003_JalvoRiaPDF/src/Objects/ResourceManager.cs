@@ -251,6 +251,7 @@ namespace JalvoRia.PDF.Objects
 								}
 							}
 						}
+						key.Close();
 					}
 				}
 			}
