@@ -448,10 +448,8 @@ namespace JalvoRia.PDF.Font
 		{
 			protected FontReader m_FontReader;
 			protected ArrayList  m_Datas;
-			protected Hashtable m_leftSideBearing;
 			protected ushort     m_prevHMetricCount;
 			protected WriterHheaTable m_HheaTable;
-			protected int 		m_MaxIndex;
 
 			public WriterHmtxTable(FontReader fontReader, WriterHheaTable hhea)
 				: base(fontReader.hmtx.ID)
@@ -459,9 +457,7 @@ namespace JalvoRia.PDF.Font
 				m_FontReader  = fontReader;
 				m_HheaTable  = hhea;
 				m_Datas = new ArrayList();
-				m_leftSideBearing = new Hashtable();
 				m_prevHMetricCount = m_FontReader.hhea.prevHMetricCount;
-				m_MaxIndex = 0;
 			}
 
 			public void Add(int idx, int newIdx)
@@ -469,16 +465,15 @@ namespace JalvoRia.PDF.Font
 				if (m_prevHMetricCount > idx)
 				{
 					m_Datas.Add(m_FontReader.hmtx.Read(idx * 4, 4));
-					m_HheaTable.prevHMetricCount++;
 				}
 				else
 				{
-					// 幅のないグリフは元の最後の幅を持つ。新しい並びでは後に幅のあるグリフが来ることがあるので、幅も付けて書く
+					// 幅のないグリフは元の最後の幅を持つ。新しい並びでは後に幅のあるグリフが来ることがあるので、どのグリフも幅と左のベアリングの組で書く
 					byte[] metric = m_FontReader.hmtx.Read((m_prevHMetricCount - 1) * 4, 4);
 					Array.Copy(m_FontReader.hmtx.Read(m_prevHMetricCount * 4 + (idx - m_prevHMetricCount) * 2, 2), 0, metric, 2, 2);
 					m_Datas.Add(metric);
-					m_HheaTable.prevHMetricCount++;
 				}
+				m_HheaTable.prevHMetricCount++;
 			}
 
 			public override int Write(Stream strm)
@@ -489,16 +484,7 @@ namespace JalvoRia.PDF.Font
 					strm.Write(buf, 0, 4);
 				}
 
-				byte[] padding = new byte[2];
-        
-				for (int key = m_Datas.Count; key <= m_MaxIndex; key++)
-				{
-					byte[] tmp = (byte[])m_leftSideBearing[key];
-					if (tmp == null) tmp = padding;
-					strm.Write(tmp, 0, 2);
-				}
-
-				return m_Datas.Count * 4 + m_MaxIndex * 2;
+				return m_Datas.Count * 4;
 			}
 		}
 
