@@ -1007,7 +1007,7 @@ unsafe internal partial class Module1
         return all ? areas.Count : 0;
     }
 
-    /// <summary>Replaces the name's area equal to rc by *rcNew, or removes it (rcNew null; the last area removed deletes the name).</summary>
+    /// <summary>Replaces the name's area equal to rc (sheetNo's first) by *rcNew, or removes it (rcNew null; the last area removed deletes the name).</summary>
     private static int ChangeArea(ulong dwID, int sheetNo, string name, tagRECT rc, tagRECT* rcNew)
     {
         XlsBook book;
@@ -1018,7 +1018,9 @@ unsafe internal partial class Module1
         IName n = FindName(book, sheetNo, name);
         List<SheetArea> areas = n == null ? null : NameAreas(book, EvalBook(book), n);
         SheetArea old = RectArea(book, sheetNo, rc.left, rc.top, rc.right, rc.bottom);
-        int i = areas == null ? -1 : areas.FindIndex(a => SameArea(a, old));
+        int i = areas == null ? -1 : areas.FindIndex(a => a.Sheet == sheetNo && SameArea(a, old));
+        if (i < 0 && areas != null)
+            i = areas.FindIndex(a => SameArea(a, old));
         if (i < 0)
             return Err(xlErrorNo.errNoData);
         if (rcNew == null)

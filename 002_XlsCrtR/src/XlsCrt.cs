@@ -339,7 +339,7 @@ namespace XlsCrtR
             if (s == null)
                 return Fail(xlErrorNo.errStream);
             byte[] data = ReadStream(s);
-            return data == null ? (int)m_ErrorNo : Open(ex, out id, file, null, data);
+            return data == null ? -(int)m_ErrorNo : Open(ex, out id, file, null, data);
         }
 
         /// <summary>The result of an Ex open: the error number (0 = OK); id is set on success.</summary>
