@@ -3,12 +3,12 @@ using System.Windows.Forms;
 namespace ExcelCreator
 {
 	/// <summary>
-	/// 兼容类
+	/// 互換用のクラス
 	/// </summary>
 	internal class Compatible
 	{
 		/// <summary>
-		/// 判断字符串是否为空
+		/// 文字列が null または空かどうかを調べる
 		/// </summary>
 		internal static bool IsNullOrEmpty(string value)
 		{

@@ -229,8 +229,8 @@ namespace ExcelCreator
 							image.Dispose();
 							break;
 						case "Metafile":
-							System.Drawing.Imaging.Metafile matafileImage = (System.Drawing.Imaging.Metafile) oObj;
-							matafileImage.Dispose();
+							System.Drawing.Imaging.Metafile metafileImage = (System.Drawing.Imaging.Metafile) oObj;
+							metafileImage.Dispose();
 							break;
 						default:
 							try

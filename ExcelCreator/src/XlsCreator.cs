@@ -11,7 +11,7 @@ using XlsCrtR;
 namespace ExcelCreator
 {
 	/// <summary>
-	/// utility component for Ecxel Editing.
+	/// utility component for Excel Editing.
 	/// </summary>
 	[ToolboxBitmap(typeof(XlsCreator))]
 	public class XlsCreator : System.ComponentModel.Component
@@ -38,7 +38,7 @@ namespace ExcelCreator
 		/// </summary>
 		private bool								m_bDoubleMode;
 		/// <summary>
-		/// OverHit Flag [C#]
+		/// OverFit Flag
 		/// </summary>
 		private bool								m_bOverFit;
 		/// <summary>
@@ -91,7 +91,7 @@ namespace ExcelCreator
         }
 		
 		/// <summary>
-		/// occurs during the process of eror has occured.
+		/// occurs when an error has occurred.
 		/// </summary>
         public event XlsCreatorEventHandler Error;
 		
@@ -1304,7 +1304,7 @@ namespace ExcelCreator
                         ex = 255;
                     }
                     r = new System.Drawing.Rectangle( sx, sy, ex, ey );
-                    rm = new System.Drawing.Rectangle( (int)r.X, (int)r.Y, (int)( r.Width + modifyX ), (int)( r.Height + modifyY ) );
+                    rm = new System.Drawing.Rectangle( r.X, r.Y, r.Width + modifyX, r.Height + modifyY );
                 }
                 else
                 {
@@ -1490,7 +1490,7 @@ namespace ExcelCreator
 		{
 			DataValidation validation = null;
 
-			XlsCrtR.DataValidation dv = (XlsCrtR.DataValidation)(object)m_XlsCrt.GetDataValidation( index );
+			XlsCrtR.DataValidation dv = m_XlsCrt.GetDataValidation( index );
             if( dv.sqref != null )
             {
             	validation = new DataValidation();
@@ -1779,8 +1779,7 @@ namespace ExcelCreator
 				}
 				if( m_strErrorMessage == null )
 				{
-					string strMessage = "エラーメッセージが取得できません。";
-					return (string)strMessage.Clone();
+					return "エラーメッセージが取得できません。";
 				}
 				else
 				{
@@ -1851,7 +1850,7 @@ namespace ExcelCreator
 
 		private bool _CloseBook( bool mode, bool bDelete, uint uiID, bool bID, Stream PDFStream )
 		{
-			// Opneしたファイルの取得
+			// Openしたファイルの取得
 			m_XlsCrt.SelectBook( uiID );     
 			string	strFileName		= m_XlsCrt.GetFileName();
 			bool	bIsStream		= m_XlsCrt.IsStream;
@@ -1901,7 +1900,7 @@ namespace ExcelCreator
 
 		private bool _CloseBook( bool mode, uint uiID, bool bID, Stream ExcelStream, Stream PDFStream )
 		{
-			// Opneしたファイルの取得
+			// Openしたファイルの取得
 			m_XlsCrt.SelectBook( uiID );     
 			string	strFileName		= m_XlsCrt.GetFileName();
 			bool	bIsStream		= m_XlsCrt.IsStream;
@@ -1965,7 +1964,7 @@ namespace ExcelCreator
 		}
 
 		///
-		/// OverHitフラグ
+		/// OverFitフラグ
 		///
 		internal bool OverFit
 		{
