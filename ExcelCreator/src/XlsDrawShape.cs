@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace ExcelCreator
 {
     /// <summary>
-    /// XlsDrawShape 基本的な도형을 나타내며
+    /// XlsDrawShape 基本的な図形を表し、
     ///  Line, Quadrangle, Parallelogram, Trapezoid,
     ///  Rhombic, CornerQuadrangle, Octagon,
     ///  IsoscelesTriangle, RightTriangle,
@@ -21,7 +21,7 @@ namespace ExcelCreator
     {
         private XlsDraw m_XlsDraw;
 
-        private readonly double m_dblPai = 3.141592654d;
+        private readonly double m_dblPi = 3.141592654d;
 
         /// <summary>
         /// Constructer for XlsDrawShape.
@@ -33,14 +33,14 @@ namespace ExcelCreator
         }
 
         /// <summary>
-        /// 測定された도형を그린다.
+        /// 測定された図形を描く.
         /// </summary>
         /// <param name="g">XlsGraphics for draw shape.</param>
         /// <param name="rc">Rectangle for shape area.</param>
         /// <param name="Shape">XlsShape for draw shape.</param>
-        /// <param name="flg">flg == true,90°を単位で回転する.</param>
+        /// <param name="rectRotated">true: rc は既に 90° 単位で回転した枠 (縦横を入れ替えない).</param>
         //-------------------------------------------------------------------
-        internal void DrawShape(XlsGraphics g, Rectangle rc, XlsShape Shape, bool flg)
+        internal void DrawShape(XlsGraphics g, Rectangle rc, XlsShape Shape, bool rectRotated)
         {
             if (((rc.X == rc.Width) || (rc.Y == rc.Height)) && Shape.m_ShapeLine.clrBackColor.A == 0
                 && Shape.m_ShapeLine.clrForeColor.A == 0)
@@ -48,7 +48,7 @@ namespace ExcelCreator
                 return;
             }
 
-            XlsGraphics tmp = this.m_XlsDraw.GetGraphics();
+            XlsGraphics prevGraphics = this.m_XlsDraw.GetGraphics();
 
             this.m_XlsDraw.SetGraphics(g);
 
@@ -68,30 +68,30 @@ namespace ExcelCreator
                 if (Shape.m_nAngle >= 65177 && Shape.m_nAngle <= 65535)
                 {
                     Shape.m_nAngle = (short)(Shape.m_nAngle & 65535);
-                    if (flg == false)
+                    if (rectRotated == false)
                     {
                         if (((Shape.m_nAngle <= (-46))
                             && (Shape.m_nAngle >= (-135)))
                             || ((Shape.m_nAngle <= (-226))
                             && (Shape.m_nAngle >= (-315))))
                         {
-                            byte b;
-                            byte b2;
+                            byte arrowStyle;
+                            byte arrowSize;
 
-                            b = Shape.m_ShapeLine.bArrowStyleS;
-                            b2 = Shape.m_ShapeLine.bArrowSizeS;
+                            arrowStyle = Shape.m_ShapeLine.bArrowStyleS;
+                            arrowSize = Shape.m_ShapeLine.bArrowSizeS;
                             Shape.m_ShapeLine.bArrowStyleS =
                                 Shape.m_ShapeLine.bArrowStyleE;
                             Shape.m_ShapeLine.bArrowSizeS =
                                 Shape.m_ShapeLine.bArrowSizeE;
-                            Shape.m_ShapeLine.bArrowStyleE = b;
-                            Shape.m_ShapeLine.bArrowSizeE = b2;
+                            Shape.m_ShapeLine.bArrowStyleE = arrowStyle;
+                            Shape.m_ShapeLine.bArrowSizeE = arrowSize;
                         }
                     }
                 }
             }
 
-            if (flg == false)
+            if (rectRotated == false)
             {
                 if (((Shape.m_nAngle >= 45) && (Shape.m_nAngle <= 134))
                     || ((Shape.m_nAngle >= 225) && (Shape.m_nAngle <= 314))
@@ -208,10 +208,10 @@ namespace ExcelCreator
                 default:
                     break;
             }
-            this.m_XlsDraw.SetGraphics(tmp);
+            this.m_XlsDraw.SetGraphics(prevGraphics);
         }
         /// <summary>
-        /// 描く도형の過度な点の確認
+        /// 描く図形の過度な点の確認
         /// </summary>
         /// <param name="pt">描く点の配列</param>
         /// <param name="count">配列の開数</param>
@@ -233,7 +233,7 @@ namespace ExcelCreator
         }
         private Point GetAnglePoint(Point pos, Size siz, XlsShape Shape)
         {
-            // 도형の全体角度と座標を回転を適用してそれに対する座標を求める。
+            // 図形の全体角度と座標に回転を適用して、それに対する座標を求める。
             Point ret = pos;
 
             if (Shape.m_nAngle != 0)
@@ -247,7 +247,7 @@ namespace ExcelCreator
                 pt[0].Y = siz.Height / 2;
                 pt[1].X = 0;
                 pt[1].Y = 0;
-                double angle = m_XlsDraw.GetRadian(pt, 0) + ((Shape.m_nAngle * 2) * this.m_dblPai) / 360.0d;
+                double angle = m_XlsDraw.GetRadian(pt, 0) + ((Shape.m_nAngle * 2) * this.m_dblPi) / 360.0d;
                 int r =
                     (int)
                     (Math.Sqrt(Math.Abs(pt[0].X * pt[0].X) +
@@ -263,25 +263,25 @@ namespace ExcelCreator
         /// </summary>
         /// <param name="Shape">XlsShape for draw line.</param>
         /// <param name="pt">Line forming point.</param>
-        /// <param name="pos1">Arrow length.</param>
-        /// <param name="pos2">Arrow width.</param>
+        /// <param name="length">Arrow length.</param>
+        /// <param name="width">Arrow width.</param>
         /// <param name="angle">角度</param>
-        /// <param name="flg">pt[0]の場合は false, pt[1]の場合は true</param>
+        /// <param name="atEnd">pt[0]の場合は false, pt[1]の場合は true</param>
         //--------------------------------------------------------------
         private void ArrowHead(XlsShape Shape,
-            Point[] pt, int pos1, int pos2,
-            double angle, bool flg)
+            Point[] pt, int length, int width,
+            double angle, bool atEnd)
         {
-            double cAngle = (180.0d * this.m_dblPai) / 360.0d;
+            double cAngle = (180.0d * this.m_dblPi) / 360.0d;
 
-            if (flg == false)
+            if (atEnd == false)
             {
                 angle = angle + cAngle * 2.0d;
             }
 
             Point[] pts = new Point[5];
 
-            int arrowstyle = (flg == true)
+            int arrowstyle = (atEnd == true)
                 ? Shape.m_ShapeLine.bArrowStyleE
                 : Shape.m_ShapeLine.bArrowStyleS;
 
@@ -291,15 +291,15 @@ namespace ExcelCreator
                     {
                         pts[0] =
                             new Point(
-                            ((int)(Math.Cos(angle - cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Cos(angle - cAngle) * width / 2.0d))
                             + pt[0].X,
-                            ((int)(Math.Sin(angle - cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Sin(angle - cAngle) * width / 2.0d))
                             + pt[0].Y);
                         pts[2] =
                             new Point(
-                            ((int)(Math.Cos(angle + cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Cos(angle + cAngle) * width / 2.0d))
                             + pt[0].X,
-                            ((int)(Math.Sin(angle + cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Sin(angle + cAngle) * width / 2.0d))
                             + pt[0].Y);
                         pts[1] = pt[1];
                         pts[3] = pt[0];
@@ -315,15 +315,15 @@ namespace ExcelCreator
                     {
                         pts[0] =
                             new Point(
-                            ((int)(Math.Cos(angle - cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Cos(angle - cAngle) * width / 2.0d))
                             + pt[0].X,
-                            ((int)(Math.Sin(angle - cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Sin(angle - cAngle) * width / 2.0d))
                             + pt[0].Y);
                         pts[2] =
                             new Point(
-                            ((int)(Math.Cos(angle + cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Cos(angle + cAngle) * width / 2.0d))
                             + pt[0].X,
-                            ((int)(Math.Sin(angle + cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Sin(angle + cAngle) * width / 2.0d))
                             + pt[0].Y);
                         pts[1] = pt[1];
                         pts[3] = pt[0];
@@ -340,21 +340,21 @@ namespace ExcelCreator
                     {
                         pts[0] =
                             new Point(
-                            ((int)(Math.Cos(angle - cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Cos(angle - cAngle) * width / 2.0d))
                             + pt[0].X,
-                            ((int)(Math.Sin(angle - cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Sin(angle - cAngle) * width / 2.0d))
                             + pt[0].Y);
                         pts[2] =
                             new Point(
-                            ((int)(Math.Cos(angle + cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Cos(angle + cAngle) * width / 2.0d))
                             + pt[0].X,
-                            ((int)(Math.Sin(angle + cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Sin(angle + cAngle) * width / 2.0d))
                             + pt[0].Y);
                         pts[3] =
                             new Point(
-                            ((int)(Math.Cos(angle) * pos1 / 3.0d))
+                            ((int)(Math.Cos(angle) * length / 3.0d))
                             + pt[0].X,
-                            ((int)(Math.Sin(angle) * pos1 / 3.0d))
+                            ((int)(Math.Sin(angle) * length / 3.0d))
                             + pt[0].Y);
                         pts[1] = pt[1];
                         pts[4] = pts[0];
@@ -370,26 +370,26 @@ namespace ExcelCreator
                     {
                         pts[0] =
                             new Point(
-                            ((int)(Math.Cos(angle - cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Cos(angle - cAngle) * width / 2.0d))
                             + pt[1].X,
-                            ((int)(Math.Sin(angle - cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Sin(angle - cAngle) * width / 2.0d))
                             + pt[1].Y);
                         pts[1] =
                             new Point(
-                            ((int)(Math.Cos(angle) * pos1 / 2.0d))
+                            ((int)(Math.Cos(angle) * length / 2.0d))
                             + pt[1].X,
-                            ((int)(Math.Sin(angle) * pos1 / 2.0d))
+                            ((int)(Math.Sin(angle) * length / 2.0d))
                             + pt[1].Y);
                         pts[2] =
                             new Point(
-                            ((int)(Math.Cos(angle + cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Cos(angle + cAngle) * width / 2.0d))
                             + pt[1].X,
-                            ((int)(Math.Sin(angle + cAngle) * pos2 / 2.0d))
+                            ((int)(Math.Sin(angle + cAngle) * width / 2.0d))
                             + pt[1].Y);
                         pts[3] =
                             new Point(
-                            pt[1].X - ((int)(Math.Cos(angle) * pos1 / 2.0d)),
-                            pt[1].Y - ((int)(Math.Sin(angle) * pos1 / 2.0d)));
+                            pt[1].X - ((int)(Math.Cos(angle) * length / 2.0d)),
+                            pt[1].Y - ((int)(Math.Sin(angle) * length / 2.0d)));
                         pts[4] = pts[0];
 
                         m_XlsDraw.PolygonEx(pts, 5,
@@ -401,17 +401,17 @@ namespace ExcelCreator
 
                 case xlArrowType.aatCircle:
                     {
-                        int p = 0;
-                        Point[] pos = new Point[80];
+                        int cnt = 0;
+                        Point[] circle = new Point[80];
 
-                        this.m_XlsDraw.MakeCircleArc(pos,
-                            new Rectangle(pt[1].X - pos1 / 2,
-                            pt[1].Y - pos2 / 2, pt[1].X + pos1 / 2,
-                            pt[1].Y + pos2 / 2),
-                            ref p, 0, 360);
-                        PointCheck(pos, ref p);
+                        this.m_XlsDraw.MakeCircleArc(circle,
+                            new Rectangle(pt[1].X - length / 2,
+                            pt[1].Y - width / 2, pt[1].X + length / 2,
+                            pt[1].Y + width / 2),
+                            ref cnt, 0, 360);
+                        PointCheck(circle, ref cnt);
 
-                        m_XlsDraw.PolygonEx(pos, p,
+                        m_XlsDraw.PolygonEx(circle, cnt,
                             (Shape.m_ShapeLine.nStyle & 0x7FF00),
                             Shape.m_ShapeLine.clrForeColor,
                             Shape.m_ShapeLine.clrBackColor);
@@ -422,36 +422,36 @@ namespace ExcelCreator
                     break;
             }
         }
-        private void GetArrowPos(byte ArrowSize, int nWidth, ref double pos)
+        private void GetArrowPos(byte arrowSize, int nWidth, ref double size)
         {
-            switch ((xlArrowSize)(ArrowSize))
+            switch ((xlArrowSize)(arrowSize))
             {
                 case xlArrowSize.aasMedium:
                 case xlArrowSize.aasHalf: // Middle
-                    pos = 23.88d + (10.41d * (double)nWidth) / 12700.0d;
+                    size = 23.88d + (10.41d * nWidth) / 12700.0d;
 
-                    if (pos < 31d)
+                    if (size < 31d)
                     {
-                        pos = 31d;
+                        size = 31d;
                     }
                     break;
 
                 case xlArrowSize.aasBig:
                 case xlArrowSize.aasLong: // Large
-                    pos = 32.55d + (18.74d * (double)nWidth) / 12700.0d;
+                    size = 32.55d + (18.74d * nWidth) / 12700.0d;
 
-                    if (pos < 46d)
+                    if (size < 46d)
                     {
-                        pos = 46d;
+                        size = 46d;
                     }
                     break;
 
                 default: // Small
-                    pos = 15.6d + (6.24d * (double)nWidth) / 12700.0d;
+                    size = 15.6d + (6.24d * nWidth) / 12700.0d;
 
-                    if (pos < 19d)
+                    if (size < 19d)
                     {
-                        pos = 19d;
+                        size = 19d;
                     }
                     break;
             }
@@ -481,24 +481,24 @@ namespace ExcelCreator
             int height = (int)Math.Sqrt(pX * pX + pY * pY);
 
             // 図形を回転する。
-            int m_nAngle = Shape.m_nAngle;
+            int nAngle = Shape.m_nAngle;
 
-            if (m_nAngle < 0 && m_nAngle > (-360))
+            if (nAngle < 0 && nAngle > (-360))
             {
-                m_nAngle = -m_nAngle;
+                nAngle = -nAngle;
             }
-            if (m_nAngle > 0)
+            if (nAngle > 0)
             {
                 Point ptCnt = new Point((pt[0].X + pt[1].X) / 2,//線分の中心点
                     (pt[0].Y + pt[1].Y) / 2);
 
                 pt[0].X = (int)(Math.Cos(angle +
-                    ((((m_nAngle * 2) + 360) * this.m_dblPai) / 360.0d)) * (height / 2) + ptCnt.X);
+                    ((((nAngle * 2) + 360) * this.m_dblPi) / 360.0d)) * (height / 2) + ptCnt.X);
                 pt[0].Y = (int)(Math.Sin(angle +
-                    ((((m_nAngle * 2) + 360) * this.m_dblPai) / 360.0d)) * (height / 2) + ptCnt.Y);
+                    ((((nAngle * 2) + 360) * this.m_dblPi) / 360.0d)) * (height / 2) + ptCnt.Y);
 
-                pt[1].X = (int)(Math.Cos(angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d)) * (height / 2) + ptCnt.X);
-                pt[1].Y = (int)(Math.Sin(angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d)) * (height / 2) + ptCnt.Y);
+                pt[1].X = (int)(Math.Cos(angle + ((nAngle * 2) * this.m_dblPi / 360.0d)) * (height / 2) + ptCnt.X);
+                pt[1].Y = (int)(Math.Sin(angle + ((nAngle * 2) * this.m_dblPi / 360.0d)) * (height / 2) + ptCnt.Y);
             }
 
             double size, size2;
@@ -515,15 +515,15 @@ namespace ExcelCreator
                 size = m_XlsDraw.ConvertValue((uint)((size * 12700.0d / 300.0d) * 72.0d));
                 size2 = m_XlsDraw.ConvertValue((uint)((size2 * 12700.0d / 300.0d) * 72.0d));
 
-                if (m_nAngle > 0)
+                if (nAngle > 0)
                 {
                     pts[0] =
                         new Point(
-                        (int)(Math.Cos((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * size) + pt[0].X,
-                        (int)(Math.Sin((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * size) + pt[0].Y);
+                        (int)(Math.Cos((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * size) + pt[0].X,
+                        (int)(Math.Sin((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * size) + pt[0].Y);
 
                     pts[1] = pt[0];
-                    ArrowHead(Shape, pts, (int)size, (int)size2, angle + (m_nAngle * 2) * this.m_dblPai / 360.0d, false);
+                    ArrowHead(Shape, pts, (int)size, (int)size2, angle + (nAngle * 2) * this.m_dblPi / 360.0d, false);
                 }
                 else
                 {
@@ -540,12 +540,12 @@ namespace ExcelCreator
                 {
                     case xlArrowType.aatTriangle:
                         {
-                            if (m_nAngle > 0)
+                            if (nAngle > 0)
                             {
                                 tmpPt[0] =
                                     new Point(
-                                    (int)(Math.Cos((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * (size - 3)) + pt[0].X,
-                                    (int)(Math.Sin((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * (size - 3)) + pt[0].Y);
+                                    (int)(Math.Cos((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * (size - 3)) + pt[0].X,
+                                    (int)(Math.Sin((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * (size - 3)) + pt[0].Y);
                             }
                             else
                             {
@@ -559,12 +559,12 @@ namespace ExcelCreator
 
                     case xlArrowType.aatEdge:
                         {
-                            if (m_nAngle > 0)
+                            if (nAngle > 0)
                             {
                                 tmpPt[0] =
                                     new Point(
-                                    (int)(Math.Cos((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * ((size * 2) / 3)) + pt[0].X,
-                                    (int)(Math.Sin((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * ((size * 2) / 3)) + pt[0].Y);
+                                    (int)(Math.Cos((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * ((size * 2) / 3)) + pt[0].X,
+                                    (int)(Math.Sin((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * ((size * 2) / 3)) + pt[0].Y);
                             }
                             else
                             {
@@ -582,7 +582,7 @@ namespace ExcelCreator
                 }
             }
             else
-            { // 시작점을 括弧にする必要없으니 そのまま使用する。
+            { // 始点を括弧にする必要がないので、そのまま使用する。
                 tmpPt[0] = pt[0];
             }
             if (Shape.m_ShapeLine.bArrowStyleE != 0)
@@ -596,15 +596,15 @@ namespace ExcelCreator
                 size3 = m_XlsDraw.ConvertValue((uint)((size3 * 12700.0d / 300.0d) * 72.0d));
                 size4 = m_XlsDraw.ConvertValue((uint)((size4 * 12700.0d / 300.0d) * 72.0d));
 
-                if (m_nAngle > 0)
+                if (nAngle > 0)
                 {
                     // 回転を考慮した途中点の座標
                     pts[0] =
                         new Point(
-                        (int)(Math.Cos((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * (height - size3)) + pt[0].X,
-                        (int)(Math.Sin((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * (height - size3)) + pt[0].Y);
+                        (int)(Math.Cos((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * (height - size3)) + pt[0].X,
+                        (int)(Math.Sin((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * (height - size3)) + pt[0].Y);
                     pts[1] = pt[1];
-                    ArrowHead(Shape, pts, (int)size3, (int)size4, angle + (m_nAngle * 2) * this.m_dblPai / 360.0d, true);
+                    ArrowHead(Shape, pts, (int)size3, (int)size4, angle + (nAngle * 2) * this.m_dblPi / 360.0d, true);
                 }
                 else
                 {
@@ -620,12 +620,12 @@ namespace ExcelCreator
                 {
                     case xlArrowType.aatTriangle:
                         {
-                            if (m_nAngle > 0)
+                            if (nAngle > 0)
                             {
                                 tmpPt[1] =
                                     new Point(
-                                    (int)(Math.Cos((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * (height - size3 + 3)) + pt[0].X,
-                                    (int)(Math.Sin((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * (height - size3 + 3)) + pt[0].Y);
+                                    (int)(Math.Cos((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * (height - size3 + 3)) + pt[0].X,
+                                    (int)(Math.Sin((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * (height - size3 + 3)) + pt[0].Y);
                             }
                             else
                             {
@@ -639,12 +639,12 @@ namespace ExcelCreator
 
                     case xlArrowType.aatEdge:
                         {
-                            if (m_nAngle > 0)
+                            if (nAngle > 0)
                             {
                                 tmpPt[1] =
                                     new Point(
-                                    (int)(Math.Cos((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * (height - ((size3 * 2) / 3))) + pt[0].X,
-                                    (int)(Math.Sin((angle + ((m_nAngle * 2) * this.m_dblPai / 360.0d))) * (height - ((size3 * 2) / 3))) + pt[0].Y);
+                                    (int)(Math.Cos((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * (height - ((size3 * 2) / 3))) + pt[0].X,
+                                    (int)(Math.Sin((angle + ((nAngle * 2) * this.m_dblPi / 360.0d))) * (height - ((size3 * 2) / 3))) + pt[0].Y);
                             }
                             else
                             {
@@ -662,7 +662,7 @@ namespace ExcelCreator
                 }
             }
             else
-            { // 마지막 점을 括弧にする必要없으니 そのまま使用する。
+            { // 終点を括弧にする必要がないので、そのまま使用する。
                 tmpPt[1] = pt[1];
             }
             if ((Shape.m_ShapeLine.nStyle & 0x0F) != 0)
@@ -1029,7 +1029,7 @@ namespace ExcelCreator
             pt[pp].Y = Round.Height / 2;
             pp++;
 
-            this.PointCheck(pt, ref pp);;
+            this.PointCheck(pt, ref pp);
 
             SegmentDraw(pos, siz, pt, pp, Shape, 1, 100);
             m_XlsDraw.MakeCircleArc(pt2, Round, ref cnt, 0, 360);

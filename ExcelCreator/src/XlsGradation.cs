@@ -57,33 +57,33 @@ namespace ExcelCreator
             switch( (xlGradationType)(m_nType & (int)xlGradationType.agbBIAS) ){
              case xlGradationType.agbVariation1:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,1,
+                  xlsdraw.DrawGradation2(rc,pt,1,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation2:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,1,
+                  xlsdraw.DrawGradation2(rc,pt,1,
                      100-m_alPer[i],100-m_alPer[i-1],m_alColor[i],m_alColor[i-1]);
                }
                break;
              case xlGradationType.agbVariation4:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,1,
+                  xlsdraw.DrawGradation2(rc,pt,1,
                      50+m_alPer[i-1]/2,50+m_alPer[i]/2,m_alColor[i-1],m_alColor[i]);
                }
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,1,
+                  xlsdraw.DrawGradation2(rc,pt,1,
                      50-m_alPer[i]/2,50-m_alPer[i-1]/2,m_alColor[i],m_alColor[i-1]);
                }
                break;
              case xlGradationType.agbVariation3:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,1,
+                  xlsdraw.DrawGradation2(rc,pt,1,
                      100-m_alPer[i]/2,100-m_alPer[i-1]/2,m_alColor[i],m_alColor[i-1]);
                }
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,1,
+                  xlsdraw.DrawGradation2(rc,pt,1,
                      m_alPer[i-1]/2,m_alPer[i]/2,m_alColor[i-1],m_alColor[i]);
                }
                break;
@@ -93,33 +93,33 @@ namespace ExcelCreator
             switch( (xlGradationType)(m_nType & (int)xlGradationType.agbBIAS) ){
              case xlGradationType.agbVariation1:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,2,
+                  xlsdraw.DrawGradation2(rc,pt,2,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation2:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,2,
+                  xlsdraw.DrawGradation2(rc,pt,2,
                      100-m_alPer[i],100-m_alPer[i-1],m_alColor[i],m_alColor[i-1]);
                }
                break;
              case xlGradationType.agbVariation3:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,2,
+                  xlsdraw.DrawGradation2(rc,pt,2,
                      100-m_alPer[i]/2,100-m_alPer[i-1]/2,m_alColor[i],m_alColor[i-1]);
                }
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,2,
+                  xlsdraw.DrawGradation2(rc,pt,2,
                      m_alPer[i-1]/2,m_alPer[i]/2,m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation4:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,2,
+                  xlsdraw.DrawGradation2(rc,pt,2,
                      50+m_alPer[i-1]/2,50+m_alPer[i]/2,m_alColor[i-1],m_alColor[i]);
                }
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,2,
+                  xlsdraw.DrawGradation2(rc,pt,2,
                      50-m_alPer[i]/2,50-m_alPer[i-1]/2,m_alColor[i],m_alColor[i-1]);
                }
                break;
@@ -129,33 +129,33 @@ namespace ExcelCreator
             switch( (xlGradationType)(m_nType & (int)xlGradationType.agbBIAS) ){
              case xlGradationType.agbVariation1:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,3,
+                  xlsdraw.DrawGradation2(rc,pt,3,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation2:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,3,
+                  xlsdraw.DrawGradation2(rc,pt,3,
                      100-m_alPer[i],100-m_alPer[i-1],m_alColor[i],m_alColor[i-1]);
                }
                break;
              case xlGradationType.agbVariation3:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,3,
+                  xlsdraw.DrawGradation2(rc,pt,3,
                      100-m_alPer[i]/2,100-m_alPer[i-1]/2,m_alColor[i],m_alColor[i-1]);
                }
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,3,
+                  xlsdraw.DrawGradation2(rc,pt,3,
                      m_alPer[i-1]/2,m_alPer[i]/2,m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation4:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,3,
+                  xlsdraw.DrawGradation2(rc,pt,3,
                      50+m_alPer[i-1]/2,50+m_alPer[i]/2,m_alColor[i-1],m_alColor[i]);
                }
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,3,
+                  xlsdraw.DrawGradation2(rc,pt,3,
                      50-m_alPer[i]/2,50-m_alPer[i-1]/2,m_alColor[i],m_alColor[i-1]);
                }
                break;
@@ -165,33 +165,33 @@ namespace ExcelCreator
             switch( (xlGradationType)(m_nType & (int)xlGradationType.agbBIAS) ){
              case xlGradationType.agbVariation1:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,4,
+                  xlsdraw.DrawGradation2(rc,pt,4,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation2:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,4,
+                  xlsdraw.DrawGradation2(rc,pt,4,
                      100-m_alPer[i],100-m_alPer[i-1],m_alColor[i],m_alColor[i-1]);
                }
                break;
              case xlGradationType.agbVariation3:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,4,
+                  xlsdraw.DrawGradation2(rc,pt,4,
                      100-m_alPer[i]/2,100-m_alPer[i-1]/2,m_alColor[i],m_alColor[i-1]);
                }
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,4,
+                  xlsdraw.DrawGradation2(rc,pt,4,
                      m_alPer[i-1]/2,m_alPer[i]/2,m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation4:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,4,
+                  xlsdraw.DrawGradation2(rc,pt,4,
                      50+m_alPer[i-1]/2,50+m_alPer[i]/2,m_alColor[i-1],m_alColor[i]);
                }
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,4,
+                  xlsdraw.DrawGradation2(rc,pt,4,
                      50-m_alPer[i]/2,50-m_alPer[i-1]/2,m_alColor[i],m_alColor[i-1]);
                }
                break;
@@ -201,25 +201,25 @@ namespace ExcelCreator
             switch( (xlGradationType)(m_nType & (int)xlGradationType.agbBIAS) ){
              case xlGradationType.agbVariation1:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,5,
+                  xlsdraw.DrawGradation2(rc,pt,5,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation2:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,6,
+                  xlsdraw.DrawGradation2(rc,pt,6,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation3:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,7,
+                  xlsdraw.DrawGradation2(rc,pt,7,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
              case xlGradationType.agbVariation4:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,8,
+                  xlsdraw.DrawGradation2(rc,pt,8,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
@@ -229,13 +229,13 @@ namespace ExcelCreator
             switch( (xlGradationType)(m_nType & (int)xlGradationType.agbBIAS) ){
              case xlGradationType.agbVariation1:
                for(int i=m_nCount-1;i>= 1;i--){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,9,
+                  xlsdraw.DrawGradation2(rc,pt,9,
                      100-m_alPer[i],100-m_alPer[i-1],m_alColor[i],m_alColor[i-1]);
                }
                break;
              case xlGradationType.agbVariation2:
                for(int i=1;i < m_nCount;i++){
-                  xlsdraw.DrawGradation2(rc,(Point[])pt,9,
+                  xlsdraw.DrawGradation2(rc,pt,9,
                      m_alPer[i-1],m_alPer[i],m_alColor[i-1],m_alColor[i]);
                }
                break;
