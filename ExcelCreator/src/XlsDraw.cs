@@ -340,12 +340,12 @@ namespace ExcelCreator
 			}
 			if( from > to )
 			{
-				int n0 = from;
+				int swapPos = from;
 				from = to;
-				to = n0;
-				Color c0 = fromColor;
+				to = swapPos;
+				Color swapColor = fromColor;
 				fromColor = toColor;
-				toColor = c0;
+				toColor = swapColor;
 			}
 
 			// 色の変わる向きの長さから段の数を決める (0.5 ポイントごと、色の差より細かくはしない)

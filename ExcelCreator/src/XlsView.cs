@@ -483,7 +483,7 @@ namespace ExcelCreator
 			}
 			s.m_nPaperWidthOrg = Mm( width / 10.0 );
 			s.m_nPaperHeightOrg = Mm( height / 10.0 );
-			bool landscape = ( orientation == 2 );
+			bool landscape = ( orientation == (int)xlOrientation.orLandscape );
 			s.m_nPaperWidth = landscape ? s.m_nPaperHeightOrg : s.m_nPaperWidthOrg;
 			s.m_nPaperHeight = landscape ? s.m_nPaperWidthOrg : s.m_nPaperHeightOrg;
 
@@ -574,10 +574,10 @@ namespace ExcelCreator
 			// 結合セルの表 (範囲の中だけ)
 			for( int i = 0 ; i < s.Merges.Length ; i ++ )
 			{
-				Rectangle m = s.Merges[i];
-				for( int my = m.Y ; my <= Math.Min( m.Height, rows - 1 ) ; my ++ )
+				Rectangle merge = s.Merges[i];
+				for( int my = merge.Y ; my <= Math.Min( merge.Height, rows - 1 ) ; my ++ )
 				{
-					for( int mx = m.X ; mx <= Math.Min( m.Width, cols - 1 ) ; mx ++ )
+					for( int mx = merge.X ; mx <= Math.Min( merge.Width, cols - 1 ) ; mx ++ )
 					{
 						s.MergeOf[Key( mx, my )] = i;
 					}
@@ -650,10 +650,10 @@ namespace ExcelCreator
 					si.Box = box;
 					si.Text = crt.GetTextData( i, box );
 					si.HasText = ( crt.ErrorNo == xlErrorNo.errNoError && !string.IsNullOrEmpty( si.Text.strText ) );
-					Rectangle m = d.TxtBoxMrg;
-					si.TextMargin = ( m.X == 0 && m.Y == 0 && m.Width == 0 && m.Height == 0 )
+					Rectangle margin = d.TxtBoxMrg;
+					si.TextMargin = ( margin.X == 0 && margin.Y == 0 && margin.Width == 0 && margin.Height == 0 )
 						? new Rectangle( 720, 360, 720, 360 )
-						: new Rectangle( Emu( m.X ), Emu( m.Y ), Emu( m.Width ), Emu( m.Height ) );
+						: new Rectangle( Emu( margin.X ), Emu( margin.Y ), Emu( margin.Width ), Emu( margin.Height ) );
 				}
 				s.m_alXlsShape.Add( si );
 			}
@@ -861,8 +861,8 @@ namespace ExcelCreator
 			for( int i = 0 ; i < nc * nr ; i ++ )
 			{
 				// 0: 下へ進んでから右へ, 1: 右へ進んでから下へ
-				int c = ( s.m_nOrder == 1 ) ? i % nc : i / nr;
-				int r = ( s.m_nOrder == 1 ) ? i / nc : i % nr;
+				int c = ( s.m_nOrder == (int)xlPageOrder.poOverThenDown ) ? i % nc : i / nr;
+				int r = ( s.m_nOrder == (int)xlPageOrder.poOverThenDown ) ? i / nc : i % nr;
 				s.m_alPageRect.Add( new Rectangle( cols[c], rows[r], cols[c + 1] - 1, rows[r + 1] - 1 ) );
 			}
 			s.m_nPageRectCount = s.m_alPageRect.Count;
@@ -913,16 +913,16 @@ namespace ExcelCreator
 
 			// 印刷可能域の左上 (中央揃え) に、倍率を掛けて範囲の左上を置く
 			m_nCurScale = s.m_nScale;
-			float k = s.m_nScale / 100f;
+			float zoom = s.m_nScale / 100f;
 			Rectangle clip = Rectangle.FromLTRB( s.ColX[band.X], s.RowY[band.Y], s.ColX[band.Width + 1], s.RowY[band.Height + 1] );
 			int printW = paperW - s.m_rcMargin.X - s.m_rcMargin.Width;
 			int printH = paperH - s.m_rcMargin.Y - s.m_rcMargin.Height;
-			int left = s.m_rcMargin.X + ( ( s.m_nCenter & 1 ) != 0 ? Math.Max( (int)( ( printW - clip.Width * k ) / 2 ), 0 ) : 0 );
-			int top = s.m_rcMargin.Y + ( ( s.m_nCenter & 2 ) != 0 ? Math.Max( (int)( ( printH - clip.Height * k ) / 2 ), 0 ) : 0 );
+			int left = s.m_rcMargin.X + ( ( s.m_nCenter & (int)xlPageCenter.pcHorizontal ) != 0 ? Math.Max( (int)( ( printW - clip.Width * zoom ) / 2 ), 0 ) : 0 );
+			int top = s.m_rcMargin.Y + ( ( s.m_nCenter & (int)xlPageCenter.pcVertical ) != 0 ? Math.Max( (int)( ( printH - clip.Height * zoom ) / 2 ), 0 ) : 0 );
 			s.m_ptOffset = new Point( left, top );
 			object state = g.Save();
 			pg.TranslateTransform( (float)left / XlsGraphics.UNIT, (float)top / XlsGraphics.UNIT );
-			pg.ScaleTransform( k, k );
+			pg.ScaleTransform( zoom, zoom );
 			pg.TranslateTransform( (float)-clip.X / XlsGraphics.UNIT, (float)-clip.Y / XlsGraphics.UNIT );
 
 
@@ -1033,19 +1033,19 @@ namespace ExcelCreator
 			{
 				for( int x = band.X ; x <= band.Width ; x ++ )
 				{
-					int m, cx = x, cy = y;
+					int mergeNo, cx = x, cy = y;
 					Rectangle rc;
-					bool merged = s.MergeOf.TryGetValue( Key( x, y ), out m );
+					bool merged = s.MergeOf.TryGetValue( Key( x, y ), out mergeNo );
 					if( merged )
 					{
-						Rectangle mr = s.Merges[m];
-						if( x != Math.Max( mr.X, band.X ) || y != Math.Max( mr.Y, band.Y ) )
+						Rectangle merge = s.Merges[mergeNo];
+						if( x != Math.Max( merge.X, band.X ) || y != Math.Max( merge.Y, band.Y ) )
 						{
 							continue;
 						}
-						cx = mr.X;
-						cy = mr.Y;
-						rc = CellRect( s, mr.X, mr.Y, mr.Width, mr.Height );
+						cx = merge.X;
+						cy = merge.Y;
+						rc = CellRect( s, merge.X, merge.Y, merge.Width, merge.Height );
 					}
 					else
 					{
@@ -1201,31 +1201,31 @@ namespace ExcelCreator
 						continue;
 					}
 					CellAttr a = attr.Value;
-					int mi;
-					Rectangle m = s.MergeOf.TryGetValue( Key( x, y ), out mi ) ? s.Merges[mi] : new Rectangle( x, y, x, y );
+					int mergeNo;
+					Rectangle merge = s.MergeOf.TryGetValue( Key( x, y ), out mergeNo ) ? s.Merges[mergeNo] : new Rectangle( x, y, x, y );
 					Rectangle rc = CellRect( s, x, y, x, y );
 					// 上と左の辺は、上 (左) のセルが同じ線を下 (右) の辺に描くなら描かない
 					CellAttr? up = ( y > band.Y ) ? AttrAt( s, x, y - 1 ) : null;
 					CellAttr? left = ( x > band.X ) ? AttrAt( s, x - 1, y ) : null;
-					if( y == m.Y && !( up != null && up.Value.sBtm == a.sTop && up.Value.pBtm == a.pTop ) )
+					if( y == merge.Y && !( up != null && up.Value.sBtm == a.sTop && up.Value.pBtm == a.pTop ) )
 					{
 						DrawBorder( g, a.sTop, a.pTop, rc.Left, rc.Top, rc.Right, rc.Top );
 					}
-					if( y == m.Height )
+					if( y == merge.Height )
 					{
 						DrawBorder( g, a.sBtm, a.pBtm, rc.Left, rc.Bottom, rc.Right, rc.Bottom );
 					}
-					if( x == m.X && !( left != null && left.Value.sRit == a.sLft && left.Value.pRit == a.pLft ) )
+					if( x == merge.X && !( left != null && left.Value.sRit == a.sLft && left.Value.pRit == a.pLft ) )
 					{
 						DrawBorder( g, a.sLft, a.pLft, rc.Left, rc.Top, rc.Left, rc.Bottom );
 					}
-					if( x == m.Width )
+					if( x == merge.Width )
 					{
 						DrawBorder( g, a.sRit, a.pRit, rc.Right, rc.Top, rc.Right, rc.Bottom );
 					}
-					if( a.sgDiag > 0 && x == m.X && y == m.Y )
+					if( a.sgDiag > 0 && x == merge.X && y == merge.Y )
 					{
-						Rectangle d = CellRect( s, m.X, m.Y, m.Width, m.Height );
+						Rectangle d = CellRect( s, merge.X, merge.Y, merge.Width, merge.Height );
 						if( ( a.sgDiag & 1 ) != 0 )
 						{
 							DrawBorder( g, a.sDiag, a.pDiag, d.Left, d.Top, d.Right, d.Bottom );
@@ -1248,14 +1248,14 @@ namespace ExcelCreator
 			{
 				return;
 			}
-			float k = ( viewLegacyDraw == LegacyDraw.Legacy ) ? 100f / m_nCurScale : 1f;
-			using( Pen pen = XlsGraphics.MakePen( PaletteColor( color, Color.Black ), (int)( s_BorderWidth[style] * k ), DashStyle.Solid ) )
+			float lineScale = ( viewLegacyDraw == LegacyDraw.Legacy ) ? 100f / m_nCurScale : 1f;
+			using( Pen pen = XlsGraphics.MakePen( PaletteColor( color, Color.Black ), (int)( s_BorderWidth[style] * lineScale ), DashStyle.Solid ) )
 			{
 				int[] dash = s_BorderDash[style];
 				if( dash != null )
 				{
 					// PDF の破線は線の太さの倍数
-					pen.DashPattern = Array.ConvertAll( dash, delegate( int d ) { return d * k / XlsGraphics.UNIT / pen.Width; } );
+					pen.DashPattern = Array.ConvertAll( dash, delegate( int d ) { return d * lineScale / XlsGraphics.UNIT / pen.Width; } );
 				}
 				if( style != 6 )
 				{
@@ -1263,7 +1263,7 @@ namespace ExcelCreator
 					return;
 				}
 				double dx = x2 - x1, dy = y2 - y1, len = Math.Max( Math.Sqrt( dx * dx + dy * dy ), 1 );
-				int ox = (int)Math.Round( -dy / len * DOUBLE_GAP * k ), oy = (int)Math.Round( dx / len * DOUBLE_GAP * k );
+				int ox = (int)Math.Round( -dy / len * DOUBLE_GAP * lineScale ), oy = (int)Math.Round( dx / len * DOUBLE_GAP * lineScale );
 				g.DrawLine( pen, x1 + ox, y1 + oy, x2 + ox, y2 + oy );
 				g.DrawLine( pen, x1 - ox, y1 - oy, x2 - ox, y2 - oy );
 			}
