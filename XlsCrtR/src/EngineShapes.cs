@@ -158,7 +158,7 @@ unsafe internal partial class Module1
         SHAPEDATA_t d = new SHAPEDATA_t();
         d.FigureNo = it.Type;
         uint v1 = 0, v2 = 0;
-        GetBorderWidths((ushort)((it.Type << 4) | 2), &v1, &v2);
+        GetDefaultAdjustValues((ushort)((it.Type << 4) | 2), &v1, &v2);
         d.YelowPoint = (int)v1;
         d.YelowPoint2 = (int)v2;
         d.TxtBoxMrg = new tagRECT { left = 91440, top = 45720, right = 91440, bottom = 45720 };

@@ -1312,8 +1312,7 @@ unsafe internal partial class Module1
     internal unsafe static int DeleteComCriticalSection(ATL.CComCriticalSection* a)
     {
         DeleteCriticalSection((_RTL_CRITICAL_SECTION*)a);
-        int result = 0;
-        return result;
+        return 0;
     }
 
     [SpecialName]
@@ -2141,46 +2140,44 @@ unsafe internal partial class Module1
 
     internal unsafe static int RealToFraction(double dbl, int digit, int* pden, int* pnum)
     {
-        int num = (int)pow(10, digit);
-        int num2 = (digit == 1) ? num : ((int)pow((double)num, digit));
-        int num3 = num2 * 100;
-        int num4 = 0;
-        int i = 0;
-        int num5 = 0;
-        int num6 = 2;
-        int num7 = (int)(dbl * (double)(num2 * 100));
-        if (num7 > 0)
+        int maxDenominator = (int)pow(10, digit);
+        int scale = (digit == 1) ? maxDenominator : ((int)pow(maxDenominator, digit));
+        int minRemainder = scale * 100;
+        int denominator = 0;
+        int numerator = 0;
+        int unit = 0;
+        int candidate = 2;
+        int scaledValue = (int)(dbl * (scale * 100));
+        if (scaledValue > 0)
         {
-            while (num6 < num)
+            while (candidate < maxDenominator)
             {
-                num5 = (int)(1.0 / (double)num6 * (double)(num2 * 100));
-                int num8 = num7 / num5;
-                int num9 = num7 % num5;
-                if (num9 == 0 && num8 != 0)
+                unit = (int)(1.0 / candidate * (scale * 100));
+                int quotient = scaledValue / unit;
+                int remainder = scaledValue % unit;
+                if (remainder == 0 && quotient != 0)
                 {
-                    i = num8;
-                    num4 = num6;
+                    numerator = quotient;
+                    denominator = candidate;
                     break;
                 }
-                if (num9 <= num3 && num8 != 0)
+                if (remainder <= minRemainder && quotient != 0)
                 {
-                    i = num8;
-                    num4 = num6;
-                    num3 = num9;
+                    numerator = quotient;
+                    denominator = candidate;
+                    minRemainder = remainder;
                 }
-                num6++;
+                candidate++;
             }
         }
         else
         {
-            num4 = 0;
-            i = num4;
+            denominator = 0;
+            numerator = denominator;
         }
-        int num10 = GreatestCommonDivisor(i, num4);
-        int result = ((num10 != 0) ? (num4 / num10) : num4);
-        *pden = result;
-        int result2 = ((num10 != 0) ? (i / num10) : i);
-        *pnum = result2;
+        int divisor = GreatestCommonDivisor(numerator, denominator);
+        *pden = (divisor != 0) ? (denominator / divisor) : denominator;
+        *pnum = (divisor != 0) ? (numerator / divisor) : numerator;
         return 0;
     }
 
@@ -2200,22 +2197,22 @@ unsafe internal partial class Module1
 
     internal static double PowInt(double _X, int _Y)
     {
-        uint num = ((_Y >= 0) ? ((uint)_Y) : ((uint)(-_Y)));
-        double num2 = 1.0;
+        uint exponent = ((_Y >= 0) ? ((uint)_Y) : ((uint)(-_Y)));
+        double result = 1.0;
         while (true)
         {
-            if ((num & 1) != 0)
+            if ((exponent & 1) != 0)
             {
-                num2 *= _X;
+                result *= _X;
             }
-            num >>= 1;
-            if (num == 0)
+            exponent >>= 1;
+            if (exponent == 0)
             {
                 break;
             }
             _X *= _X;
         }
-        return (_Y < 0) ? (1.0 / num2) : num2;
+        return (_Y < 0) ? (1.0 / result) : result;
     }
 
     internal unsafe static int Base64EncodedLength(CBase64* a, int nLen)
@@ -2420,17 +2417,17 @@ unsafe internal partial class Module1
 
     internal unsafe static int XL_Close()
     {
-        int num;
+        int result;
         if (ezfcb == 0)
         {
-            num = -3;
+            result = -3;
         }
         else
         {
             ezfcb = 0;
-            num = XM_Close(0);
+            result = XM_Close(0);
         }
-        return num;
+        return result;
     }
 
     internal static int XL_OpenClose(int hXLFile)
@@ -2440,32 +2437,32 @@ unsafe internal partial class Module1
 
     internal unsafe static int XL_ReadClose()
     {
-        int num;
+        int result;
         if (ezfcb == 0)
         {
-            num = -3;
+            result = -3;
         }
         else
         {
             ezfcb = 0;
-            num = XM_ReadClose(0);
+            result = XM_ReadClose(0);
         }
-        return num;
+        return result;
     }
 
     internal unsafe static int XL_Cancel()
     {
-        int num;
+        int result;
         if (ezfcb == 0)
         {
-            num = -3;
+            result = -3;
         }
         else
         {
             ezfcb = 0;
-            num = XM_Cancel(0);
+            result = XM_Cancel(0);
         }
-        return num;
+        return result;
     }
 
     internal unsafe static int XL_FontNo(sbyte* szFontName, double Point, int col, int styl, int UnderLine)
@@ -2606,109 +2603,109 @@ unsafe internal partial class Module1
     internal static int ColReVal(int wid)
     {
         int result = 0;
-        short num = (short)(wid / 100);
-        short num2 = (short)(wid % 100);
-        if (num == 0)
+        short integer = (short)(wid / 100);
+        short fraction = (short)(wid % 100);
+        if (integer == 0)
         {
-            if (0 <= num2 && num2 <= 3)
+            if (0 <= fraction && fraction <= 3)
             {
-                num2 = 0;
+                fraction = 0;
             }
-            if (4 <= num2 && num2 <= 11)
+            if (4 <= fraction && fraction <= 11)
             {
-                num2 = 8;
+                fraction = 8;
             }
-            if (12 <= num2 && num2 <= 19)
+            if (12 <= fraction && fraction <= 19)
             {
-                num2 = 15;
+                fraction = 15;
             }
-            if (20 <= num2 && num2 <= 26)
+            if (20 <= fraction && fraction <= 26)
             {
-                num2 = 23;
+                fraction = 23;
             }
-            if (27 <= num2 && num2 <= 34)
+            if (27 <= fraction && fraction <= 34)
             {
-                num2 = 31;
+                fraction = 31;
             }
-            if (35 <= num2 && num2 <= 42)
+            if (35 <= fraction && fraction <= 42)
             {
-                num2 = 38;
+                fraction = 38;
             }
-            if (43 <= num2 && num2 <= 49)
+            if (43 <= fraction && fraction <= 49)
             {
-                num2 = 46;
+                fraction = 46;
             }
-            if (50 <= num2 && num2 <= 57)
+            if (50 <= fraction && fraction <= 57)
             {
-                num2 = 54;
+                fraction = 54;
             }
-            if (58 <= num2 && num2 <= 65)
+            if (58 <= fraction && fraction <= 65)
             {
-                num2 = 62;
+                fraction = 62;
             }
-            if (66 <= num2 && num2 <= 73)
+            if (66 <= fraction && fraction <= 73)
             {
-                num2 = 69;
+                fraction = 69;
             }
-            if (74 <= num2 && num2 <= 80)
+            if (74 <= fraction && fraction <= 80)
             {
-                num2 = 77;
+                fraction = 77;
             }
-            if (81 <= num2 && num2 <= 88)
+            if (81 <= fraction && fraction <= 88)
             {
-                num2 = 85;
+                fraction = 85;
             }
-            if (89 <= num2 && num2 <= 96)
+            if (89 <= fraction && fraction <= 96)
             {
-                num2 = 92;
+                fraction = 92;
             }
-            if (num2 >= 97)
+            if (fraction >= 97)
             {
-                num += 1;
-                num2 = 0;
+                integer += 1;
+                fraction = 0;
             }
         }
         else
         {
-            if (0 <= num2 && num2 <= 6)
+            if (0 <= fraction && fraction <= 6)
             {
-                num2 = 0;
+                fraction = 0;
             }
-            if (7 <= num2 && num2 <= 18)
+            if (7 <= fraction && fraction <= 18)
             {
-                num2 = 13;
+                fraction = 13;
             }
-            if (19 <= num2 && num2 <= 31)
+            if (19 <= fraction && fraction <= 31)
             {
-                num2 = 25;
+                fraction = 25;
             }
-            if (32 <= num2 && num2 <= 43)
+            if (32 <= fraction && fraction <= 43)
             {
-                num2 = 38;
+                fraction = 38;
             }
-            if (44 <= num2 && num2 <= 56)
+            if (44 <= fraction && fraction <= 56)
             {
-                num2 = 50;
+                fraction = 50;
             }
-            if (57 <= num2 && num2 <= 68)
+            if (57 <= fraction && fraction <= 68)
             {
-                num2 = 63;
+                fraction = 63;
             }
-            if (69 <= num2 && num2 <= 81)
+            if (69 <= fraction && fraction <= 81)
             {
-                num2 = 75;
+                fraction = 75;
             }
-            if (82 <= num2 && num2 <= 93)
+            if (82 <= fraction && fraction <= 93)
             {
-                num2 = 88;
+                fraction = 88;
             }
-            if (num2 >= 94)
+            if (fraction >= 94)
             {
-                num += 1;
-                num2 = 0;
+                integer += 1;
+                fraction = 0;
             }
         }
-        result = num * 100 + num2;
+        result = integer * 100 + fraction;
         return result;
     }
 
@@ -2877,36 +2874,36 @@ unsafe internal partial class Module1
         {
             return -32;
         }
-        int num = XP_OverLine(dwID, SheetNo, sx, sy, ex, sy, LStyl);
-        if (num != 0)
+        int result = XP_OverLine(dwID, SheetNo, sx, sy, ex, sy, LStyl);
+        if (result != 0)
         {
-            return num;
+            return result;
         }
-        num = XP_LeftLine(dwID, SheetNo, sx, sy, sx, ey, LStyl);
-        if (num != 0)
+        result = XP_LeftLine(dwID, SheetNo, sx, sy, sx, ey, LStyl);
+        if (result != 0)
         {
-            return num;
+            return result;
         }
-        num = XP_RightLine(dwID, SheetNo, ex, sy, ex, ey, LStyl);
-        if (num != 0)
+        result = XP_RightLine(dwID, SheetNo, ex, sy, ex, ey, LStyl);
+        if (result != 0)
         {
-            return num;
+            return result;
         }
-        num = XP_UnderLine(dwID, SheetNo, sx, ey, ex, ey, LStyl);
-        if (num != 0)
+        result = XP_UnderLine(dwID, SheetNo, sx, ey, ex, ey, LStyl);
+        if (result != 0)
         {
-            return num;
+            return result;
         }
         if (Diag > 0)
         {
-            for (int i = sy; i < ey + 1; i++)
+            for (int y = sy; y < ey + 1; y++)
             {
-                for (int j = sx; j < ex + 1; j++)
+                for (int x = sx; x < ex + 1; x++)
                 {
-                    num = XP_DiagLine(dwID, SheetNo, j, i, LStyl, Diag);
-                    if (num != 0)
+                    result = XP_DiagLine(dwID, SheetNo, x, y, LStyl, Diag);
+                    if (result != 0)
                     {
-                        return num;
+                        return result;
                     }
                 }
             }
@@ -2914,7 +2911,7 @@ unsafe internal partial class Module1
         return 0;
     }
 
-    internal unsafe static void GetBorderWidths(ushort wID, uint* pValue1, uint* pValue2)
+    internal unsafe static void GetDefaultAdjustValues(ushort wID, uint* pValue1, uint* pValue2)
     {
         switch (wID)
         {
@@ -2994,23 +2991,23 @@ unsafe internal partial class Module1
         {
             return (dwIndex & 0xFFFFu) | 0x1000000u;
         }
-        byte value = (byte)(dwIndex & 0xFF);
-        byte b = (byte)((dwIndex >> 8) & 0xFF);
-        byte b2 = (byte)((dwIndex >> 16) & 0xFF);
-        return value | ((uint)b << 8) | ((uint)b2 << 16);
+        byte red = (byte)(dwIndex & 0xFF);
+        byte green = (byte)((dwIndex >> 8) & 0xFF);
+        byte blue = (byte)((dwIndex >> 16) & 0xFF);
+        return red | ((uint)green << 8) | ((uint)blue << 16);
     }
 
     internal static uint ResolveGrayColor(uint dwIndex)
     {
-        ushort num = (ushort)(dwIndex >> 16);
-        byte b = (byte)((dwIndex >> 8) & 0xFF);
-        num &= 255;
-        if (2 == b)
+        ushort amount = (ushort)(dwIndex >> 16);
+        byte modifier = (byte)((dwIndex >> 8) & 0xFF);
+        amount &= 255;
+        if (2 == modifier)
         {
-            num = (ushort)(255 - num + 255);
+            amount = (ushort)(255 - amount + 255);
         }
-        double num2 = (double)(int)num / 510.0;
-        return (uint)(num2 * 1000.0);
+        double ratio = amount / 510.0;
+        return (uint)(ratio * 1000.0);
     }
 
     internal unsafe static int GetCellAttrValue(CFCB* pfcb, int xfno)
@@ -3275,8 +3272,7 @@ unsafe internal partial class Module1
 
     internal unsafe static void FreeListChain(List* a, ListChain_t* frep)
     {
-        sbyte* p = (sbyte*)frep;
-        FreeBlock(p);
+        FreeBlock(frep);
     }
 
     internal unsafe static int InsertListChain(List* a, ListChain_t* prvp, ListChain_t* redp, ListChain_t* newp)
@@ -3323,21 +3319,21 @@ unsafe internal partial class Module1
 
     internal unsafe static int ClearBlockEx(ListEx* a, int sx, int sy, int dxcnt, int dycnt, int dx, int dy)
     {
-        int result2;
-        int num = ClipBlockEx(a, sx, sy, dxcnt, dycnt);
-        if (num != 0)
+        int result;
+        int clipResult = ClipBlockEx(a, sx, sy, dxcnt, dycnt);
+        if (clipResult != 0)
         {
-            result2 = num;
+            result = clipResult;
         }
         else if (dx == -1 || dy == -1)
         {
-            result2 = num;
+            result = clipResult;
         }
         else
         {
-            result2 = PasteBlockEx(a, dx, dy, null);
+            result = PasteBlockEx(a, dx, dy, null);
         }
-        return result2;
+        return result;
     }
 
     internal unsafe static int ClearRowEx(ListEx* a, int sy)
@@ -3352,21 +3348,21 @@ unsafe internal partial class Module1
 
     internal unsafe static int CopyRowEx(ListEx* a, int sy, int dy)
     {
-        int result2;
-        int num = ClipRowEx(a, sy);
-        if (num != 0)
+        int result;
+        int clipResult = ClipRowEx(a, sy);
+        if (clipResult != 0)
         {
-            result2 = num;
+            result = clipResult;
         }
         else if (dy == -1 || sy == dy)
         {
-            result2 = num;
+            result = clipResult;
         }
         else
         {
-            result2 = PasteRowEx(a, dy);
+            result = PasteRowEx(a, dy);
         }
-        return result2;
+        return result;
     }
 
     internal unsafe static int InsertRowEx(ListEx* a, int sy)
@@ -3386,21 +3382,21 @@ unsafe internal partial class Module1
 
     internal unsafe static int CopyColumnEx(ListEx* a, int sx, int dx)
     {
-        int result2;
-        int num = ClipColumnEx(a, sx);
-        if (num != 0)
+        int result;
+        int clipResult = ClipColumnEx(a, sx);
+        if (clipResult != 0)
         {
-            result2 = num;
+            result = clipResult;
         }
         else if (dx == -1 || dx == sx)
         {
-            result2 = num;
+            result = clipResult;
         }
         else
         {
-            result2 = PasteColumnEx(a, dx);
+            result = PasteColumnEx(a, dx);
         }
-        return result2;
+        return result;
     }
 
     internal unsafe static int InsertColumnEx(ListEx* a, int sx, int dxcnt)
@@ -3414,18 +3410,18 @@ unsafe internal partial class Module1
         {
             if (bCheckOnly == 0)
             {
-                int num = *px;
-                int num2 = *px - sx + 1;
-                if (num2 > dxcnt)
+                int newX = *px;
+                int shift = *px - sx + 1;
+                if (shift > dxcnt)
                 {
-                    num2 = dxcnt;
+                    shift = dxcnt;
                 }
-                num -= num2;
-                if (bEndArea == 0 && num < sx)
+                newX -= shift;
+                if (bEndArea == 0 && newX < sx)
                 {
-                    num = sx;
+                    newX = sx;
                 }
-                *(sbyte*)px = (sbyte)num;
+                *(sbyte*)px = (sbyte)newX;
             }
             return 2;
         }
@@ -3439,14 +3435,14 @@ unsafe internal partial class Module1
         }
         if (*px >= sx && rx != 0)
         {
-            int num3 = *px + rx;
-            if (num3 < 0 || num3 >= 256)
+            int movedX = *px + rx;
+            if (movedX < 0 || movedX >= 256)
             {
                 return 2;
             }
             if (bCheckOnly == 0)
             {
-                *(sbyte*)px = (sbyte)num3;
+                *(sbyte*)px = (sbyte)movedX;
             }
             return 1;
         }
@@ -3459,13 +3455,13 @@ unsafe internal partial class Module1
         {
             if (bCheckOnly == 0)
             {
-                int num = *py;
-                num -= dycnt;
-                if (bEndArea == 0 && num < sy)
+                int newY = *py;
+                newY -= dycnt;
+                if (bEndArea == 0 && newY < sy)
                 {
-                    num = sy;
+                    newY = sy;
                 }
-                *py = (ushort)num;
+                *py = (ushort)newY;
             }
             return 2;
         }
@@ -3479,14 +3475,14 @@ unsafe internal partial class Module1
         }
         if (*py >= sy && ry != 0)
         {
-            int num2 = *py + ry;
-            if (num2 < 0 || num2 >= 65536)
+            int movedY = *py + ry;
+            if (movedY < 0 || movedY >= 65536)
             {
                 return 2;
             }
             if (bCheckOnly == 0)
             {
-                *py = (ushort)num2;
+                *py = (ushort)movedY;
             }
             return 1;
         }
@@ -3501,21 +3497,21 @@ unsafe internal partial class Module1
         {
             case 58:
             {
-                int num5 = AdjustColumnRef(sx, dxcnt, rx, (byte*)x1, bCheckOnly, 0);
-                if (num5 != 0)
+                int colResult = AdjustColumnRef(sx, dxcnt, rx, (byte*)x1, bCheckOnly, 0);
+                if (colResult != 0)
                 {
                     result = 1;
                 }
-                int num6 = AdjustRowRef(sy, dycnt, ry, (ushort*)y1, bCheckOnly, 0);
-                if (num6 != 0)
+                int rowResult = AdjustRowRef(sy, dycnt, ry, (ushort*)y1, bCheckOnly, 0);
+                if (rowResult != 0)
                 {
                     result = 1;
                 }
-                if (2 == num5 || 2 == num6)
+                if (2 == colResult || 2 == rowResult)
                 {
                     return 2;
                 }
-                if (num5 != 0 || num6 != 0)
+                if (colResult != 0 || rowResult != 0)
                 {
                     return 1;
                 }
@@ -3523,43 +3519,43 @@ unsafe internal partial class Module1
             }
             case 59:
             {
-                int num = AdjustColumnRef(sx, dxcnt, rx, (byte*)x1, bCheckOnly, 0);
-                if (num != 0)
+                int x1Result = AdjustColumnRef(sx, dxcnt, rx, (byte*)x1, bCheckOnly, 0);
+                if (x1Result != 0)
                 {
                     result = 1;
                 }
-                int num2 = AdjustRowRef(sy, dycnt, ry, (ushort*)y1, bCheckOnly, 0);
-                if (num2 != 0)
+                int y1Result = AdjustRowRef(sy, dycnt, ry, (ushort*)y1, bCheckOnly, 0);
+                if (y1Result != 0)
                 {
                     result = 1;
                 }
-                int num3 = AdjustColumnRef(sx, dxcnt, rx, (byte*)x2, bCheckOnly, 1);
-                if (num3 != 0)
+                int x2Result = AdjustColumnRef(sx, dxcnt, rx, (byte*)x2, bCheckOnly, 1);
+                if (x2Result != 0)
                 {
                     result = 1;
                 }
-                int num4;
+                int y2Result;
                 if (*y2 > sy && *y2 < sy + dycnt)
                 {
-                    num4 = AdjustRowRef(sy, *y2 - sy + 1, ry, (ushort*)y2, bCheckOnly, 1);
-                    if (num4 != 0)
+                    y2Result = AdjustRowRef(sy, *y2 - sy + 1, ry, (ushort*)y2, bCheckOnly, 1);
+                    if (y2Result != 0)
                     {
                         result = 1;
                     }
                 }
                 else
                 {
-                    num4 = AdjustRowRef(sy, dycnt, ry, (ushort*)y2, bCheckOnly, 1);
-                    if (num4 != 0)
+                    y2Result = AdjustRowRef(sy, dycnt, ry, (ushort*)y2, bCheckOnly, 1);
+                    if (y2Result != 0)
                     {
                         result = 1;
                     }
                 }
-                if (2 == num && 2 == num3 || 2 == num2 && 2 == num4)
+                if (2 == x1Result && 2 == x2Result || 2 == y1Result && 2 == y2Result)
                 {
                     return 2;
                 }
-                if (num != 0 || num2 != 0 || num3 != 0 || num4 != 0)
+                if (x1Result != 0 || y1Result != 0 || x2Result != 0 || y2Result != 0)
                 {
                     return 1;
                 }
@@ -3607,9 +3603,9 @@ unsafe internal partial class Module1
     internal unsafe static void ClearNameArea(CNameArea* a)
     {
         int count = (int)GetEntryCount((ATL.ComEntryRecord*)a);
-        for (int num = 0; num < count; num++)
+        for (int i = 0; i < count; i++)
         {
-            delete(*(void**)GetEntryAt((ATL.ComEntryRecord*)a, (ulong)num));
+            delete(*(void**)GetEntryAt((ATL.ComEntryRecord*)a, (ulong)i));
         }
         ClearEntries((ATL.ComEntryRecord*)a);
     }
@@ -3796,9 +3792,9 @@ unsafe internal partial class Module1
     internal unsafe static void InsertScbRange(CSCBCtrl* a, uint dwIndex, uint dwCount)
     {
         InsertAreas((CCtrlBase*)a, dwIndex, dwCount);
-        for (uint num = 0u; num < dwCount; num++)
+        for (uint i = 0u; i < dwCount; i++)
         {
-            GetOrCreateScb(a, (int)(dwIndex + num));
+            GetOrCreateScb(a, (int)(dwIndex + i));
         }
     }
 
@@ -3901,14 +3897,14 @@ unsafe internal partial class Module1
         }
         FreeBlock(*(void**)a);
 
-        int num = MultiByteToWideChar(0u, 0u, lpStr, -1, null, 0);
-        ulong num2 = (ulong)num;
-        ulong num3 = ((num2 <= long.MaxValue) ? (num2 * 2) : ulong.MaxValue);
+        int length = MultiByteToWideChar(0u, 0u, lpStr, -1, null, 0);
+        ulong charCount = (ulong)length;
+        ulong byteCount = ((charCount <= long.MaxValue) ? (charCount * 2) : ulong.MaxValue);
 
-        char* value2 = (char*)AllocateMemory(num3);
-        *(char**)a = value2;
+        char* buffer = (char*)AllocateMemory(byteCount);
+        *(char**)a = buffer;
 
-        MultiByteToWideChar(0u, 0u, lpStr, -1, *(char**)a, num);
+        MultiByteToWideChar(0u, 0u, lpStr, -1, *(char**)a, length);
         return *(char**)a;
     }
 
