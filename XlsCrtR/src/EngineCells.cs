@@ -127,10 +127,10 @@ unsafe internal partial class Module1
         int ret = GetSheet(dwID, SheetNo, out book, out sheet);
         if (ret != 0)
             return ret;
-        string name = VarNameOf(szVarName), moji = Str(szMoji) ?? "";
+        string name = VarNameOf(szVarName), replacement = Str(szMoji) ?? "";
         bool found = false;
         foreach (VarHit s in VarShapes(sheet))
-            found |= ShapeVar(s.Shape, name, moji);
+            found |= ShapeVar(s.Shape, name, replacement);
         return found ? 0 : Err(xlErrorNo.errNotVariable);
     }
 
@@ -335,7 +335,7 @@ unsafe internal partial class Module1
             else
             {
                 string[] text = { (string)value };
-                if (hit != null && hit.Cell == cell && varInsertMode == 1)
+                if (hit != null && hit.Cell == cell && varInsertMode == (int)xlVarInsertMode.varInsert)
                 {
                     text[0] = cell.StringCellValue;
                     ReplaceVar(text, hit.Name, (string)value ?? "");
@@ -468,8 +468,8 @@ unsafe internal partial class Module1
         }
     }
 
-    /// <summary>Whether the variable occurs in the shape's text; with moji, replaces it there, keeping the formatting runs.</summary>
-    private static bool ShapeVar(object shape, string name, string moji)
+    /// <summary>Whether the variable occurs in the shape's text; with replacement, replaces it there, keeping the formatting runs.</summary>
+    private static bool ShapeVar(object shape, string name, string replacement)
     {
         bool found = false;
         XSSFSimpleShape xs = shape as XSSFSimpleShape;
@@ -478,10 +478,10 @@ unsafe internal partial class Module1
             foreach (XSSFTextParagraph p in xs.TextParagraphs)
             {
                 string[] runs = p.TextRuns.Select(r => r.Text ?? "").ToArray();
-                if (!ReplaceVar(runs, name, moji))
+                if (!ReplaceVar(runs, name, replacement))
                     continue;
                 found = true;
-                for (int i = 0; moji != null && i < runs.Length; i++)
+                for (int i = 0; replacement != null && i < runs.Length; i++)
                 {
                     if (p.TextRuns[i].Text != runs[i])
                         p.TextRuns[i].Text = runs[i];
@@ -502,9 +502,9 @@ unsafe internal partial class Module1
         short[] fonts = cuts.Select(c => rs != null ? rs.GetFontAtIndex(c) : (short)0).ToArray();
         cuts.Add(text.Length);
         string[] pieces = fonts.Select((f, i) => text.Substring(cuts[i], cuts[i + 1] - cuts[i])).ToArray();
-        if (!ReplaceVar(pieces, name, moji))
+        if (!ReplaceVar(pieces, name, replacement))
             return false;
-        if (moji != null)
+        if (replacement != null)
         {
             HSSFRichTextString ns = new HSSFRichTextString(string.Concat(pieces));
             for (int i = 0, at = 0; i < pieces.Length; at += pieces[i++].Length)
@@ -518,19 +518,19 @@ unsafe internal partial class Module1
     }
 
     /// <summary>
-    /// Whether the variable occurs in the text made of runs; with moji, replaces each occurrence by moji in the run where it starts
+    /// Whether the variable occurs in the text made of runs; with replacement, replaces each occurrence by replacement in the run where it starts
     /// (the rest of an occurrence that crosses runs is cut from the runs after).
     /// </summary>
-    private static bool ReplaceVar(string[] runs, string name, string moji)
+    private static bool ReplaceVar(string[] runs, string name, string replacement)
     {
         List<KeyValuePair<int, string>> found = VarTokens(string.Concat(runs)).Where(t => t.Value == name).ToList();
-        for (int n = found.Count - 1; moji != null && n >= 0; n--)
+        for (int n = found.Count - 1; replacement != null && n >= 0; n--)
         {
             int at = found[n].Key, len = s_KeyWord.Length + name.Length, i = 0;
             for (; at >= runs[i].Length; i++)
                 at -= runs[i].Length;
             int cut = Math.Min(len, runs[i].Length - at);
-            runs[i] = runs[i].Remove(at, cut).Insert(at, moji);
+            runs[i] = runs[i].Remove(at, cut).Insert(at, replacement);
             for (len -= cut; len > 0; len -= cut)
             {
                 cut = Math.Min(len, runs[++i].Length);

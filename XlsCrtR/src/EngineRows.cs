@@ -168,7 +168,7 @@ unsafe internal partial class Module1
         return PasteArea(dwID, nSheetNo, CLIP_COLS, dx, 0);
     }
 
-    internal unsafe static int XP_SetNameW(ulong dwID, int nSheetNo, int sx, int sy, int ex, int ey, int SpecialOption, char* szName, int p8, int p9, int p10, int p11)
+    internal unsafe static int XP_SetNameW(ulong dwID, int nSheetNo, int sx, int sy, int ex, int ey, int SpecialOption, char* szName, int sx2, int sy2, int ex2, int ey2)
     {
         XlsBook book;
         ISheet sheet;
@@ -176,8 +176,8 @@ unsafe internal partial class Module1
         if (ret != 0)
             return ret;
         List<SheetArea> add = new List<SheetArea> { RectArea(book, nSheetNo, sx, sy, ex, ey) };
-        if (p8 != -1 || p9 != -1 || p10 != -1 || p11 != -1)
-            add.Add(RectArea(book, nSheetNo, p8, p9, p10, p11));
+        if (sx2 != -1 || sy2 != -1 || ex2 != -1 || ey2 != -1)
+            add.Add(RectArea(book, nSheetNo, sx2, sy2, ex2, ey2));
         foreach (SheetArea a in add)
         {
             if ((ret = CheckArea(book, a)) != 0)
@@ -989,8 +989,10 @@ unsafe internal partial class Module1
         r->bottom = (a.Y1 == 0 && a.Y2 == book.MaxRow - 1) ? -1 : a.Y2;
     }
 
-    /// <summary>The first area of the name seen from sheetNo; errNoData when there is no such name or area.</summary>
-    /// <summary>The first area of a name into *pRect; with all, every area into pRect[] (null: count only) and the count returned.</summary>
+    /// <summary>
+    /// The first area of the name seen from sheetNo into *pRect; with all, every area into pRect[] (null: count only) and the count returned.
+    /// errNoData when there is no such name or area.
+    /// </summary>
     private static int NameRect(ulong dwID, int sheetNo, string name, tagRECT* pRect, bool all = false)
     {
         XlsBook book;

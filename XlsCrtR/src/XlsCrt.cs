@@ -480,9 +480,9 @@ namespace XlsCrtR
         }
 
         /// <summary>
-        /// Closes book id: mode = save (a read book is never saved); with toStream and mode, the saved file is then copied into strm.
+        /// Closes book id, saving it when save is set (a read book is never saved); with toStream and save, the saved file is then copied into strm.
         /// </summary>
-        private void CloseBookAt(uint id, bool mode, Stream strm, bool toStream)
+        private void CloseBookAt(uint id, bool save, Stream strm, bool toStream)
         {
             Book b;
             if (!m_Books.TryGetValue(id, out b))
@@ -494,13 +494,13 @@ namespace XlsCrtR
             if (b.Mode == MODE_READ)
                 rc = Module1.CloseReadWorkbook(null, b.Handle);
             else if (b.Mode == MODE_CREATE)
-                rc = mode ? Module1.CloseWorkbook(null, b.Handle) : Module1.CancelWorkbook(null, b.Handle);
+                rc = save ? Module1.CloseWorkbook(null, b.Handle) : Module1.CancelWorkbook(null, b.Handle);
             else
-                rc = Module1.CloseWorkbookMode(null, b.Handle, mode ? 1 : 0);
+                rc = Module1.CloseWorkbookMode(null, b.Handle, save ? 1 : 0);
             m_Books.Remove(id);
             if (m_Book == b && !m_Books.TryGetValue(0, out m_Book))
                 m_Book = m_None;
-            if (Ret(rc) < 0 || !toStream || !mode)
+            if (Ret(rc) < 0 || !toStream || !save)
                 return;
             if (strm == null)
             {
