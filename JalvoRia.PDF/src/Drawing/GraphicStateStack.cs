@@ -57,7 +57,7 @@ namespace JalvoRia.PDF.Drawing{
 		public DashStyle DashStyle;
 		public float[] DashPattern;
 
-		public float MilterLimit = 10f;
+		public float MiterLimit = 10f;
 		public TextState TState = new TextState();
 
 		public GraphicState(){

@@ -492,10 +492,10 @@ namespace JalvoRia.PDF.Drawing
 				sb.Append(join).Append(" j\n");
 				_lineJoin = join;
 			}
-			if (gs.MilterLimit != pen.MiterLimit)
+			if (gs.MiterLimit != pen.MiterLimit)
 			{
 				sb.Append(F(pen.MiterLimit)).Append(" M\n");
-				gs.MilterLimit = pen.MiterLimit;
+				gs.MiterLimit = pen.MiterLimit;
 			}
 			Append(sb.ToString());
 			return true;

@@ -6,7 +6,7 @@ using Drawing2D = System.Drawing.Drawing2D;
 
 namespace JalvoRia.PDF.Drawing {
 	/// <summary>
-	/// Matrix clone
+	/// System.Drawing.Drawing2D.Matrix に似せた行列。変換するたびに Transformed イベントを出す。
 	/// </summary>
 	public class Matrix : ICloneable, IDisposable {
 		public delegate void TransformEventHandler(object sender, TranformedEventArgs e);
@@ -17,8 +17,8 @@ namespace JalvoRia.PDF.Drawing {
 			private object[] _parameters;
 			private MatrixOrder _order;
 
-			public TranformedEventArgs(string tranform, object[] parameters, MatrixOrder order) {
-				_transType = tranform;
+			public TranformedEventArgs(string transform, object[] parameters, MatrixOrder order) {
+				_transType = transform;
 				_parameters = parameters;
 				_order = order;
 			}
@@ -56,9 +56,9 @@ namespace JalvoRia.PDF.Drawing {
 
 		public Matrix(float m11, float m12, float m21, float m22, float dx, float dy)
 			: this() {
-			Drawing2D.Matrix tmpMarix = new Drawing2D.Matrix(m11, m12, m21, m22, dx, dy);
-			this.Multiply(tmpMarix, MatrixOrder.Prepend);
-			tmpMarix.Dispose();
+			Drawing2D.Matrix matrix = new Drawing2D.Matrix(m11, m12, m21, m22, dx, dy);
+			this.Multiply(matrix, MatrixOrder.Prepend);
+			matrix.Dispose();
 		}
 
 		public Matrix(Drawing2D.Matrix matrix) : this() {
@@ -93,7 +93,7 @@ namespace JalvoRia.PDF.Drawing {
 		/// <summary>
 		/// 同じ変換を持つ新しい Matrix を返す。内部の行列は複製し、元の Matrix と共有しない。
 		/// </summary>
-		/// <returns>ƒIƒuƒWƒFƒNƒg‚Ì V‚µ‚¢İâ°ÄBÌ§°Ìß¸Ò²İ</returns>
+		/// <returns>この Matrix の複製</returns>
 		public object Clone() {
 			Matrix matrix = (Matrix)this.MemberwiseClone();
 			matrix._innerMatrix = _innerMatrix.Clone();
@@ -103,35 +103,35 @@ namespace JalvoRia.PDF.Drawing {
 
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼®°‚É w’蔂ÝÂœÌ«¯¸¼Ê²İÝÙ‚ð‘‚·B
+		/// この行列に指定した行列を掛ける。
 		/// </summary>
-		/// <param name="matrix">w’蔂Ì«¯¸¼ÊÙ</param>
+		/// <param name="matrix">掛ける行列</param>
 		public void Multiply(Matrix matrix) {
 			Multiply(matrix, MatrixOrder.Prepend);
 		}
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼®°‚É w’蔂ÝÂœÌ«¯¸¼Ê²İÝÙ‚ð‘‚·B
+		/// この行列に指定した行列を掛ける。
 		/// </summary>
-		/// <param name="matrix">w’蔂Ì«¯¸¼ÊÙ</param>
+		/// <param name="matrix">掛ける行列</param>
 		public void Multiply(Drawing2D.Matrix matrix) {
 			Multiply(matrix, MatrixOrder.Prepend);
 		}
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼®°‚É w’蔂ÝÂœÌ«¯¸¼Ê²İÝÙ‚ð‘‚·B
+		/// この行列に指定した行列を掛ける。
 		/// </summary>
-		/// <param name="matrix">w’蔂Ì«¯¸¼ÊÙ</param>
-		/// <param name="order">ew’è‚·‚é’l</param>
+		/// <param name="matrix">掛ける行列</param>
+		/// <param name="order">行列を掛ける順序</param>
 		public void Multiply(Matrix matrix, MatrixOrder order) {
 			Multiply(matrix._innerMatrix.Clone(), order);
 		}
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼®°‚É w’蔂݃CÝÙ‚ð‚©‚¯‡‚í‚¹‚éB
+		/// この行列に指定した行列を掛ける。
 		/// </summary>
-		/// <param name="matrix">w’蔂Ì«¯¸¼ÊÙ</param>
-		/// <param name="order">ew’è‚·‚é’l</param>
+		/// <param name="matrix">掛ける行列</param>
+		/// <param name="order">行列を掛ける順序</param>
 		public void Multiply(Drawing2D.Matrix matrix, MatrixOrder order) {
 			_innerMatrix.Multiply(matrix, order);
 			_transformMatrix.Multiply(matrix, order);
@@ -145,7 +145,7 @@ namespace JalvoRia.PDF.Drawing {
 		}
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼®°‚ÌÏÂ°Ù‚ðİÝÃÌߌ³‚½‚Ì“à—e‚Ìİÿ¸Ä¯¸Ä‚É—ê‚·B
+		/// 単位行列に戻す。
 		/// </summary>
 		public void Reset() {
 			if(Transformed == null){
@@ -161,18 +161,18 @@ namespace JalvoRia.PDF.Drawing {
 		}
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼ÊÙ‚É float —‚ÌÄÝÃ°Õ±Ù‚𑂵‚½İÝÖ”‚Ə‡˜‚ðˆø”‚Æ‚µ‚ÄŽ‚¯æ‚èA³–ÊŒü‚«µÄÄÝÃ°Õ±Ù‚³‚¹‚é”½Œü‚«‚Ö‚Æİ•ÏŠ·‚·‚é‘‚́B
+		/// 原点を中心にした回転を適用する。
 		/// </summary>
-		/// <param name="angle">w’è‚·‚éÄÝÃ°Õ±Ù—Ê</param>
+		/// <param name="angle">回転の角度(度)</param>
 		public void Rotate(float angle) {
 			Rotate(angle, MatrixOrder.Prepend);
 		}
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼ÊÙ‚É float —‚ÌÄÝÃ°Õ±Ù‚𑂵‚½İÝÖ”‚Ə‡˜‚ðˆø”‚Æ‚µ‚ÄŽ‚¯æ‚èA³–ÊŒü‚«µÄÄÝÃ°Õ±Ù‚³‚¹‚é”½Œü‚«‚Ö‚Æİ•ÏŠ·‚·‚é‘‚́B
+		/// 原点を中心にした回転を適用する。
 		/// </summary>
-		/// <param name="angle">w’è‚·‚éÄÝÃ°Õ±Ù—Ê</param>
-		/// <param name="order">ielements ”z—ñ‚Ì‚«‚¾‚¯‚ÌÏ‚𑂵‚½İÝÖ”‚É‚İÃ°Ù‚·‚é‚©A–{“–‚ÌÏ‚𑂵‚½İÝÖ”‚É‚İÃ°Ù‚·‚é‚©‚ði elements ”z—ñ‚Ì–³‰»¯İÔ‘‚«‰»‚̖͂̑ҾÙj‚ð•\‚·Œİ¬Í¯ÄŠñ™•¶Žš‚̍\‘¢‘̔ƥÀ°ÄÞ</param>
+		/// <param name="angle">回転の角度(度)</param>
+		/// <param name="order">回転を適用する順序</param>
 		public void Rotate(float angle, MatrixOrder order) {
 			_innerMatrix.Rotate(angle, order);
 			_transformMatrix.Rotate(angle, order);
@@ -186,20 +186,20 @@ namespace JalvoRia.PDF.Drawing {
 		}
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼ÊÙ‚É w’èÌߨįжس‚𑂵‚½İÝÖ”‚ð“K—p‚·‚éB
+		/// 拡大縮小を適用する。
 		/// </summary>
-		/// <param name="scaleX">–ʐϗ¦ x-ŒüB</param>
-		/// <param name="scaleY">–ʐϗ¦ y-Œü</param>
+		/// <param name="scaleX">x 方向の拡大率</param>
+		/// <param name="scaleY">y 方向の拡大率</param>
 		public void Scale(float scaleX, float scaleY) {
 			Scale(scaleX, scaleY, MatrixOrder.Prepend);
 		}
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼ÊÙ‚É w’èÌߨįжس‚𑂵‚½İÝÖ”‚ð“K—p‚·‚éB
+		/// 拡大縮小を適用する。
 		/// </summary>
-		/// <param name="scaleX">–ʐϗ¦ x-ŒüB</param>
-		/// <param name="scaleY">–ʐϗ¦ y-Œü</param>
-		/// <param name="order">ielements ”z—ñ‚Ì‚«‚¾‚¯‚ÌÏ‚𑂵‚½İÝÖ”‚É‚İÃ°Ù‚·‚é‚©A–{“–‚ÌÏ‚𑂵‚½İÝÖ”‚É‚İÃ°Ù‚·‚é‚©‚ði elements ”z—ñ‚Ì–³‰»¯İÔ‘‚«‰»‚̖͂̑ҾÙj‚ð•\‚·Œİ¬Í¯ÄŠñ™•¶Žš‚̍\‘¢‘̔ƥÀ°ÄÞ</param>
+		/// <param name="scaleX">x 方向の拡大率</param>
+		/// <param name="scaleY">y 方向の拡大率</param>
+		/// <param name="order">拡大縮小を適用する順序</param>
 		public void Scale(float scaleX, float scaleY, MatrixOrder order) {
 			_innerMatrix.Scale(scaleX, scaleY, order);
 			_transformMatrix.Scale(scaleX, scaleY, order);
@@ -213,20 +213,20 @@ namespace JalvoRia.PDF.Drawing {
 		}
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼ÊÙ‚É w’è‚³‚ꂽƒIƒtƒZƒbƒg‚𑂵‚½İÝÖ”‚ð“K—p‚·‚éB
+		/// 平行移動を適用する。
 		/// </summary>
-		/// <param name="offsetX">•½s ˆÚ“®ÌßÌö¯Ä x-Œü—ÊB</param>
-		/// <param name="offsetY">•½s ˆÚ“®ÌßÌö¯Ä y-Œü—ÊB</param>
+		/// <param name="offsetX">x 方向の移動量</param>
+		/// <param name="offsetY">y 方向の移動量</param>
 		public void Translate(float offsetX, float offsetY) {
 			Translate(offsetX, offsetY, MatrixOrder.Prepend);
 		}
 
 		/// <summary>
-		/// Œ»İ‚Ì ·ÄØ¼ÊÙ‚É w’è‚³‚ꂽƒIƒtƒZƒbƒg‚𑂵‚½İÝÖ”‚ð“K—p‚·‚éB
+		/// 平行移動を適用する。
 		/// </summary>
-		/// <param name="offsetX">•½s ˆÚ“®ÌßÌö¯Ä x-Œü—ÊB</param>
-		/// <param name="offsetY">•½s ˆÚ“®ÌßÌö¯Ä y-Œü—ÊB</param>
-		/// <param name="order">ielements ”z—ñ‚Ì‚«‚¾‚¯‚ÌÏ‚𑂵‚½İÝÖ”‚É‚İÃ°Ù‚·‚é‚©A–{“–‚ÌÏ‚𑂵‚½İÝÖ”‚É‚İÃ°Ù‚·‚é‚©‚ði elements ”z—ñ‚Ì–³‰»¯İÔ‘‚«‰»‚̖͂̑ҾÙj‚ð•\‚·³‚̲а½¯Ä‚̍\‘¢‘̔ƥÀ°ÄÞB</param>
+		/// <param name="offsetX">x 方向の移動量</param>
+		/// <param name="offsetY">y 方向の移動量</param>
+		/// <param name="order">平行移動を適用する順序</param>
 		public void Translate(float offsetX, float offsetY, MatrixOrder order) {
 			_innerMatrix.Translate(offsetX, offsetY, order);
 			_transformMatrix.Translate(offsetX, offsetY, order);
@@ -258,7 +258,7 @@ namespace JalvoRia.PDF.Drawing {
 		protected virtual void Dispose(bool disposing){
 			if(disposed == false){
 				if(disposing){
-					//ƒ}ƒlƒ[ƒW ƒŠƒ\ Ú°ºÞ‘¤‚Ìó‘Ô‚ðÌſèä‰ðœ‚·‚é(ÌÙ¾¯ŽÀ‘•‚ª•K—v‚Æ‚³‚ê‚éÒ°ÊßÀÞ)B
+					// マネージ リソースを解放する。
 					_innerMatrix.Dispose();
 					_transformMatrix.Dispose();
 				}

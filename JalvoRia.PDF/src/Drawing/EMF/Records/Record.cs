@@ -236,10 +236,10 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class RECTL : Record
 	{
-		public int left;		///< X 座標。This member specifies the logical x-coordinate of the upper-left corner of the rectangle. 
-		public int top;			///< Y 座標。This member specifies the logical y-coordinate of the upper-left corner of the rectangle. 
-		public int right;		///< X 座標。This member specifies the logical x-coordinate of the lower-right corner of the rectangle. 
-		public int bottom;		///< Y 座標。This member specifies the logical y-coordinate of the lower-right corner of the rectangle. 
+		public int left;		///< 左上隅の x 座標(論理単位)
+		public int top;			///< 左上隅の y 座標(論理単位)
+		public int right;		///< 右下隅の x 座標(論理単位)
+		public int bottom;		///< 右下隅の y 座標(論理単位)
 	}
 
 	/// <summary>
@@ -288,10 +288,10 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	public class RGNDATAHEADER : Record
 	{
 		public uint dwSize;			///< 構造体のサイズ (バイト)
-		public uint iType;			///< 地域の種類を指定します。この値は RDH_RECTANGLES でなければなりません。 (=1)
+		public uint iType;			///< 領域の種類。RDH_RECTANGLES (=1) でなければならない。
 		public uint nCount;			///< 矩形の数
-		public uint nRgnSize;		///< The size, in bytes, of the buffer required if the data is to be stored rectangles..
-		public RECTL rcBound;		///< エンベロープ矩形を含んでいる RECTL構造体。。
+		public uint nRgnSize;		///< 矩形を格納するのに要るバッファのバイト数
+		public RECTL rcBound;		///< 領域を囲む矩形
 	}
 
 	/// <summary>
@@ -343,7 +343,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class LOGFONT : Record
 	{
-		public int lfHeight;		///< 文字セルまたは文字の高さを指定するなんらかの値
+		public int lfHeight;		///< 文字セルの高さ(正の値)または文字の高さ(負の値)
 		public int lfWidth;			///< The average width, in logical units, of characters in the requested font. If this value is zero, the font mapper chooses a closest match value. The closest match value is determined by comparing the absolute values of the difference between the current device's aspect ratio and the digitized aspect ratio of available fonts. 
 		public int lfEscapement;	///< The angle, in tenths of degrees, between the escapement vector and the x-axis of the device. The escapement vector is parallel to the base line of a row of text. When the graphics mode is set to GM_COMPATIBLE, lfEscapement specifies both the escapement and orientation. You should set lfEscapement and lfOrientation to the same value.
 		public int lfOrientation;	///< The angle, in tenths of degrees, between each character's base line and the x-axis of the device.
@@ -351,7 +351,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 		public byte lfItalic;		///< 斜体にする
 		public byte lfUnderline;	///< 下線を引く
 		public byte lfStrikeOut;	///< 消し線を引く
-		public byte lfCharSet;		///< フォントの文字セットを指定するなんらかの値
+		public byte lfCharSet;		///< フォントの文字セット
 		public byte lfOutPrecision;	///< The output precision is an enumerated type. The values are as follows: 
 		public byte lfClipPrecision;///< クリッピング精度
 		public byte lfQuality;		///< Specifies the output quality. The output quality defines how closely GDI must attempt to match the logical-font attributes to those of an actual physical font. It can be one of these values: 
@@ -368,18 +368,18 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 
 		public override int Read(byte[] buf, int pos, int len)
 		{
-			int sizeLen = 0;
+			int readLen = 0;
 			int size = base.Read(buf,pos,len);
 			pos+=size;
-			sizeLen+=size;
+			readLen+=size;
 
 			m_lfFaceName = System.Text.Encoding.Unicode.GetString(buf,pos,64);
 			if(m_lfFaceName.IndexOf('\0')>=0)	// 32 文字ちょうどなら NULL はない
 				m_lfFaceName = m_lfFaceName.Substring(0,m_lfFaceName.IndexOf('\0'));
 			size = 64+4+4; // 文字列+pad+NULLが末尾に入る
-			sizeLen +=size;
+			readLen +=size;
 
-			return sizeLen;
+			return readLen;
 		}
 	}
 
@@ -448,9 +448,9 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 		public ushort biPlanes;			///< 目的とするデバイスプレーン数（設定値は１とする）
 		public ushort biBitCount;		///< １ピクセル当りのビット数（Indexモード））
 		public uint biCompression;		///< 圧縮の状態
-		public uint biSizeImage;		///< ByteMap Arrayを持つイメージのBufferサイズ指定（but to be set as "0" in the case of BI_RGB) 
-		public int biXPelsPerMeter;		///< 水平方向のResolution（ワールド座標当り）
-		public int biYPelsPerMeter;		///< 垂直方向のResolution（ワールド座標当り）
+		public uint biSizeImage;		///< イメージのバイト数(BI_RGB なら 0 でもよい)
+		public int biXPelsPerMeter;		///< 水平方向の解像度(1 メートルあたりの画素数)
+		public int biYPelsPerMeter;		///< 垂直方向の解像度(1 メートルあたりの画素数)
 		public uint biClrUsed;			///< ColorTableで指定されている色数
 		public uint biClrImportant;		///< ColorTableのindex、表示上重要な色を指定
 	}
@@ -534,10 +534,10 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class EMR_POLYPOLYGON : Record
 	{
-		public RECTL rclBounds;		///< 包含する RECTLストラクチャを識別します。この範囲寸法は、論理単位です。
-		public uint nPolys;			///< The number of polygons. 
-		public uint cpts;			///< The total number of points in all polygons.
-		public uint[] aPolyCounts;	///< アレイ内それぞれのポリゴンが、頂点の数を有する nPolysDWORDの配列
+		public RECTL rclBounds;		///< 外接矩形(論理単位)
+		public uint nPolys;			///< 多角形の数
+		public uint cpts;			///< すべての多角形の頂点の総数
+		public uint[] aPolyCounts;	///< 多角形ごとの頂点の数(nPolys 個)
 		public POINTL[] apts;
 
 		public override int Read(byte[] buf, int pos, int len)
@@ -586,10 +586,10 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class EMR_POLYPOLYGON16 : Record
 	{
-		public RECTL rclBounds;		///< 包含する RECTLストラクチャを識別します。この範囲寸法は、論理単位です。
-		public uint nPolys;			///< The number of polygons. 
-		public uint cpts;			///< The total number of points in all polygons.
-		public uint[] aPolyCounts;	///< アレイ内それぞれのポリゴンが、頂点の数を有する nPolysDWORDの配列
+		public RECTL rclBounds;		///< 外接矩形(論理単位)
+		public uint nPolys;			///< 多角形の数
+		public uint cpts;			///< すべての多角形の頂点の総数
+		public uint[] aPolyCounts;	///< 多角形ごとの頂点の数(nPolys 個)
 		public POINTS[] apts;
 
 		public override int Read(byte[] buf, int pos, int len)
@@ -846,8 +846,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class EMR_MODIFYWORLDTRANSFORM : Record
 	{
-		public XFORM xform;			///< 変換の型と解釈に基づいて世界変換行列を変更する。。
-		public uint iMode;			///< 転送試験モード。このメンバーはモードの 1 つを指定します。
+		public XFORM xform;			///< ワールド変換を変えるための行列
+		public uint iMode;			///< 変え方(MWT_IDENTITY=1, MWT_LEFTMULTIPLY=2, MWT_RIGHTMULTIPLY=3, MWT_SET=4)
 
 		public override void Play(Graphics g) => Owner.DC.ModifyWorld(xform,iMode);
 	}
@@ -970,7 +970,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 				if(elfw.lfUnderline!=0) fs|=System.Drawing.FontStyle.Underline;
 				if(elfw.lfWeight>400) fs|=System.Drawing.FontStyle.Bold;
 
-				m_Font = new System.Drawing.Font(elfw.lfFaceName,emSize,fs,System.Drawing.GraphicsUnit.Point,(byte)elfw.lfCharSet);
+				m_Font = new System.Drawing.Font(elfw.lfFaceName,emSize,fs,System.Drawing.GraphicsUnit.Point,elfw.lfCharSet);
 
 				if(elfw.lfHeight>0)
 				{
@@ -980,7 +980,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 					if(cell>0)
 					{
 						m_Font.Dispose();
-						m_Font = new System.Drawing.Font(elfw.lfFaceName,emSize*ff.GetEmHeight(FontStyle.Regular)/cell,fs,System.Drawing.GraphicsUnit.Point,(byte)elfw.lfCharSet);
+						m_Font = new System.Drawing.Font(elfw.lfFaceName,emSize*ff.GetEmHeight(FontStyle.Regular)/cell,fs,System.Drawing.GraphicsUnit.Point,elfw.lfCharSet);
 					}
 				}
 			}
@@ -1044,7 +1044,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 	/// </summary>
 	public class EMR_EXTTEXTOUTW : Record
 	{
-		public RECTL rclBounds;			///< 包含する RECTLストラクチャを識別します。この範囲寸法は、論理単位です。
+		public RECTL rclBounds;			///< 外接矩形(論理単位)
 		public uint iGraphicsMode;		///< グラフィックスモード
 		public float exScale;			///<  Specifies X-coordinates scale for the output. 
 		public float eyScale;			///< Specifies Y-coordinates scale for the output.
