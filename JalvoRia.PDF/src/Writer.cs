@@ -23,7 +23,7 @@ namespace JalvoRia.PDF
 
 		private System.Collections.Hashtable m_FlushObjects = new System.Collections.Hashtable();
 
-		private bool m_WriteHeader;
+		private bool m_HeaderWritten;
 
 		#endregion
 
@@ -311,12 +311,12 @@ namespace JalvoRia.PDF
 
 							sbyte[] data = new sbyte[4096];
 
-							int length = Length - z.next_in_index;
+							int remaining = Length - z.next_in_index;
 
 							z.next_out = data;
 							z.next_out_index = 0;
 
-							if(length == 0)
+							if(remaining == 0)
 							{
 								err = z.deflate(JZlib.Z_FINISH);
 								wms.Write(ConvertToByte(data, 0, z.next_out_index), 0, z.next_out_index);
@@ -325,7 +325,7 @@ namespace JalvoRia.PDF
 							}
 							else
 							{
-								z.avail_in = length>4096 ? 4096 : length;
+								z.avail_in = remaining>4096 ? 4096 : remaining;
 								z.avail_out = 4096;
 
 								err = z.deflate(JZlib.Z_FULL_FLUSH);
@@ -453,12 +453,12 @@ namespace JalvoRia.PDF
 
 							sbyte[] data = new sbyte[4096];
 
-							int length = Length - z.next_in_index;
+							int remaining = Length - z.next_in_index;
 
 							z.next_out = data;
 							z.next_out_index = 0;
 
-							if(length == 0)
+							if(remaining == 0)
 							{
 								err = z.deflate(JZlib.Z_FINISH);
 								wms.Write(ConvertToByte(data, 0, z.next_out_index), 0, z.next_out_index);
@@ -467,7 +467,7 @@ namespace JalvoRia.PDF
 							}
 							else
 							{
-								z.avail_in = length>4096 ? 4096 : length;
+								z.avail_in = remaining>4096 ? 4096 : remaining;
 								z.avail_out = 4096;
 
 								err = z.deflate(JZlib.Z_FULL_FLUSH);
@@ -933,10 +933,10 @@ namespace JalvoRia.PDF
 		/// </summary>
 		protected void WriteHeader()
 		{
-			if (m_WriteHeader)
+			if (m_HeaderWritten)
 				return;
 
-			m_WriteHeader = true;
+			m_HeaderWritten = true;
 
 			m_FlushObjects.Add(0,0);
 

@@ -109,7 +109,7 @@ namespace JalvoRia.PDF.Font
 				m_PsName = m_Parent.AsciiName;
 			}
 
-			ArrayList pages = new ArrayList();
+			ArrayList codePages = new ArrayList();
 			if (os2 != null && os2.Length >= 82 && BitConverter2.ToUInt16(os2, 0) >= 1)
 			{
 				uint range1 = BitConverter2.ToUInt32(os2, 78);
@@ -117,11 +117,11 @@ namespace JalvoRia.PDF.Font
 				{
 					if ((range1 & (1u << s_CodePageBits[i])) != 0)
 					{
-						pages.Add(s_CodePageBits[i + 1]);
+						codePages.Add(s_CodePageBits[i + 1]);
 					}
 				}
 			}
-			m_CodePage = (int[])pages.ToArray(typeof(int));
+			m_CodePage = (int[])codePages.ToArray(typeof(int));
 
 			m_Emulate = style & ~(FontStyle)(head.macStyle & 3);
 			return m_Emulate;

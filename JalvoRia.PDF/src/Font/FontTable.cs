@@ -114,8 +114,7 @@ namespace JalvoRia.PDF.Font
 	{
 		public short ascent, descent;
 		public ushort advanceWidthMax;
-		// numberOfHMetrics
-		public ushort prevHMetricCount;
+		public ushort numberOfHMetrics;
 
 		public HheaTable(string id) : base(id)
 		{
@@ -126,7 +125,7 @@ namespace JalvoRia.PDF.Font
 			ascent           = BitConverter2.ToInt16(m_Data, 4);
 			descent          = BitConverter2.ToInt16(m_Data, 6);
 			advanceWidthMax  = BitConverter2.ToUInt16(m_Data, 10);
-			prevHMetricCount = BitConverter2.ToUInt16(m_Data, 34);
+			numberOfHMetrics = BitConverter2.ToUInt16(m_Data, 34);
 		}
 	}
 
@@ -161,7 +160,7 @@ namespace JalvoRia.PDF.Font
 
 		protected override void Parse(FontReader reader)
 		{
-			m_HMetricCount = reader.hhea.prevHMetricCount;
+			m_HMetricCount = reader.hhea.numberOfHMetrics;
 			m_NumGlyphs    = reader.maxp.numGlyphs;
 		}
 

@@ -89,7 +89,7 @@ namespace JalvoRia.PDF.Font
 			BitConverter2.Write(strm, (ushort)entrySelector);
 			BitConverter2.Write(strm, (ushort)rangeShift);
 
-			int num = 0;
+			int tableIndex = 0;
 			int[]  offsets = new int[m_FontTables.Count];
 			int[]  lengths = new int[m_FontTables.Count];
 		
@@ -106,9 +106,9 @@ namespace JalvoRia.PDF.Font
 				off = off - offset0;
 				len = (int)strm.Seek(0, SeekOrigin.Current) - off - offset0;
 
-				offsets[num] = off;
-				lengths[num] = len;
-				num++;
+				offsets[tableIndex] = off;
+				lengths[tableIndex] = len;
+				tableIndex++;
 
 				byte[]   padding = new byte[4-((off+len) % 4)];
 				if (padding.Length != 4)
@@ -117,16 +117,16 @@ namespace JalvoRia.PDF.Font
 				}
 			}
 
-			num = 0;
+			tableIndex = 0;
 			strm.Seek(current, SeekOrigin.Begin);
 
 			foreach(FontTable table in m_FontTables)
 			{
 				strm.Write(Encoding.ASCII.GetBytes(table.ID), 0, 4);
 				BitConverter2.Write(strm, table.CheckSum);
-				BitConverter2.Write(strm, (uint)offsets[num]);
-				BitConverter2.Write(strm, (uint)lengths[num]);
-				num++;
+				BitConverter2.Write(strm, (uint)offsets[tableIndex]);
+				BitConverter2.Write(strm, (uint)lengths[tableIndex]);
+				tableIndex++;
 			}
 		}
 
@@ -139,12 +139,12 @@ namespace JalvoRia.PDF.Font
 
 			public override int Write(Stream strm)
 			{
-				byte[] tmp = Read();
-				BitConverter2.SetBytes(tmp, 4, numGlyphs); 
+				byte[] data = Read();
+				BitConverter2.SetBytes(data, 4, numGlyphs); 
 
-				strm.Write(tmp, 0, tmp.Length);
+				strm.Write(data, 0, data.Length);
 
-				return tmp.Length;
+				return data.Length;
 			}
 		}
 		
@@ -430,17 +430,17 @@ namespace JalvoRia.PDF.Font
 			public WriterHheaTable(FontReader fontReader):base(fontReader.hhea.ID)
 			{
 				fontReader.hhea.CloneTo(this);
-				prevHMetricCount = 0;
+				numberOfHMetrics = 0;
 			}
 
 			public override int Write(Stream strm)
 			{
-				byte[] tmp = Read();
-				BitConverter2.SetBytes(tmp, 34, prevHMetricCount); 
+				byte[] data = Read();
+				BitConverter2.SetBytes(data, 34, numberOfHMetrics); 
 
-				strm.Write(tmp, 0, tmp.Length);
+				strm.Write(data, 0, data.Length);
 
-				return tmp.Length;
+				return data.Length;
 			}
 		}
 
@@ -448,7 +448,7 @@ namespace JalvoRia.PDF.Font
 		{
 			protected FontReader m_FontReader;
 			protected ArrayList  m_Datas;
-			protected ushort     m_prevHMetricCount;
+			protected ushort     m_NumberOfHMetrics;
 			protected WriterHheaTable m_HheaTable;
 
 			public WriterHmtxTable(FontReader fontReader, WriterHheaTable hhea)
@@ -457,23 +457,23 @@ namespace JalvoRia.PDF.Font
 				m_FontReader  = fontReader;
 				m_HheaTable  = hhea;
 				m_Datas = new ArrayList();
-				m_prevHMetricCount = m_FontReader.hhea.prevHMetricCount;
+				m_NumberOfHMetrics = m_FontReader.hhea.numberOfHMetrics;
 			}
 
 			public void Add(int idx, int newIdx)
 			{
-				if (m_prevHMetricCount > idx)
+				if (m_NumberOfHMetrics > idx)
 				{
 					m_Datas.Add(m_FontReader.hmtx.Read(idx * 4, 4));
 				}
 				else
 				{
 					// 幅のないグリフは元の最後の幅を持つ。新しい並びでは後に幅のあるグリフが来ることがあるので、どのグリフも幅と左のベアリングの組で書く
-					byte[] metric = m_FontReader.hmtx.Read((m_prevHMetricCount - 1) * 4, 4);
-					Array.Copy(m_FontReader.hmtx.Read(m_prevHMetricCount * 4 + (idx - m_prevHMetricCount) * 2, 2), 0, metric, 2, 2);
+					byte[] metric = m_FontReader.hmtx.Read((m_NumberOfHMetrics - 1) * 4, 4);
+					Array.Copy(m_FontReader.hmtx.Read(m_NumberOfHMetrics * 4 + (idx - m_NumberOfHMetrics) * 2, 2), 0, metric, 2, 2);
 					m_Datas.Add(metric);
 				}
-				m_HheaTable.prevHMetricCount++;
+				m_HheaTable.numberOfHMetrics++;
 			}
 
 			public override int Write(Stream strm)
@@ -513,11 +513,11 @@ namespace JalvoRia.PDF.Font
 				m_NewGlyph.Add((int)0);
 				m_NewGlyph.Add((int)1);
 
-				Hashtable   newG = new Hashtable();
-				newG.Add((int)0, (int)0);
-				newG.Add((int)1, (int)1);
+				Hashtable   newIdxByOld = new Hashtable();
+				newIdxByOld.Add(0, 0);
+				newIdxByOld.Add(1, 1);
 
-				int m_NumGlyphs = glyphIdxs.Length + 1;
+				int lastNewIdx = glyphIdxs.Length + 1;
 
 				Hashtable   reverseCmap = new Hashtable();
 
@@ -531,7 +531,7 @@ namespace JalvoRia.PDF.Font
 					{
 						idx  = glyphIdxs[i]; 
 
-						if (newG.Contains(idx)) continue;
+						if (newIdxByOld.Contains(idx)) continue;
 
 						m_NewGlyph.Add(idx); 
 					}
@@ -541,12 +541,12 @@ namespace JalvoRia.PDF.Font
 
 						reverseCmap.Add(glyphIdxs[i], idx);
 
-						if ( newG.Contains(idx) ) continue;
+						if ( newIdxByOld.Contains(idx) ) continue;
 					}
 
-					if (!newG.Contains(idx))
+					if (!newIdxByOld.Contains(idx))
 					{
-						newG.Add(idx, glyphIdxs[i]);
+						newIdxByOld.Add(idx, glyphIdxs[i]);
 
 						byte[] glyf = m_FontReader.glyf.GetData(idx);
 
@@ -565,25 +565,25 @@ namespace JalvoRia.PDF.Font
 
 									int glyphIndex = BitConverter2.ToUInt16(glyf, addr);
 
-									object  newIdx = newG[glyphIndex];
+									object  newIdx = newIdxByOld[glyphIndex];
 
 									if ( m_DontOptimize )
 									{
 										if (newIdx == null)
 										{
 											m_NewGlyph.Add(glyphIndex);
-											newG.Add(glyphIndex, glyphIndex);
+											newIdxByOld.Add(glyphIndex, glyphIndex);
 										}
 									}
 									else
 									{
 										if (newIdx == null)
 										{
-											m_NumGlyphs++;
-											newG.Add(glyphIndex, m_NumGlyphs);
-											reverseCmap.Add(m_NumGlyphs, glyphIndex);
+											lastNewIdx++;
+											newIdxByOld.Add(glyphIndex, lastNewIdx);
+											reverseCmap.Add(lastNewIdx, glyphIndex);
 
-											newIdx = m_NumGlyphs;
+											newIdx = lastNewIdx;
 										}
 
 										BitConverter2.SetBytes(glyf, addr, (ushort)(int)newIdx);
@@ -613,7 +613,7 @@ namespace JalvoRia.PDF.Font
 
 				if ( false == m_DontOptimize)
 				{ 
-					for (int i=0; i < m_NumGlyphs - 1; i++)
+					for (int i=0; i < lastNewIdx - 1; i++)
 					{
 						m_NewGlyph.Add((int)reverseCmap[i+2]);
 					}
@@ -637,8 +637,8 @@ namespace JalvoRia.PDF.Font
 
 					m_NewGlyph.Add(65536);
 
-					int  addr = 0;
-					int  key = (int)m_NewGlyph[addr++]; 
+					int  nextPos = 0;
+					int  key = (int)m_NewGlyph[nextPos++]; 
 
 					m_NewGlyph.Sort();
 
@@ -655,7 +655,7 @@ namespace JalvoRia.PDF.Font
 
 							nowOffset += data.Length;
 
-							key = (int)m_NewGlyph[addr++];
+							key = (int)m_NewGlyph[nextPos++];
 						}
 					} 
 				}
@@ -663,7 +663,7 @@ namespace JalvoRia.PDF.Font
 				{ 
 					foreach (int oldIdx in m_NewGlyph)
 					{
-						m_HmtxTable.Add((int)oldIdx, newIdx); 
+						m_HmtxTable.Add(oldIdx, newIdx); 
 
 						m_LocaTable.Add(nowOffset);
 						byte[]  data = (byte[])m_CompositeData[oldIdx];

@@ -139,15 +139,15 @@ namespace JalvoRia.PDF.Objects {
 
 			List<byte> keyLst = new List<byte>(this.m_encryptKey);
 
-			byte[] bNum = BitConverter.GetBytes(m_ObjectID);
+			byte[] objectIdBytes = BitConverter.GetBytes(m_ObjectID);
 
-			keyLst.Add(bNum[0]);
-			keyLst.Add(bNum[1]);
-			keyLst.Add(bNum[2]);
+			keyLst.Add(objectIdBytes[0]);
+			keyLst.Add(objectIdBytes[1]);
+			keyLst.Add(objectIdBytes[2]);
 			keyLst.Add(0);
 			keyLst.Add(0);
 			//MD5により暗号化キーを作成
-			byte[] senKey = GetMD5Key(keyLst.ToArray(), this.m_PasswordLength == 16 ? 16 : 10);
+			byte[] objectKey = GetMD5Key(keyLst.ToArray(), this.m_PasswordLength == 16 ? 16 : 10);
 
 			byte[] srcData = null;
 
@@ -163,7 +163,7 @@ namespace JalvoRia.PDF.Objects {
 			}
 
 			//RC4により暗号化
-			byte[] encodeData = EncryptMethod(senKey, srcData);
+			byte[] encodeData = EncryptMethod(objectKey, srcData);
 
 			if (streamFlg)
 				return encodeData;
@@ -268,52 +268,52 @@ namespace JalvoRia.PDF.Objects {
 			}
 
 			// キー作成２
-			byte[] digest2 = GetMD5Key(OPValue, passWordLen);
+			byte[] ownerKey = GetMD5Key(OPValue, passWordLen);
 
 			if (revision >= 3)
-				digest2 = Adobe_magic_loop_50(digest2);
+				ownerKey = Adobe_magic_loop_50(ownerKey);
 
 			//UPValueを置換
-			byte[] uValue2 = EncryptMethod(digest2, UPValue);
+			byte[] oValue = EncryptMethod(ownerKey, UPValue);
 
 			if (revision >= 3)
-				uValue2 = Adobe_magic_loop_19(uValue2, digest2);
-			// キー生成むのうち
-			List<byte> keyLst3 = new List<byte>();
-			keyLst3.AddRange(UPValue);
-			keyLst3.AddRange(uValue2);
-			byte[] p = BitConverter.GetBytes(permissions);
-			keyLst3.AddRange(p);
-			keyLst3.AddRange(ID);
+				oValue = Adobe_magic_loop_19(oValue, ownerKey);
+			// 暗号化キーを作成
+			List<byte> keyInput = new List<byte>();
+			keyInput.AddRange(UPValue);
+			keyInput.AddRange(oValue);
+			byte[] permissionBytes = BitConverter.GetBytes(permissions);
+			keyInput.AddRange(permissionBytes);
+			keyInput.AddRange(ID);
 			//MetadataStreamが暗号化されない場合には、ff ff ff ffのバイトを追加
 			if (revision >= 4 && !encryptMetadata)
-				keyLst3.AddRange(new byte[] {0xff,0xff,0xff,0xff});
+				keyInput.AddRange(new byte[] {0xff,0xff,0xff,0xff});
 
-			byte[] digest = GetMD5Key(keyLst3.ToArray(), passWordLen);
+			byte[] encryptKey = GetMD5Key(keyInput.ToArray(), passWordLen);
 			if (revision >= 3)
-				digest = Adobe_magic_loop_50(digest);
+				encryptKey = Adobe_magic_loop_50(encryptKey);
 
-			byte[] senKey;
+			byte[] uValue;
 
 			if (revision >= 3) {
-				List<byte> keyLst7 = new List<byte>();
-				keyLst7.AddRange(GetPDFPasswordBytes(""));
-				keyLst7.AddRange(ID);
-				byte[] keyValue7 = GetMD5Key(keyLst7.ToArray(), 16);
-				senKey = EncryptMethod(digest, keyValue7);
-				senKey = Adobe_magic_loop_19(senKey, digest);
-				senKey = GetPDFPasswordBytes(senKey);
+				List<byte> uHashInput = new List<byte>();
+				uHashInput.AddRange(GetPDFPasswordBytes(""));
+				uHashInput.AddRange(ID);
+				byte[] uHash = GetMD5Key(uHashInput.ToArray(), 16);
+				uValue = EncryptMethod(encryptKey, uHash);
+				uValue = Adobe_magic_loop_19(uValue, encryptKey);
+				uValue = GetPDFPasswordBytes(uValue);
 			} else 
-				senKey = EncryptMethod(digest, GetPDFPasswordBytes(""));
+				uValue = EncryptMethod(encryptKey, GetPDFPasswordBytes(""));
 
-			m_ParamO = GetByteWithEscCode(uValue2);
-			m_ParamU = GetByteWithEscCode(senKey);
+			m_ParamO = GetByteWithEscCode(oValue);
+			m_ParamU = GetByteWithEscCode(uValue);
 			m_ParamP = (int)permissions;
 			m_ParamR = revision;
 			m_ParamV = version;
 			m_PasswordLength = passWordLen;
 
-			m_encryptKey = digest;
+			m_encryptKey = encryptKey;
 			// Makeing key end
 			if (m_encryptKey.Length > 0)
 				m_IsEncrypt = true;

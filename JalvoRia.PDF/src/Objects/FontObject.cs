@@ -189,16 +189,16 @@ namespace JalvoRia.PDF.Objects
 				int pos = 0;
 				for (char c = firstChar; c <= lastChar; c++)
 				{
-					int glyphIdx = hmtx.GetWidth(cmap.GetGlyphIndex(c));
-					if (glyphIdx == -1)
+					int width = hmtx.GetWidth(cmap.GetGlyphIndex(c));
+					if (width == -1)
 					{
-						glyphIdx = maxWidth;
+						width = maxWidth;
 					}
 					else
 					{
-						glyphIdx = glyphIdx * 1000 / unitsPerE;
+						width = width * 1000 / unitsPerE;
 					}
-					widths[pos++] = glyphIdx;
+					widths[pos++] = width;
 				}
 				this.Dictionary["Widths"] = widths;
 			}
@@ -212,16 +212,16 @@ namespace JalvoRia.PDF.Objects
 				{
 					this.m_CIDFontType2.SetOrdering(this.CurrebtOrdering.ToString());
 				}
-				Hashtable hash = new Hashtable();
+				Hashtable charByGlyph = new Hashtable();
 				foreach (uint c in new ArrayList(this.m_UseChars.Keys))
 				{
 					int glyph_index = (int)((uint)this.m_UseChars[c] >> 0x10);
-					if (hash[glyph_index] != null)
+					if (charByGlyph[glyph_index] != null)
 					{
-						this.m_UseChars.Remove(hash[glyph_index]);
+						this.m_UseChars.Remove(charByGlyph[glyph_index]);
 						continue;
 					}
-					hash.Add(glyph_index, c);
+					charByGlyph.Add(glyph_index, c);
 				}
 				ArrayList al = new ArrayList(this.m_UseChars.Keys);
 				al.Sort();

@@ -5,7 +5,7 @@ using System.Text;
 namespace JalvoRia.PDF.Objects
 {
 	/// <summary>
-	/// InfoObject ‚ÌŠT—v‚̐‚¾B
+	/// InfoObject の概要の説明だ。
 	/// </summary>
 	public class InfoObject : PDFObject
 	{
@@ -19,9 +19,9 @@ namespace JalvoRia.PDF.Objects
 			return base.ToString() + "(Info)";
 		}
 
-		#region PLX~X
+		#region プロパティ
 		/// <summary>
-		/// ƒ^ƒCƒgƒ‹
+		/// タイトル
 		/// </summary>
 		public string Title{
 			get {
@@ -33,7 +33,7 @@ namespace JalvoRia.PDF.Objects
 		}
 
 		/// <summary>
-		/// ì¬Ò
+		/// 作成者
 		/// </summary>
 		public string Author{
 			get {
@@ -45,7 +45,7 @@ namespace JalvoRia.PDF.Objects
 		}
 
 		/// <summary>
-		/// ς
+		/// サブジェクト
 		/// </summary>
 		public string Subject{
 			get {
@@ -57,7 +57,7 @@ namespace JalvoRia.PDF.Objects
 		}
 
 		/// <summary>
-		/// ì¬Ú°º¸Þ¨±İÄÞ¼®İ
+		/// 元の文書を作成したアプリケーション名
 		/// </summary>
 		public string Creator{
 			get {
@@ -69,7 +69,7 @@ namespace JalvoRia.PDF.Objects
 		}
 
 		/// <summary>
-		/// ½ÙƒŠŠÔ‚É•ÏŠ·µÄPDF‚ðì¬‚µ‚½ƒvƒƒOƒ‰ƒ€–¼
+		/// PDF に変換したプログラム名
 		/// </summary>
 		public string Producer{
 			get {
@@ -91,7 +91,7 @@ namespace JalvoRia.PDF.Objects
 		#endregion
 
 
-		#region “à•”ŽÀ‘•ƒƒ\ƒbƒh
+		#region 内部実装メソッド
 		protected object Get(string item)
 		{
 				object obj = m_Dictionary[item];

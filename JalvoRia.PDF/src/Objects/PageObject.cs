@@ -42,7 +42,7 @@ namespace JalvoRia.PDF.Objects
 			set {
 				ArrayObject mediaBox = (ArrayObject)this.Dictionary["MediaBox"];
 				if(mediaBox == null){
-					//ÀŞ²ÄÊß‚ª‚È‚¢‚Ì‚Å‚±‚±‚ÅİÃ°
+					// MediaBox がないのでここで作る
 					this.Dictionary["MediaBox"] = mediaBox = new ArrayObject(0f, 0f, 0f,0f);
 				}
 				mediaBox.Values[2] = value.Width;

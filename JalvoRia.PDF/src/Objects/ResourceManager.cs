@@ -7,7 +7,7 @@ using System.Collections;
 namespace JalvoRia.PDF.Objects
 {
 	/// <summary>
-	/// ResourceManager ‚ÌŠT—v‚̐‚¾B
+	/// ResourceManager の概要の説明だ。
 	/// </summary>
 	public class ResourceManager : IDisposable
 	{
@@ -84,7 +84,6 @@ namespace JalvoRia.PDF.Objects
 
 		public ImageObject GetImageObject(ImageBinary image, bool disableTransParent)
 		{
-			int count = m_Images.Count;
 			System.Collections.IDictionaryEnumerator e = m_Images.GetEnumerator();
 			while(e.MoveNext()){
 				if((e.Value).Equals(image) && ((ImageObject)e.Value).TransparentImage ==false)
@@ -96,7 +95,7 @@ namespace JalvoRia.PDF.Objects
 		}
 
 		/// <summary>
-		/// TransparentƒCƒ[ƒW‚ɏd–‚·‚éƒIƒuƒWƒFƒNƒg‚ðŽæ“¾‚·‚é
+		/// Transparent イメージに重ねるオブジェクトを取得する
 		/// </summary>
 		public ImageObject AddImageResource(ImageBinary image, ImageObject transparentIObj)
 		{
@@ -114,7 +113,6 @@ namespace JalvoRia.PDF.Objects
 
 		internal PatternObject GetPatternObject(TextureBrush brush,short dpi)
 		{
-			int count = this.m_PatternBrushes.Count;
 			System.Collections.IDictionaryEnumerator e = this.m_PatternBrushes.GetEnumerator();
 			while(e.MoveNext()){
 				if((e.Value).Equals(brush))
@@ -159,7 +157,7 @@ namespace JalvoRia.PDF.Objects
 		}
 
 		/// <summary>
-		/// ŠO—ÞŽšÝ’è
+		/// 外字設定
 		/// </summary>
 		public void SetFontFiles( String[][] gaiji)
 		{
@@ -260,7 +258,7 @@ namespace JalvoRia.PDF.Objects
 		}
 
 		/// <summary>
-		/// êŽšÙ¸ÝÄÏ‚ɐݒݒ⁄½°ÄZ²½³–¼
+		/// 埋め込むフォント名
 		/// </summary>
 		public String[] EmbedFonts
 		{
