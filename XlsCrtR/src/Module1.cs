@@ -2716,82 +2716,81 @@ unsafe internal partial class Module1
 
     internal static double RowReVal(double dbVal)
     {
-        double result = 0.0;
-        short num = (short)(int)(dbVal * 100.0 / 100.0);
-        short num2 = (short)((int)(dbVal * 100.0) % 100);
-        switch (num % 3)
+        short integer = (short)(int)(dbVal * 100.0 / 100.0);
+        short fraction = (short)((int)(dbVal * 100.0) % 100);
+        switch (integer % 3)
         {
             case 0:
-                if (0 <= num2 && num2 <= 7)
+                if (0 <= fraction && fraction <= 7)
                 {
-                    num2 = 0;
+                    fraction = 0;
                 }
-                if (8 <= num2 && num2 <= 27)
+                if (8 <= fraction && fraction <= 27)
                 {
-                    num2 = 25;
+                    fraction = 25;
                 }
-                if (28 <= num2 && num2 <= 67)
+                if (28 <= fraction && fraction <= 67)
                 {
-                    num2 = 50;
+                    fraction = 50;
                 }
-                if (68 <= num2 && num2 <= 82)
+                if (68 <= fraction && fraction <= 82)
                 {
-                    num2 = 75;
+                    fraction = 75;
                 }
-                if (83 <= num2)
+                if (83 <= fraction)
                 {
-                    num += 1;
-                    num2 = 0;
+                    integer += 1;
+                    fraction = 0;
                 }
                 break;
             case 1:
-                if (0 <= num2 && num2 <= 2)
+                if (0 <= fraction && fraction <= 2)
                 {
-                    num2 = 0;
+                    fraction = 0;
                 }
-                if (3 <= num2 && num2 <= 42)
+                if (3 <= fraction && fraction <= 42)
                 {
-                    num2 = 25;
+                    fraction = 25;
                 }
-                if (43 <= num2 && num2 <= 57)
+                if (43 <= fraction && fraction <= 57)
                 {
-                    num2 = 50;
+                    fraction = 50;
                 }
-                if (58 <= num2 && num2 <= 77)
+                if (58 <= fraction && fraction <= 77)
                 {
-                    num2 = 75;
+                    fraction = 75;
                 }
-                if (78 <= num2)
+                if (78 <= fraction)
                 {
-                    num += 1;
-                    num2 = 0;
+                    integer += 1;
+                    fraction = 0;
                 }
                 break;
             case 2:
-                if (0 <= num2 && num2 <= 17)
+                if (0 <= fraction && fraction <= 17)
                 {
-                    num2 = 0;
+                    fraction = 0;
                 }
-                if (18 <= num2 && num2 <= 32)
+                if (18 <= fraction && fraction <= 32)
                 {
-                    num2 = 25;
+                    fraction = 25;
                 }
-                if (33 <= num2 && num2 <= 52)
+                if (33 <= fraction && fraction <= 52)
                 {
-                    num2 = 50;
+                    fraction = 50;
                 }
-                if (53 <= num2 && num2 <= 92)
+                if (53 <= fraction && fraction <= 92)
                 {
-                    num2 = 75;
+                    fraction = 75;
                 }
-                if (93 <= num2)
+                if (93 <= fraction)
                 {
-                    num += 1;
-                    num2 = 0;
+                    integer += 1;
+                    fraction = 0;
                 }
                 break;
         }
-        return result = (double)(num * 100 + num2) / 100.0;
+        return (integer * 100 + fraction) / 100.0;
     }
 
     internal unsafe static void* FreeCfcb(CFCB* a, uint b)
