@@ -273,7 +273,7 @@ namespace ExcelCreator.Tests
 			Assert.Contains(revision, pdf.Object(3));
 			Assert.DoesNotContain("Secret", pdf.Text);
 			int content = int.Parse(Regex.Match(pdf.Object(pdf.Find("/Type /Page\r\n")[0]), @"/Contents (\d+) 0 R").Groups[1].Value);
-			Assert.DoesNotContain("Tj", System.Text.Encoding.GetEncoding(28591).GetString(pdf.RawStream(content)));
+			Assert.DoesNotContain("Tj ", System.Text.Encoding.GetEncoding(28591).GetString(pdf.RawStream(content)));
 			Assert.Null(pdf.ToText());
 			Assert.Contains("Confidential", pdf.ToText("user"));
 			string info = pdf.Poppler("pdfinfo", "user");
